@@ -1,0 +1,34 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace IL.PhoneNumberLib
+{
+    /// <summary>
+    /// An interface describes the public interface (methods and properties)
+    /// for the PhoneNumber api
+    /// </summary>
+    [ComImport]
+    [TypeIdentifier]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [Guid("5F698F8B-2824-42BB-8E1F-1697DACC86E4")]
+    public interface IPhoneNumber
+    {
+        /// <summary>
+        /// Parses the number, using defaultRegion when it carries no country prefix.
+        /// </summary>
+        void Init([MarshalAs(UnmanagedType.BStr)] string number, [MarshalAs(UnmanagedType.BStr)] string defaultRegion);
+        int AreaCode { get; }
+        int CountryCode { get; }
+        string RegionCode { [return: MarshalAs(UnmanagedType.BStr)] get; }
+    }
+
+    internal static class NativeMethods
+    {
+        /// <summary>
+        /// Native factory returning a COM IPhoneNumber; the int result is the call's status code.
+        /// </summary>
+        [DllImport("PhoneNumberLib.dll", EntryPoint = "CreatePhoneNumber", CallingConvention = CallingConvention.StdCall)]
+        public static extern int CreatePhoneNumber(out IPhoneNumber pPhoneNumber);
+
+    }
+}

@@ -1,0 +1,14 @@
+namespace SchedulingFramework
+{
+    /// <summary>
+    /// Lifecycle states for a scheduler.
+    /// </summary>
+    public enum JobSchedulerStatus
+    {
+        Started,
+
+        Running,
+
+        Stopped
+    }
+}

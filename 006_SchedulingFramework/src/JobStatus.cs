@@ -1,0 +1,11 @@
+namespace SchedulingFramework
+{
+    /// <summary>
+    /// Running only while Job.Run executes its triggers.
+    /// </summary>
+    public enum JobStatus
+    {
+        Running,
+        Idle
+    }
+}
