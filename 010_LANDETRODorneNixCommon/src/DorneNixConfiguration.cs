@@ -387,7 +387,7 @@ namespace LANDETRO.DorneNix.Common
         /// <returns></returns>
         private static IGFIDB OpenDBRules()
         {
-            IGFIDB db = new GFIDB();
+            IGFIDB db = (IGFIDB)Activator.CreateInstance(Type.GetType("interop.fmcfgdb.GFIDB, GFIDB", true));
             db.Open(0, "");
             return db;
         } 

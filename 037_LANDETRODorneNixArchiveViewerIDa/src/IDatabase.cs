@@ -109,9 +109,9 @@ namespace LANDETRO.DorneNix.ArchiveViewer.IDatabase
             RoutedTo = String.Empty;
             Subject = String.Empty;
             RemoteID = String.Empty;
-            // Result starts as Operation_Success, not the enum's zero value, so a record whose
+            // Result starts as Success, not the enum's zero value, so a record whose
             // result column is never read reports success.
-            Result = StatusCodeFax.Operation_Success;
+            Result = StatusCodeFax.Success;
             Information = String.Empty;
             DTMF_DID = String.Empty;
         }
@@ -152,9 +152,9 @@ namespace LANDETRO.DorneNix.ArchiveViewer.IDatabase
             RemoteID = String.Empty;
             Subject = String.Empty;
             BillingCode = String.Empty;
-            // Result starts as Operation_Success, not the enum's zero value, so an unread result
+            // Result starts as Success, not the enum's zero value, so an unread result
             // column reports success.
-            Result = StatusCodeFax.Operation_Success;
+            Result = StatusCodeFax.Success;
             Information = String.Empty;
             Host = String.Empty;
         }

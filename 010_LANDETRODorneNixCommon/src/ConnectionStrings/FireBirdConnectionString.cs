@@ -62,12 +62,12 @@ namespace LANDETRO.DorneNix.Common.ConnectionStrings
                 toRet.Append(";Password=");
                 toRet.Append(Password);
                 toRet.Append(";Initial Catalog=");
-                toRet.Append(URI);
+                toRet.Append(URI.Replace('\\', System.IO.Path.DirectorySeparatorChar));
                 // Fixed options: embedded server on localhost, SQL dialect 3, pooled connections
                 // and UTF8. Only user, password and catalog come from this object.
                 toRet.Append(";DataSource=localhost;Server Type=Embedded;Dialect=3;Pooling=True;Connection Lifetime=15;Charset=UTF8");
                 toRet.Append(@";client library=");
-                toRet.Append(fmbasepath);
+                toRet.Append(fmbasepath.Replace('\\', System.IO.Path.DirectorySeparatorChar));
                 toRet.Append("fbembed.dll");
             
 

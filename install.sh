@@ -1,0 +1,65 @@
+#!/usr/bin/env bash
+# The install step: does here what the product's installer did on Windows.
+#   install.sh [root]     (default root: /opt/program; run as root)
+# Installs the Debian packages the product needs, builds, copies the programs and plug-ins into the product root,
+# lays out the root's folders, links the embedded Firebird client, seeds the registry values the code reads (Mono's
+# registry, HKLM under /etc/mono/registry) and creates the Firebird databases that no code creates.
+set -euo pipefail
+cd "$(dirname "$0")"
+ROOT="$(realpath -m "${1:-/opt/program}")"
+
+packages="mono-complete xvfb firebird3.0-server-core libfbclient2 firebird3.0-utils"
+missing=""
+for p in $packages; do
+  dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"
+done
+if [ -n "$missing" ]; then
+  export DEBIAN_FRONTEND=noninteractive
+  apt-get update
+  apt-get install -y $missing
+fi
+
+dotnet build Program.sln -nologo -v q
+
+# Programs and plug-ins, flat in the root.
+mkdir -p "$ROOT"
+for out in */bin/Debug/net48 stubs/*/bin/Debug/net48; do
+  case "$out" in tests/*) continue ;; esac
+  cp -a "$out"/. "$ROOT"/
+done
+
+# The root's folders.
+for d in Data/Templates data/databases archive/DBCache archive/MigrationCache wsapi/out in out/administration \
+         WebUI/temp logs; do
+  mkdir -p "$ROOT/$d"
+done
+
+# Embedded Firebird: the code loads <root>fbembed.dll as its client library.
+ln -sfn "$(ls /usr/lib/*/libfbclient.so.2 | head -n 1)" "$ROOT/fbembed.dll"
+
+# Registry values the code reads.
+csharp -e '
+var hklm = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32);
+var product = hklm.CreateSubKey(@"Software\LANDETRO Fax & Voice\DorneNix");
+product.SetValue("PATH", "'"$ROOT"'");
+product.SetValue("MajorVer", 20, Microsoft.Win32.RegistryValueKind.DWord);
+var config = product.CreateSubKey("Config");
+config.SetValue("language", "english");
+config.SetValue("UserMode", 3, Microsoft.Win32.RegistryValueKind.DWord);
+config.SetValue("Debug", 1, Microsoft.Win32.RegistryValueKind.DWord);
+config.SetValue("LOGDIR", "'"$ROOT"'/logs");
+config.Close();
+product.Close();
+'
+
+# Firebird databases that no code creates (empty where no schema ships yet).
+create_db() {
+  local file="$1" schema="${2:-}"
+  [ -f "$file" ] && return 0
+  { echo "CREATE DATABASE '$file' USER 'SYSDBA' PAGE_SIZE 8192 DEFAULT CHARACTER SET UTF8;"
+    [ -n "$schema" ] && cat "$schema"
+    echo "COMMIT;"; } | isql-fb -q
+}
+create_db "$ROOT/data/databases/usrmng.fdb"
+
+echo "installed into $ROOT"
