@@ -90,14 +90,14 @@ namespace LANDETRO.DorneNix.AddressBook.DataLayer
                     {
                         // TryGetValue sets phone to null when the key is missing, so a dictionary
                         // without an Office entry stores null, not the empty string set above.
-                        contact.PhoneNumbers.TryGetValue(PhoneTypes.Office, out phone);
+                        contact.PhoneNumbers.TryGetValue(PhoneTypes.BusinessPhone, out phone);
                     }
                     AddCommandParameter(cmd, "@PHONE", phone);
 
                     string fax = string.Empty;
                     if (contact.FaxNumbers != null)
                     {
-                        contact.FaxNumbers.TryGetValue(FaxTypes.Office, out fax);
+                        contact.FaxNumbers.TryGetValue(FaxTypes.BusinessFax, out fax);
                     }
                     AddCommandParameter(cmd, "@FAX", fax);
 
@@ -232,10 +232,10 @@ namespace LANDETRO.DorneNix.AddressBook.DataLayer
                         string phoneNumber = reader.GetDBValue<string>("Phone");
                         // Each row becomes a contact with exactly one Office phone, one Office fax
                         // and one e-mail entry, mirroring the single columns written on save.
-                        nextContact.PhoneNumbers[PhoneTypes.Office] = phoneNumber;
+                        nextContact.PhoneNumbers[PhoneTypes.BusinessPhone] = phoneNumber;
 
                         string faxNumber = reader.GetDBValue<string>("Fax");
-                        nextContact.FaxNumbers[FaxTypes.Office] = faxNumber;
+                        nextContact.FaxNumbers[FaxTypes.BusinessFax] = faxNumber;
 
                         // A null Email column still adds an entry, so the list always holds one
                         // item per row.
@@ -296,10 +296,10 @@ namespace LANDETRO.DorneNix.AddressBook.DataLayer
                         nextContact.Department = reader.GetDBValue<string>("Department");
 
                         string phoneNumber = reader.GetDBValue<string>("Phone");
-                        nextContact.PhoneNumbers[PhoneTypes.Office] = phoneNumber;
+                        nextContact.PhoneNumbers[PhoneTypes.BusinessPhone] = phoneNumber;
 
                         string faxNumber = reader.GetDBValue<string>("Fax");
-                        nextContact.FaxNumbers[FaxTypes.Office] = faxNumber;
+                        nextContact.FaxNumbers[FaxTypes.BusinessFax] = faxNumber;
 
                         nextContact.Email.Add(reader.GetDBValue<string>("Email"));
 
@@ -350,14 +350,14 @@ namespace LANDETRO.DorneNix.AddressBook.DataLayer
                     string phone = string.Empty;
                     if (contact.PhoneNumbers != null)
                     {
-                        contact.PhoneNumbers.TryGetValue(PhoneTypes.Office, out phone);
+                        contact.PhoneNumbers.TryGetValue(PhoneTypes.BusinessPhone, out phone);
                     }
                     AddCommandParameter(cmd, "@PHONE", phone);
 
                     string fax = string.Empty;
                     if (contact.FaxNumbers != null)
                     {
-                        contact.FaxNumbers.TryGetValue(FaxTypes.Office, out fax);
+                        contact.FaxNumbers.TryGetValue(FaxTypes.BusinessFax, out fax);
                     }
                     AddCommandParameter(cmd, "@FAX", fax);
                     AddCommandParameter(cmd, "@EMAIL", contact.Email == null ? string.Empty : contact.Email.Count > 0 ? contact.Email[0] : string.Empty);
@@ -421,14 +421,14 @@ namespace LANDETRO.DorneNix.AddressBook.DataLayer
                     string phone = string.Empty;
                     if (contact.PhoneNumbers != null)
                     {
-                        contact.PhoneNumbers.TryGetValue(PhoneTypes.Office, out phone);
+                        contact.PhoneNumbers.TryGetValue(PhoneTypes.BusinessPhone, out phone);
                     }
                     AddCommandParameter(cmd, "@PHONE", phone);
 
                     string fax = string.Empty;
                     if (contact.FaxNumbers != null)
                     {
-                        contact.FaxNumbers.TryGetValue(FaxTypes.Office, out fax);
+                        contact.FaxNumbers.TryGetValue(FaxTypes.BusinessFax, out fax);
                     }
                     AddCommandParameter(cmd, "@FAX", fax);
 
@@ -537,10 +537,10 @@ namespace LANDETRO.DorneNix.AddressBook.DataLayer
                         nextContact.Department = reader.GetDBValue<string>("Department");
 
                         string phoneNumber = reader.GetDBValue<string>("Phone");
-                        nextContact.PhoneNumbers[PhoneTypes.Office] = phoneNumber;
+                        nextContact.PhoneNumbers[PhoneTypes.BusinessPhone] = phoneNumber;
 
                         string faxNumber = reader.GetDBValue<string>("Fax");
-                        nextContact.FaxNumbers[FaxTypes.Office] = faxNumber;
+                        nextContact.FaxNumbers[FaxTypes.BusinessFax] = faxNumber;
 
                         nextContact.Email.Add(reader.GetDBValue<string>("Email"));
 
@@ -592,10 +592,10 @@ namespace LANDETRO.DorneNix.AddressBook.DataLayer
                         nextContact.Department = reader.GetDBValue<string>("Department");
 
                         string phoneNumber = reader.GetDBValue<string>("Phone");
-                        nextContact.PhoneNumbers[PhoneTypes.Office] = phoneNumber;
+                        nextContact.PhoneNumbers[PhoneTypes.BusinessPhone] = phoneNumber;
 
                         string faxNumber = reader.GetDBValue<string>("Fax");
-                        nextContact.FaxNumbers[FaxTypes.Office] = faxNumber;
+                        nextContact.FaxNumbers[FaxTypes.BusinessFax] = faxNumber;
 
                         nextContact.Email.Add(reader.GetDBValue<string>("Email"));
 
@@ -646,14 +646,14 @@ namespace LANDETRO.DorneNix.AddressBook.DataLayer
                     string phone = string.Empty;
                     if (contact.PhoneNumbers != null)
                     {
-                        contact.PhoneNumbers.TryGetValue(PhoneTypes.Office, out phone);
+                        contact.PhoneNumbers.TryGetValue(PhoneTypes.BusinessPhone, out phone);
                     }
                     AddCommandParameter(cmd, "@PHONE", phone);
 
                     string fax = string.Empty;
                     if (contact.FaxNumbers != null)
                     {
-                        contact.FaxNumbers.TryGetValue(FaxTypes.Office, out fax);
+                        contact.FaxNumbers.TryGetValue(FaxTypes.BusinessFax, out fax);
                     }
                     AddCommandParameter(cmd, "@FAX", fax);
                     AddCommandParameter(cmd, "@EMAIL", contact.Email == null ? string.Empty : contact.Email.Count > 0 ? contact.Email[0] : string.Empty);

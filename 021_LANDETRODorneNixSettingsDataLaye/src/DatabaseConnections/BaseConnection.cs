@@ -10,6 +10,8 @@ using LANDETRO.DorneNix.Utilities;
 
 namespace LANDETRO.DorneNix.Settings.DataLayer.DatabaseConnections
 {
+    using Helper = LANDETRO.DorneNix.Settings.DataLayer.Other.Helper;
+
     /// <summary>
     ///     Represents the Report Options Database Connection.
     /// </summary>
