@@ -34,6 +34,19 @@ for d in Data/Templates data/databases archive/DBCache archive/MigrationCache ws
   mkdir -p "$ROOT/$d"
 done
 
+# The attendant's settings: its plug-ins and the WCF services it publishes (kept when already there).
+if [ ! -f "$ROOT/asettings.xml" ]; then
+  cat > "$ROOT/asettings.xml" <<'XML'
+<?xml version="1.0" encoding="utf-8"?>
+<Plugins>
+  <Plugin Enabled="true"><Path>Plugins.WebClientCleaner.dll</Path></Plugin>
+  <Plugin Enabled="true"><Path>LANDETRO.DorneNix.Plugins.Mailer.dll</Path>
+    <Service>LANDETRO.DorneNix.Plugins.Mailer.MailerService</Service>
+    <Contract>LANDETRO.DorneNix.Plugins.Mailer.Base.IMailer</Contract><Name>Mailer</Name><Port>8201</Port></Plugin>
+</Plugins>
+XML
+fi
+
 # Embedded Firebird: the code loads <root>fbembed.dll as its client library.
 ln -sfn "$(ls /usr/lib/*/libfbclient.so.2 | head -n 1)" "$ROOT/fbembed.dll"
 

@@ -52,7 +52,7 @@ namespace LANDETRO.Directory.Base
 
         /// <summary>Creates and opens a service host for the given service and contract.</summary>
         /// <returns>The opened host, or null when publishing failed.</returns>
-        public static ServiceHost PublishAssemblyOverWCF(Type serviceType, Type contractType, IAuthorizationPolicy[] authPolicy, ServiceAuthenticationManager authManager, string appName, int tcpPortNumber, bool tcpIdleTimeoutInfinite, bool mixedMode)
+        public static ServiceHost PublishAssemblyOverWCF(Type serviceType, Type contractType, IAuthorizationPolicy[] authPolicy, string appName, int tcpPortNumber, bool tcpIdleTimeoutInfinite, bool mixedMode)
         {
             try
             {
@@ -93,7 +93,6 @@ namespace LANDETRO.Directory.Base
 
                 host.Authorization.PrincipalPermissionMode = PrincipalPermissionMode.Custom;
                 host.Authorization.ExternalAuthorizationPolicies = new ReadOnlyCollection<IAuthorizationPolicy>(authPolicy);
-                host.Authentication.ServiceAuthenticationManager = authManager;
 
                 host.Open();
                 Diagnostic.Debug("PublishAssemblyOverWCF: ServiceHost opened <<", CAT, appName);

@@ -60,19 +60,4 @@ namespace LANDETRO.Directory.Data
         }
         #endregion
     }
-
-    [Serializable]
-    public enum WCFError : int
-    {
-        /// <summary>The specified binding data was not present.</summary>
-        MissingBindingData,
-
-        /// <summary>A general error occurred during an operation.</summary>
-        OperationFailed,
-
-        /// <summary>The requsted operation is not available with this version or configuration.</summary>
-        OperationNotAvailable,
-
-        Unknown = 6101
-    }
 }

@@ -344,39 +344,46 @@ namespace LANDETRO.Common.Logging.TracingNG
       if (_logHandle == null || (NativeMethods.GetFileSizeEx(_logHandle, out handleFileSize) && handleFileSize > _maxFileSize))
       {
         _lock.WaitOne();
-        if (_logHandle == null)
+        // Released in finally: under Mono the kernel32 calls throw, and a mutex left held by one
+        // thread would block every other thread that logs.
+        try
         {
-          string logName = Path.Combine(_directory, _name + ".log");
-          bool logFileIsNew = !File.Exists(logName);
-          // Opened for append only and shared for read and write, so several processes can append
-          // to the same file.
-          _logHandle = NativeMethods.CreateFile(logName, EFileAccess.FILE_APPEND_DATA, EFileShare.Read | EFileShare.Write, IntPtr.Zero, ECreationDisposition.OpenAlways, EFileAttributes.Normal, IntPtr.Zero);
-          if (logFileIsNew)
+          if (_logHandle == null)
           {
-            WriteLineImpl(_logHandle, LogFileHeader);
+            string logName = Path.Combine(_directory, _name + ".log");
+            bool logFileIsNew = !File.Exists(logName);
+            // Opened for append only and shared for read and write, so several processes can append
+            // to the same file.
+            _logHandle = NativeMethods.CreateFile(logName, EFileAccess.FILE_APPEND_DATA, EFileShare.Read | EFileShare.Write, IntPtr.Zero, ECreationDisposition.OpenAlways, EFileAttributes.Normal, IntPtr.Zero);
+            if (logFileIsNew)
+            {
+              WriteLineImpl(_logHandle, LogFileHeader);
+            }
+          }
+
+          // Rollover copies the .log file to a single .bak and truncates the .log in place; the
+          // append handle stays valid and goes on writing at the new end.
+          if (NativeMethods.GetFileSizeEx(_logHandle, out handleFileSize) && handleFileSize > _maxFileSize)
+          {
+            string bakName = Path.Combine(_directory, _name + ".bak");
+            string logName = Path.Combine(_directory, _name + ".log");
+            if (File.Exists(bakName))
+            {
+              File.Delete(bakName);
+            }
+            File.Copy(logName, bakName);
+            SafeFileHandle logHandle = NativeMethods.CreateFile(logName, EFileAccess.GenericWrite, EFileShare.Read | EFileShare.Write, IntPtr.Zero, ECreationDisposition.TruncateExisting, EFileAttributes.Normal, IntPtr.Zero);
+            using (var sw = new StreamWriter(new FileStream(logHandle, FileAccess.ReadWrite)))
+            {
+              sw.WriteLine("Date,Time,Milliseconds,Log Level,Process ID,Thread ID,Event Type,Source,Description");
+              sw.Flush();
+            }
           }
         }
-
-        // Rollover copies the .log file to a single .bak and truncates the .log in place; the
-        // append handle stays valid and goes on writing at the new end.
-        if (NativeMethods.GetFileSizeEx(_logHandle, out handleFileSize) && handleFileSize > _maxFileSize)
+        finally
         {
-          string bakName = Path.Combine(_directory, _name + ".bak");
-          string logName = Path.Combine(_directory, _name + ".log");
-          if (File.Exists(bakName))
-          {
-            File.Delete(bakName);
-          }
-          File.Copy(logName, bakName);
-          SafeFileHandle logHandle = NativeMethods.CreateFile(logName, EFileAccess.GenericWrite, EFileShare.Read | EFileShare.Write, IntPtr.Zero, ECreationDisposition.TruncateExisting, EFileAttributes.Normal, IntPtr.Zero);
-          using (var sw = new StreamWriter(new FileStream(logHandle, FileAccess.ReadWrite)))
-          {
-            sw.WriteLine("Date,Time,Milliseconds,Log Level,Process ID,Thread ID,Event Type,Source,Description");
-            sw.Flush();
-          }
+          _lock.ReleaseMutex();
         }
-
-        _lock.ReleaseMutex();
       }
 
       return _logHandle;
