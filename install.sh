@@ -46,6 +46,17 @@ if [ ! -f "$ROOT/asettings.xml" ]; then
 </Plugins>
 XML
 fi
+# The directory stand-in, one entry per contract (added to a settings file that lacks them).
+if ! grep -q "LANDETRO.Directory.API.IManagement" "$ROOT/asettings.xml"; then
+  sed -i '/<\/Plugins>/d' "$ROOT/asettings.xml"
+  cat >> "$ROOT/asettings.xml" <<'XML'
+  <Plugin Enabled="true"><Path>Directory.StandIn.dll</Path><Service>Directory.StandIn.DirectoryService</Service>
+    <Contract>LANDETRO.Directory.API.IManagement</Contract><Name>DirectoryManagement</Name><Port>8202</Port></Plugin>
+  <Plugin Enabled="true"><Path>Directory.StandIn.dll</Path><Service>Directory.StandIn.DirectoryService</Service>
+    <Contract>LANDETRO.Directory.API.ISecurity</Contract><Name>DirectorySecurity</Name><Port>8203</Port></Plugin>
+</Plugins>
+XML
+fi
 
 # Embedded Firebird: the code loads <root>fbembed.dll as its client library.
 ln -sfn "$(ls /usr/lib/*/libfbclient.so.2 | head -n 1)" "$ROOT/fbembed.dll"
@@ -58,21 +69,27 @@ product.SetValue("PATH", "'"$ROOT"'");
 product.SetValue("MajorVer", 20, Microsoft.Win32.RegistryValueKind.DWord);
 var config = product.CreateSubKey("Config");
 config.SetValue("language", "english");
-config.SetValue("UserMode", 3, Microsoft.Win32.RegistryValueKind.DWord);
+config.SetValue("UserMode", 4, Microsoft.Win32.RegistryValueKind.DWord);
 config.SetValue("Debug", 1, Microsoft.Win32.RegistryValueKind.DWord);
 config.SetValue("LOGDIR", "'"$ROOT"'/logs");
 config.Close();
 product.Close();
 '
 
-# Firebird databases that no code creates (empty where no schema ships yet).
+# Firebird databases that no code creates, with their schema files (run in order). A database that an
+# earlier install created before its schema shipped (no tables) is made anew.
 create_db() {
-  local file="$1" schema="${2:-}"
+  local file="$1"; shift
+  if [ -f "$file" ] && [ $# -gt 0 ] && echo "SELECT COUNT(*) FROM RDB\$RELATIONS WHERE RDB\$SYSTEM_FLAG = 0;" \
+       | isql-fb -q -user SYSDBA "$file" | grep -qE '^ +0 *$'; then
+    rm -f "$file"
+  fi
   [ -f "$file" ] && return 0
   { echo "CREATE DATABASE '$file' USER 'SYSDBA' PAGE_SIZE 8192 DEFAULT CHARACTER SET UTF8;"
-    [ -n "$schema" ] && cat "$schema"
+    [ $# -gt 0 ] && cat "$@"
     echo "COMMIT;"; } | isql-fb -q
 }
-create_db "$ROOT/data/databases/usrmng.fdb"
+create_db "$ROOT/data/databases/usrmng.fdb" 040_LANDETROCommonUserManagement/usrmng.sql \
+  062_LANDETRODorneNixUserManagementService/usrmng.sql
 
 echo "installed into $ROOT"

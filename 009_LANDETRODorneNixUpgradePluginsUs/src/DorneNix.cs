@@ -60,7 +60,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
         /// <summary>
         /// Folds every row of tb_ruleusers into one entry per user ID by OR-ing the permission sets
         /// from each of that user's rows. For example, rows "admins" and "faxusers" for the same ID
-        /// give AdministratorAll | FaxSender | FaxSenderStandard with Admin true.
+        /// give Administrator | Fax with Admin true.
         /// </summary>
         public Dictionary<string, RuleUser> LoadConfigredUsersRules()
         {
@@ -86,7 +86,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
                                 if (DeterminePermissionSet(rulesType, out foundSet))
                                 {
                                     userDictionary.Value.Permission |= foundSet;
-                                    if (((foundSet & FMPermissionSet.AdministratorAll) == FMPermissionSet.AdministratorAll))
+                                    if (((foundSet & FMPermissionSet.Administrator) == FMPermissionSet.Administrator))
                                     {
                                         userDictionary.Value.Admin = true;
                                     }
@@ -104,7 +104,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
                             if (DeterminePermissionSet(rulesType, out foundSet))
                             {
                                 newRuleUser.Permission = foundSet;
-                                if (((foundSet & FMPermissionSet.AdministratorAll) == FMPermissionSet.AdministratorAll))
+                                if (((foundSet & FMPermissionSet.Administrator) == FMPermissionSet.Administrator))
                                 {
                                     newRuleUser.Admin = true;
                                 }
@@ -122,20 +122,20 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
         /// </summary>
         private bool DeterminePermissionSet(string value, out FMPermissionSet set)
         {
-            set = FMPermissionSet.None;
+            set = 0;
             switch (value.Trim().ToLower())
             {
                 case "admins":
-                    set |= FMPermissionSet.AdministratorAll;
+                    set |= FMPermissionSet.Administrator;
                     return true;
                 case "faxusers":
-                    set |= FMPermissionSet.FaxSender | FMPermissionSet.FaxSenderStandard;
+                    set |= FMPermissionSet.Fax;
                     return true;
                 case "smsusers":
-                    set |= FMPermissionSet.SMSDispatcher | FMPermissionSet.SMSDispatcherStandard;
+                    set |= FMPermissionSet.Sms;
                     return true;
                 case "webapiusers":
-                    set |= FMPermissionSet.WebInterface;
+                    set |= FMPermissionSet.WSAPI;
                     return true;
                 default:
                     return false;

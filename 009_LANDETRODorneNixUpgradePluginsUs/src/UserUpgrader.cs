@@ -106,12 +106,12 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
 
                 // Both disabled directory types use the SMTP user database; only eDStypeTALNOVO uses
                 // the AD path. Any other value stops before the report is used.
-                if (dsType == DSType.eDStypeTALNOVO_Disabled || dsType == DSType.eDSTypeDisabled)
+                if (dsType == DSType.TALNOVO || dsType == DSType.SMTPDB)
                 {
                     // do smtp
                     UpgradeFromSMTP(srv, report);
                 }
-                else if (dsType == DSType.eDStypeTALNOVO)
+                else if (dsType == DSType.AD)
                 {
                     //do AD
                     UpgradeFromAD(srv, report);
@@ -479,7 +479,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
                     user.UserName, user.EmailAddress);
 
                 // validate password
-                if(srv.ValidatPassword(((FMUserEx)user).Password) != PasswordValidationResult.Valid)
+                if(srv.ValidatPassword(((FMUserEx)user).Password) != PasswordValidation.PasswordValid)
                 {
                     Logger.Error("UpgradeFromSMTP::InsertSMTPUser: Password Invalid");
                     return EnumErrorReason.PasswordComplexityProblem;
@@ -512,12 +512,12 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
 
                 if (fmUser == null)
                 {
-                    fmUser = SearchForUser(user.EmailAddress, srv, FMSearchType.Mail);
+                    fmUser = SearchForUser(user.EmailAddress, srv, FMSearchType.EmailAddress);
                 }
 
                 if (fmUser == null)
                 {
-                    fmUser = SearchForUser(user.UserName, srv, FMSearchType.Username);
+                    fmUser = SearchForUser(user.UserName, srv, FMSearchType.UserName);
                 }
 
                 if (fmUser == null)
@@ -583,7 +583,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
         /// <param name="filter"></param>
         /// <param name="srv"></param>
         /// <returns></returns>
-        private FMUser SearchForUser(string filter, FMUserManagementService srv, FMSearchType searchType = FMSearchType.Id)
+        private FMUser SearchForUser(string filter, FMUserManagementService srv, FMSearchType searchType = FMSearchType.ObjectGuid)
         {
             FMUser user = null;
             try
@@ -605,7 +605,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
             return user;
         }
 
-        private FMObject SearchForObject(string filter, FMUserManagementService srv, FMSearchType searchType = FMSearchType.Id)
+        private FMObject SearchForObject(string filter, FMUserManagementService srv, FMSearchType searchType = FMSearchType.ObjectGuid)
         {
             FMObject obj = null;
             try

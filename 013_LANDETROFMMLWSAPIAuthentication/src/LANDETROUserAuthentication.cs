@@ -82,14 +82,14 @@ namespace LANDETRO.FM.ML.WSAPI.Authentication
 
         public bool AuthenticateUser(string UserMail, string Password, string ApplicationID, out CallerSource source)
         {
-            source = CallerSource.UnKown;           
+            source = CallerSource.FMWSAPI;           
             bool res = AuthenticateUser(UserMail, Password);
             // Check is the server is authenticating the FM Client only if the user inside the FM Server
             // is not authenticated already
             if (!res && isFMClientAuthenticating(UserMail, Password))
             {
                 _log.Info("FM Client authenticated");
-                source = CallerSource.FMClient;
+                source = CallerSource.FMCLIENT;
                 res = true;
             }
                 // Check the user authenticaion from the different FM applications
@@ -107,18 +107,18 @@ namespace LANDETRO.FM.ML.WSAPI.Authentication
             {
                 case FmIosClientAapplicationId:
                     _log.Info("FM IOS Client authenticated");
-                    return CallerSource.FMIosClient;
+                    return CallerSource.FmMobileIosClient;
                 case FmAndroidClientAapplicationId:
                     _log.Info("FM Android Client authenticated");
-                    return CallerSource.FMAndroidClient;
+                    return CallerSource.FmMobileAndroidClient;
                 case FmWindowsClientAapplicationId:
                     _log.Info("FM Windows Client authenticated");
-                    return CallerSource.FMWindowsClient;
+                    return CallerSource.FmMobileWindowsClient;
                 case FmWebClientAapplicationId:
                     _log.Info("FM Web Client authenticated");
-                    return CallerSource.FMWebClient;
+                    return CallerSource.FMWEBCLIENT;
             }
-            return CallerSource.UnKown;
+            return CallerSource.FMWSAPI;
         }
 
         private bool isFMClientAuthenticating(String userEmail, String password)

@@ -12,7 +12,7 @@ namespace LANDETRO.Common.UserManagement.TALNOVO
         /// An empty or null input gives an empty string, and a malformed one throws
         /// FormatException.
         /// </summary>
-        public static string NativeGuidToGuid(string nativeGuid)
+        public static string NativeGuidToGuid(this string nativeGuid)
         {
             if (string.IsNullOrEmpty(nativeGuid))
             {
@@ -90,7 +90,7 @@ namespace LANDETRO.Common.UserManagement.TALNOVO
             var adNetUser = new AD.AdUserEx();
             // ObjectType is set here because the directory record has no equivalent field to copy
             // from.
-            adNetUser.ObjectType = AD.ObjectType.User;
+            adNetUser.ObjectType = ObjectType.User;
             adNetUser.ObjectGuid = NativeGuidToGuid(user.ObjectGuid);
             adNetUser.DisplayName = user.DisplayName;
             adNetUser.Description = user.Description;
@@ -118,7 +118,7 @@ namespace LANDETRO.Common.UserManagement.TALNOVO
         public static AD.AdGroup ToAdGroup(this LANDETRO.Directory.Data.Group group)
         {
             var adNetGroup = new AD.AdGroup();
-            adNetGroup.ObjectType = AD.ObjectType.Group;
+            adNetGroup.ObjectType = ObjectType.Group;
             adNetGroup.ObjectGuid = NativeGuidToGuid(group.ObjectGuid);
             // Name and CommonName map to each other in both directions. Renaming one side needs
             // the same change in ToTalnoVoGroup.

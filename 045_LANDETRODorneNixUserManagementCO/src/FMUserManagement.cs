@@ -1,6 +1,5 @@
 using LANDETRO.Common.Logging;
 using LANDETRO.DorneNix.UserManagement.Service;
-using GFIFAXM.UserManagement;
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;

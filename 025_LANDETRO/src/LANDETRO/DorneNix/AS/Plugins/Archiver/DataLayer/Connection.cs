@@ -386,7 +386,7 @@ namespace LANDETRO.DorneNix.AS.Plugins.Archiver.DataLayer
                 // only, as in "a,b,c".
                 bool first = false;
                 FMUserManagementService service = new FMUserManagementService();
-                FMObject[] actualUserAndGroupsList = service.GetFMObjects(FMPermissionSet.ArchiveAdmin);
+                FMObject[] actualUserAndGroupsList = service.GetFMObjects(FMPermissionSet.Administrator);
                 // The capacity is only a size hint of 254 characters per address, not a limit.
                 StringBuilder builder = new StringBuilder(actualUserAndGroupsList.Length * 254);
                 foreach(FMObject obj in actualUserAndGroupsList )
