@@ -498,12 +498,15 @@ namespace LANDETRO.DorneNix.UserManagement.Service
         private List<FMObject> StoreObjects(Func<FMPermissions, bool> test)
         {
             List<FMObject> objects = new List<FMObject>();
+            Dictionary<string, AdObject> directory = null;
             foreach (ObjectEntry entry in store.GetObjectsByCompany(CompanyId))
             {
                 if (test((FMPermissions)store.GetNativePermissions(ProductId, entry.Id)))
                 {
-                    AdObject found = Find(entry.Id);
-                    if (found != null)
+                    // The directory is read once, as a whole, for all the objects.
+                    directory = directory ?? AllEntries().ToDictionary(o => o.ObjectGuid);
+                    AdObject found;
+                    if (directory.TryGetValue(entry.Id, out found))
                     {
                         objects.Add(ToFMObject(found, false));
                     }
@@ -625,7 +628,8 @@ namespace LANDETRO.DorneNix.UserManagement.Service
                 return ActiveDirectory.Find(id);
             }
 
-            return (AdObject)talnovo.GetUser(id) ?? talnovo.GetGroup(id);
+            // Looked up in the lists: asking for a user by a group's id (or an unknown id) is a fault.
+            return AllEntries().FirstOrDefault(o => o.ObjectGuid == id);
         }
 
         private AdObject FindRequired(string id)
