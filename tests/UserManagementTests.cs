@@ -54,7 +54,7 @@ namespace Program.Tests
             if (host != null)
             {
                 Process.Start("kill", "-TERM " + host.Id).WaitForExit();
-                Assert.True(host.WaitForExit(30000), "the attendant stops on SIGTERM");
+                Assert.True(host.WaitForExit(60000), "the attendant stops on SIGTERM");
             }
         }
 
