@@ -8,7 +8,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 ROOT="$(realpath -m "${1:-/opt/program}")"
 
-packages="mono-complete xvfb firebird3.0-server-core libfbclient2 firebird3.0-utils"
+packages="mono-complete xvfb firebird3.0-server-core libfbclient2 firebird3.0-utils cups printer-driver-cups-pdf"
 missing=""
 for p in $packages; do
   dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"
@@ -75,6 +75,13 @@ config.SetValue("LOGDIR", "'"$ROOT"'/logs");
 config.Close();
 product.Close();
 '
+
+# Printing (032 print_img): CUPS with the CUPS-PDF printer "PDF" as the default destination; a printed page
+# becomes a PDF in ~/PDF of the user who prints (Out in /etc/cups/cups-pdf.conf; /root/PDF for root).
+service cups start >/dev/null
+for i in $(seq 30); do lpstat -r 2>/dev/null | grep -q "scheduler is running" && break; sleep 0.5; done
+lpstat -p PDF >/dev/null 2>&1 || lpadmin -p PDF -v cups-pdf:/ -E -m lsb/usr/cups-pdf/CUPS-PDF_opt.ppd 2>/dev/null
+lpadmin -d PDF
 
 # Firebird databases that no code creates, with their schema files (run in order). A database that an
 # earlier install created before its schema shipped (no tables) is made anew.

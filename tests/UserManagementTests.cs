@@ -19,6 +19,9 @@ using LANDETRO.FM.ML.WSAPI.Base;
 using Xunit;
 using PermissionStore = LANDETRO.Common.UserManagement.UserManagement;
 
+// One test at a time: several tests start attendants, and the installed root's database and directory are shared.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Program.Tests
 {
     /// <summary>
@@ -42,7 +45,12 @@ namespace Program.Tests
             ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(root.TrimEnd('\\'), "FMAttendant.exe") + "\"");
             info.UseShellExecute = false;
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            // Its log lines are read off all the time: a full pipe would stop the attendant at its next line.
+            info.RedirectStandardOutput = true;
+            info.RedirectStandardError = true;
             host = Process.Start(info);
+            host.BeginOutputReadLine();
+            host.BeginErrorReadLine();
             for (int i = 0; i < 100 && !ports.All(Listening); i++)
             {
                 Thread.Sleep(100);
@@ -195,6 +203,7 @@ namespace Program.Tests
             PermissionStore store = Store();
             store.AssignObjectPermissions(new ObjectPermissions { ProductId = FMUserManagementService.ProductId, ObjectId = user, AllowedPermissions = (long)FMPermissionSet.Fax, DeniedPermissions = (long)FMPermissions.Administrator });
             Assert.False(um.GetFMObjectEffectivePermissions(user).HasFlag(FMPermissions.Administrator));
+            Assert.True(directory.DeleteGroup(group));
         }
 
         [Fact]

@@ -588,25 +588,30 @@ namespace LANDETRO.DorneNix.UserManagement.Service
         }
 
         /// <summary>
-        /// The groups of the embedded directory that hold each member (user or group) directly.
+        /// The groups of the embedded directory that hold each member (user or group) directly, read
+        /// through one connection.
         /// </summary>
         private Dictionary<string, List<AdGroup>> GroupParents()
         {
-            Dictionary<string, List<AdGroup>> parents = new Dictionary<string, List<AdGroup>>();
-            foreach (AdGroup group in talnovo.GetGroups(null))
+            return CallDirectory(d =>
             {
-                foreach (AdObject member in MembersOf(group.ObjectGuid))
+                Dictionary<string, List<AdGroup>> parents = new Dictionary<string, List<AdGroup>>();
+                foreach (Group group in d.GetAllGroups(null))
                 {
-                    if (!parents.ContainsKey(member.ObjectGuid))
+                    foreach (LANDETROEntry member in d.GetAllItemsInGroup(group.ObjectGuid))
                     {
-                        parents.Add(member.ObjectGuid, new List<AdGroup>());
+                        string id = member.ObjectGuid.NativeGuidToGuid();
+                        if (!parents.ContainsKey(id))
+                        {
+                            parents.Add(id, new List<AdGroup>());
+                        }
+
+                        parents[id].Add(group.ToAdGroup());
                     }
-
-                    parents[member.ObjectGuid].Add(group);
                 }
-            }
 
-            return parents;
+                return parents;
+            });
         }
 
         private List<AdObject> MembersOf(string groupId)
