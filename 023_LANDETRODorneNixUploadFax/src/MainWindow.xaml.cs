@@ -55,9 +55,9 @@ namespace LANDETRO.DorneNix.UploadFax
                 base.Close();
                 return;
             }
-            // The whole command line is taken as the file path, so an extra argument or
-            // surrounding quotes make the existence check fail.
-            this._fullFilePath = Environment.CommandLine;
+            // The converted fax file is the first argument after the program itself.
+            string[] arguments = Environment.GetCommandLineArgs();
+            this._fullFilePath = arguments.Length > 1 ? arguments[1] : string.Empty;
             if (!File.Exists(this._fullFilePath))
             {
                 Error error = new Error(Properties.Resources.ConvertedFaxNotFound);
