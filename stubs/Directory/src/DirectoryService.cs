@@ -28,6 +28,7 @@ namespace Directory.StandIn
     /// Errors reach the client as FaultException&lt;LANDETRODirectoryException&gt;.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
+    [SessionLimit]
     public class DirectoryService : IManagement, ISecurity
     {
         /// <summary>The name of the group returned by GetLANDETROAdminGroup.</summary>
