@@ -238,17 +238,19 @@ namespace LANDETRO.DorneNix.UserManagement.Service
         }
 
         /// <summary>
-        /// The ids (the Sid where the directory has one) of the objects that match the filter.
+        /// The ids of the objects that match the filter (the directory records carry no Sid).
         /// </summary>
         public string[] GetFMObjectSid(FMSearchType searchType, string filter)
         {
-            return AllEntries().Where(o => Matches(o, searchType, filter)).Select(o => ToFMObject(o, false))
-                .Select(o => o.ObjectSid ?? o.ObjectGuid).ToArray();
+            return AllEntries().Where(o => Matches(o, searchType, filter)).Select(o => o.ObjectGuid).ToArray();
         }
 
+        /// <summary>
+        /// The users in the group and in the groups nested in it.
+        /// </summary>
         public FMUser[] GetFMGroupUsers(string groupId)
         {
-            return Users(new[] { GetFMObject(groupId) }, true).Where(u => u.ObjectGuid != NormalizeId(groupId)).ToArray();
+            return Users(new[] { GetFMObject(groupId) }, true);
         }
 
         public FMGroup[] GetFMGroupGroups(string groupId)
