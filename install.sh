@@ -58,8 +58,44 @@ if ! grep -q "LANDETRO.Directory.API.IManagement" "$ROOT/asettings.xml"; then
 XML
 fi
 
-# Embedded Firebird: the code loads <root>fbembed.dll as its client library.
+# The user's services: settings, report options, address books (added to a settings file that lacks them).
+if ! grep -q "LANDETRO.DorneNix.WCF.User.ServiceObjects.IUserSettings" "$ROOT/asettings.xml"; then
+  sed -i '/<\/Plugins>/d' "$ROOT/asettings.xml"
+  cat >> "$ROOT/asettings.xml" <<'XML'
+  <Plugin Enabled="true"><Path>LANDETRO.DorneNix.WCF.User.Service.dll</Path><Service>LANDETRO.DorneNix.WCF.User.Service.UserSettingsService</Service>
+    <Contract>LANDETRO.DorneNix.WCF.User.ServiceObjects.IUserSettings</Contract><Name>UserSettings</Name><Port>8204</Port></Plugin>
+  <Plugin Enabled="true"><Path>LANDETRO.DorneNix.WCF.User.Service.dll</Path><Service>LANDETRO.DorneNix.WCF.User.Service.UserReportOptionsService</Service>
+    <Contract>LANDETRO.DorneNix.WCF.User.ServiceObjects.IUserReportOptions</Contract><Name>UserReportOptions</Name><Port>8205</Port></Plugin>
+  <Plugin Enabled="true"><Path>LANDETRO.DorneNix.WCF.User.Service.dll</Path><Service>LANDETRO.DorneNix.WCF.User.Service.UserAddressBookService</Service>
+    <Contract>LANDETRO.DorneNix.WCF.User.ServiceObjects.IAddressBook</Contract><Name>UserAddressBook</Name><Port>8206</Port></Plugin>
+</Plugins>
+XML
+fi
+
+# The archiver plug-in (added to a settings file that lacks it).
+if ! grep -q "Plugins.Archiver.dll" "$ROOT/asettings.xml"; then
+  sed -i 's#</Plugins>#  <Plugin Enabled="true"><Path>Plugins.Archiver.dll</Path></Plugin>\n</Plugins>#' "$ROOT/asettings.xml"
+fi
+
+# The configuration store (the GFIDB stand-in's file): the Firebird archive connection, as the archiving setup
+# screens write it.
+archive_rule='  <rule type="archiveconnections" key="archive"><value name="id" int="false">archive</value>
+    <value name="Archive_Enabled" int="true">1</value><value name="Archive_Password" int="false"></value>
+    <value name="Archive_UserName" int="false">LANDETRO</value><value name="Archive_DataBase" int="false"></value>
+    <value name="Archive_Server" int="false">'"$ROOT"'/archive/FM_ARCHIVING.FDB</value>
+    <value name="Archive_Locked" int="true">0</value><value name="Archive_NextWarning" int="true">0</value>
+    <value name="Archive_DataStoreType" int="true">1</value></rule>'
+[ -f "$ROOT/configdb.xml" ] || printf '<?xml version="1.0" encoding="utf-8"?>\n<rules>\n</rules>\n' > "$ROOT/configdb.xml"
+if ! grep -q 'key="archive"' "$ROOT/configdb.xml"; then
+  sed -i -e 's#<rules */>#<rules>#' -e '/<\/rules>/d' "$ROOT/configdb.xml"
+  printf '%s\n</rules>\n' "$archive_rule" >> "$ROOT/configdb.xml"
+fi
+
+# Embedded Firebird: the code loads <root>fbembed.dll as its client library. The attendant's plug-ins and services,
+# the tools and the tests open the same databases from their own processes: the engine runs as SuperClassic, which
+# shares a database between processes (the default, Super, locks it to the first one).
 ln -sfn "$(ls /usr/lib/*/libfbclient.so.2 | head -n 1)" "$ROOT/fbembed.dll"
+sed -i 's/^#\?ServerMode = .*/ServerMode = SuperClassic/' /etc/firebird/3.0/firebird.conf
 
 # Registry values the code reads.
 csharp -e '
@@ -83,20 +119,27 @@ for i in $(seq 30); do lpstat -r 2>/dev/null | grep -q "scheduler is running" &&
 lpstat -p PDF >/dev/null 2>&1 || lpadmin -p PDF -v cups-pdf:/ -E -m lsb/usr/cups-pdf/CUPS-PDF_opt.ppd 2>/dev/null
 lpadmin -d PDF
 
-# Firebird databases that no code creates, with their schema files (run in order). A database that an
-# earlier install created before its schema shipped (no tables) is made anew.
+# Firebird databases that no code creates, with their schema files (run in order). A schema file that creates
+# tables runs when its first table is missing, so a later install adds the tables of schema files shipped since; one
+# that only adds rows runs when the database had no tables yet.
 create_db() {
   local file="$1"; shift
-  if [ -f "$file" ] && [ $# -gt 0 ] && echo "SELECT COUNT(*) FROM RDB\$RELATIONS WHERE RDB\$SYSTEM_FLAG = 0;" \
-       | isql-fb -q -user SYSDBA "$file" | grep -qE '^ +0 *$'; then
-    rm -f "$file"
-  fi
-  [ -f "$file" ] && return 0
-  { echo "CREATE DATABASE '$file' USER 'SYSDBA' PAGE_SIZE 8192 DEFAULT CHARACTER SET UTF8;"
-    [ $# -gt 0 ] && cat "$@"
-    echo "COMMIT;"; } | isql-fb -q
+  [ -f "$file" ] || echo "CREATE DATABASE '$file' USER 'SYSDBA' PAGE_SIZE 8192 DEFAULT CHARACTER SET UTF8;" | isql-fb -q
+  local empty=0 schema table
+  no_table "$file" "RDB\$SYSTEM_FLAG = 0" && empty=1
+  for schema in "$@"; do
+    table=$(grep -oiE -m1 'CREATE TABLE +[A-Za-z_0-9]+' "$schema" | awk '{print toupper($3)}' || true)
+    if { [ -n "$table" ] && no_table "$file" "RDB\$RELATION_NAME = '$table'"; } || { [ -z "$table" ] && [ $empty = 1 ]; }; then
+      { cat "$schema"; echo "COMMIT;"; } | isql-fb -q -user SYSDBA "$file"
+    fi
+  done
+}
+# True when no table of the database meets the condition.
+no_table() {
+  echo "SELECT COUNT(*) FROM RDB\$RELATIONS WHERE $2;" | isql-fb -q -user SYSDBA "$1" | grep -qE '^ +0 *$'
 }
 create_db "$ROOT/data/databases/usrmng.fdb" 040_LANDETROCommonUserManagement/usrmng.sql \
-  062_LANDETRODorneNixUserManagementService/usrmng.sql
+  062_LANDETRODorneNixUserManagementService/usrmng.sql 021_LANDETRODorneNixSettingsDataLaye/usrmng.sql \
+  054_LANDETRODorneNixAddressBookDataL/usrmng.sql
 
 echo "installed into $ROOT"

@@ -33,10 +33,19 @@ namespace Program.Tests
         public void SavedArchiveConnectionComesBackFromTheStoreWithItsPasswordDecrypted()
         {
             string database = FMDirectory.GetRootDirectory() + @"archive\" + Guid.NewGuid() + ".fdb";
-            DorneNixConfiguration.CreateNewArchiveConnectionString(new FireBirdConnectionString("archiver", database, Encode("s3cret")));
-            DorneNixConfiguration.CreateNewArchiveConnectionString(new SQLConnectionString("sqlhost", "FaxArchive", "sa", Encode("pw")));
-
-            IConnectionString[] connections = DorneNixConfiguration.GetArchiveConnections(false, true);
+            // The installed store is put back afterwards: the archiver plug-in archives into every connection in it.
+            string store = File.ReadAllText(FMDirectory.GetRootDirectory() + "configdb.xml");
+            IConnectionString[] connections;
+            try
+            {
+                DorneNixConfiguration.CreateNewArchiveConnectionString(new FireBirdConnectionString("archiver", database, Encode("s3cret")));
+                DorneNixConfiguration.CreateNewArchiveConnectionString(new SQLConnectionString("sqlhost", "FaxArchive", "sa", Encode("pw")));
+                connections = DorneNixConfiguration.GetArchiveConnections(false, true);
+            }
+            finally
+            {
+                File.WriteAllText(FMDirectory.GetRootDirectory() + "configdb.xml", store);
+            }
 
             IConnectionString firebird = connections.Single(c => c.URI == database);
             Assert.Equal(EnumDataStoreType.FireBird, firebird.DataStoreType);

@@ -204,23 +204,23 @@ namespace Exchange.COM
                 {
                     personal.emailaddress = contact.Email[0];
                 }
-                if (contact.PhoneNumbers.ContainsKey(PhoneTypes.Primary))
+                if (contact.PhoneNumbers.ContainsKey(PhoneTypes.PrimaryPhone))
                 {
-                    personal.voicenumber = contact.PhoneNumbers[PhoneTypes.Primary];
+                    personal.voicenumber = contact.PhoneNumbers[PhoneTypes.PrimaryPhone];
                 }
                 // Later checks overwrite earlier ones, so the priority is Home, then Business,
                 // then Primary.
-                if (contact.FaxNumbers.ContainsKey(FaxTypes.Primary))
+                if (contact.FaxNumbers.ContainsKey(FaxTypes.OtherFax))
                 {
-                    personal.faxnumber = contact.FaxNumbers[FaxTypes.Primary];
+                    personal.faxnumber = contact.FaxNumbers[FaxTypes.OtherFax];
                 }
-                if (contact.FaxNumbers.ContainsKey(FaxTypes.Business))
+                if (contact.FaxNumbers.ContainsKey(FaxTypes.BusinessFax))
                 {
-                    personal.faxnumber = contact.FaxNumbers[FaxTypes.Business];
+                    personal.faxnumber = contact.FaxNumbers[FaxTypes.BusinessFax];
                 }
-                if (contact.FaxNumbers.ContainsKey(FaxTypes.Home))
+                if (contact.FaxNumbers.ContainsKey(FaxTypes.HomeFax))
                 {
-                    personal.faxnumber = contact.FaxNumbers[FaxTypes.Home];
+                    personal.faxnumber = contact.FaxNumbers[FaxTypes.HomeFax];
                 }
                 // Logs the Email collection object rather than a specific address.
                 _log.Info("Exchange.COM::GetContact:: Contact Found {0}", contact.Email);

@@ -7,6 +7,7 @@ using LANDETRO.DorneNix.WCF.User.ServiceObjects;
 using LANDETRO.DorneNix.Settings;
 using LANDETRO.DorneNix.Common;
 using LANDETRO.DorneNix.WCF.Reporting.ServiceObjects;
+using Culture = LANDETRO.DorneNix.WCF.User.ServiceObjects.Culture;
 using LANDETRO.DorneNix.Utilities.Extensions;
 using System.Globalization;
 using System.Threading;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using LANDETRO.DorneNix.Common.ConnectionStrings;
-using LANDETRO.DorneNix.Common.DataAccess.AddressBookConfiguration;
 using LANDETRO.DorneNix.Settings;
 using LANDETRO.DorneNix.Settings.DataLayer;
 using LANDETRO.DorneNix.Settings.DataLayer.DatabaseConnections;

@@ -116,7 +116,7 @@ namespace LANDETRO.DorneNix.AddressBook.Exchange
                     };
                     _service = service;
 
-                    string url = @"https:\\" + server + "/EWS/Exchange.asmx";
+                    string url = "https://" + server + "/EWS/Exchange.asmx";
                     _service.Url = new Uri(url);
             }
         } // AddressBook

@@ -59,7 +59,7 @@ namespace LANDETRO.DorneNix.Settings.DataLayer.Other
 
                     customReport.ExportFormat = (ReportExportFormat)dataReader.GetDBValue<int>("ExportFormat");
                     customReport.DateCreated = dataReader.GetDBValue<DateTime>("DateCreated");
-                    customReport.DateModified = dataReader.GetDBValue<DateTime>("DateModified");
+                    customReport.DateModified = dataReader.GetDBValue<DateTime?>("DateModified");
 
                     customReportList.Add(customReportID, customReport);
                 }
@@ -135,7 +135,7 @@ namespace LANDETRO.DorneNix.Settings.DataLayer.Other
                     scheduledReport.StartDate = dataReader.GetDBValue<DateTime>("StartDate");
 
                     scheduledReport.DateCreated = dataReader.GetDBValue<DateTime>("DateCreated");
-                    scheduledReport.DateModified = dataReader.GetDBValue<DateTime>("DateModified");
+                    scheduledReport.DateModified = dataReader.GetDBValue<DateTime?>("DateModified");
 
                     scheduledReportList.Add(scheduledReportID, scheduledReport);
                 }
@@ -167,10 +167,9 @@ namespace LANDETRO.DorneNix.Settings.DataLayer.Other
                     scheduledReportEmailAction.CultureID = dataReader.GetDBValue<int>("CultureID");
                     scheduledReportEmailAction.UICultureID = dataReader.GetDBValue<int>("UICultureID");
                     scheduledReportEmailAction.UtcOffset = dataReader.GetDBValue<int>("UtcOffset");
-                    // These read the same DateCreated and DateModified columns as the report
-                    // itself, so the action gets whatever values the joined row holds.
-                    scheduledReportEmailAction.DateCreated = dataReader.GetDBValue<DateTime>("DateCreated");
-                    scheduledReportEmailAction.DateModified = dataReader.GetDBValue<DateTime>("DateModified");                    
+                    // The action's own dates, which the queries select under these aliases.
+                    scheduledReportEmailAction.DateCreated = dataReader.GetDBValue<DateTime>("EmailActionDateCreated");
+                    scheduledReportEmailAction.DateModified = dataReader.GetDBValue<DateTime?>("EmailActionDateModified");                    
 
                     // Each row with an action replaces the previous one, so only the last action
                     // row read for a report is kept.

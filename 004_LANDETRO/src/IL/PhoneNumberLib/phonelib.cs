@@ -25,10 +25,14 @@ namespace IL.PhoneNumberLib
     internal static class NativeMethods
     {
         /// <summary>
-        /// Native factory returning a COM IPhoneNumber; the int result is the call's status code.
+        /// Factory returning an IPhoneNumber; the int result is the call's status code (0: created).
+        /// The parsing is done by libphonenumber (<see cref="LibPhoneNumber"/>).
         /// </summary>
-        [DllImport("PhoneNumberLib.dll", EntryPoint = "CreatePhoneNumber", CallingConvention = CallingConvention.StdCall)]
-        public static extern int CreatePhoneNumber(out IPhoneNumber pPhoneNumber);
+        public static int CreatePhoneNumber(out IPhoneNumber pPhoneNumber)
+        {
+            pPhoneNumber = new LibPhoneNumber();
+            return 0;
+        }
 
     }
 }

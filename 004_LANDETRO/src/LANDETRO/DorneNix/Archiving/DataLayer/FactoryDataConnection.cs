@@ -19,16 +19,16 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer
             // Unknown types return null rather than throwing, so callers must check the result.
             switch (conn.DataStoreType)
             {
-                case EnumDataStoreType.XMLFile:
+                case EnumDataStoreType.XML:
                     return new XMLStoreConnection((LANDETRO.DorneNix.Common.ConnectionStrings.XMLConnectionString)conn);
                 // Firebird and SQL Server stores serve both as destination and as source through
                 // the shared GetArchiveStore.
-                case EnumDataStoreType.DirectBackupAssistantHTTP:
-                case EnumDataStoreType.MSSQLServer:
+                case EnumDataStoreType.FireBird:
+                case EnumDataStoreType.MSSQL:
                     return GetArchiveStore(conn);
                 // The constructor connects and performs the handshake, so this call can throw on
                 // network or configuration errors.
-                case EnumDataStoreType.Marc:
+                case EnumDataStoreType.MArc:
                     return new MarcArchiveConnection(conn.ConnectionString);
                 default:
                     return null;
@@ -46,10 +46,10 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer
             {
                 // The legacy Access store is only a source; GetDataDestination returns null for
                 // it.
-                case EnumDataStoreType.AccessLegacyDatabase:
+                case EnumDataStoreType.MSAccess:
                     return new AccessLegacyConnector(conn.ConnectionString);
-                case EnumDataStoreType.DirectBackupAssistantHTTP:
-                case EnumDataStoreType.MSSQLServer:
+                case EnumDataStoreType.FireBird:
+                case EnumDataStoreType.MSSQL:
                     return GetArchiveStore(conn);
                 default:
                     return null;
@@ -60,11 +60,11 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer
         {
             switch (conn.DataStoreType)
             {
-                case EnumDataStoreType.DirectBackupAssistantHTTP:
+                case EnumDataStoreType.FireBird:
                     // The Firebird connector also needs the URI from the connection string object,
                     // not only the string itself.
                     return new FirebirdArchiveConnection(conn.ConnectionString, conn.URI);
-                case EnumDataStoreType.MSSQLServer:
+                case EnumDataStoreType.MSSQL:
                     return new MSSQLArchiveConnection(conn.ConnectionString);
                 default:
                     return null;
@@ -88,13 +88,13 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer
 
             switch (databaseType)
             {
-                case EnumDataStoreType.DirectBackupAssistantHTTP:
+                case EnumDataStoreType.FireBird:
                     {
                         retVal = FirebirdArchiveConnection.CreateDatabase(connectionString);
                         break;
                     }
 
-                case EnumDataStoreType.MSSQLServer:
+                case EnumDataStoreType.MSSQL:
                     {
                         retVal = MSSQLArchiveConnection.CreateDatabase(connectionString);
                         break;

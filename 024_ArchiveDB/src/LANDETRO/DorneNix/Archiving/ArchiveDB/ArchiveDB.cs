@@ -65,7 +65,7 @@ namespace LANDETRO.DorneNix.Archiving.ArchiveDB
             {
                 switch (m_dbType)
                 {
-                    case LANDETRO.DorneNix.Common.EnumDataStoreType.FIREBIRD:
+                    case LANDETRO.DorneNix.Common.EnumDataStoreType.FireBird:
                         // The server argument is not passed here, since this store is a local
                         // embedded database.
                         FireBirdConnectionString fbcs = new FireBirdConnectionString(m_dbuser, dbName, m_dbpass);
@@ -75,7 +75,7 @@ namespace LANDETRO.DorneNix.Archiving.ArchiveDB
                         SQLConnectionString cs = new SQLConnectionString(m_dbserver, m_dbName, m_dbuser, m_dbpass);
                         archiveDb = LANDETRO.DorneNix.Archiving.DataLayer.FactoryDataConnection.GetArchiveStore(cs);
                         break;
-                    case LANDETRO.DorneNix.Common.EnumDataStoreType.LANDETRO_ARCHIVER:
+                    case LANDETRO.DorneNix.Common.EnumDataStoreType.MArc:
                         // Assumes a non-empty server string: an empty one throws here and is
                         // reported through the catch below.
                         char c = m_dbserver[m_dbserver.Length - 1];
@@ -123,7 +123,7 @@ namespace LANDETRO.DorneNix.Archiving.ArchiveDB
                 string connection = "";
                 switch (m_dbType)
                 {
-                    case LANDETRO.DorneNix.Common.EnumDataStoreType.FIREBIRD:
+                    case LANDETRO.DorneNix.Common.EnumDataStoreType.FireBird:
                         FirebirdSql.Data.FirebirdClient.FbConnectionStringBuilder csb = new FirebirdSql.Data.FirebirdClient.FbConnectionStringBuilder();
                         csb.Database = databaseFullPath;
                         csb.DataSource = "localhost";
@@ -137,7 +137,7 @@ namespace LANDETRO.DorneNix.Archiving.ArchiveDB
                         // root, so no separate server is needed.
                         csb.ServerType = FirebirdSql.Data.FirebirdClient.FbServerType.Embedded;
                         string installDirectory = LANDETRO.DorneNix.Common.FMDirectory.GetRootDirectory();
-                        csb.ClientLibrary = installDirectory + "\\fbembed.dll";
+                        csb.ClientLibrary = (installDirectory + "\\fbembed.dll").Replace('\\', System.IO.Path.DirectorySeparatorChar);
                         connection = csb.ConnectionString;
                         break;
                     case LANDETRO.DorneNix.Common.EnumDataStoreType.MSSQL:

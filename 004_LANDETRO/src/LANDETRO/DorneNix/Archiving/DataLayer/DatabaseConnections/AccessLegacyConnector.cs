@@ -1,3 +1,5 @@
+using LANDETRO.DorneNix.Archiving.DataLayer.Common;
+
 namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
 {
     public sealed class AccessLegacyConnector : LegacyBase
@@ -27,7 +29,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
         {
             get
             {
-                return LANDETRO.DorneNix.Common.EnumDataStoreType.Access;
+                return LANDETRO.DorneNix.Common.EnumDataStoreType.MSAccess;
             }
         }
         protected override string GetValidDuplicateQuery()
@@ -99,6 +101,39 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
             qry.Append(lastId);
             qry.Append(" ORDER BY id ASC;");
             return qry.ToString();
+        }
+
+        /// <summary>
+        /// Writes an inbound fax back into fm_faxin inside the caller's transaction (OleDb takes
+        /// its parameters by position). Other fax types are not kept in this store.
+        /// </summary>
+        public override bool InsertFax(BaseFax fax, System.Data.IDbTransaction transcation)
+        {
+            InboundFax fl = fax as InboundFax;
+            if (fl == null)
+            {
+                throw new System.NotSupportedException();
+            }
+            using (System.Data.IDbCommand command = this.Connection.CreateCommand())
+            {
+                command.Transaction = transcation;
+                command.CommandText = "INSERT INTO fm_faxin ([id],[attach_count],[call_duration],[clean_subject],[date],[dtmf_did],[full_subject],[info],[line],[pages_transferred],[remote_id],[result],[routed_to]) VALUES (?,?,?,?,?,?,?,?,?,?,?,?,?);";
+                AddCommandParameter(command, "id", System.Data.DbType.Double, fl.OldID);
+                AddCommandParameter(command, "attach_count", System.Data.DbType.Int64, fl.AttachmentsCount);
+                AddCommandParameter(command, "call_duration", System.Data.DbType.Int64, fl.CallDuration);
+                AddCommandParameter(command, "clean_subject", System.Data.DbType.String, fl.Subject);
+                AddCommandParameter(command, "date", System.Data.DbType.DateTime, fl.ProcessedDate);
+                AddCommandParameter(command, "dtmf_did", System.Data.DbType.String, fl.CalledDtmfDID);
+                AddCommandParameter(command, "full_subject", System.Data.DbType.String, fl.Subject);
+                AddCommandParameter(command, "info", System.Data.DbType.String, fl.Information);
+                AddCommandParameter(command, "line", System.Data.DbType.Int64, fl.Line);
+                AddCommandParameter(command, "pages_transferred", System.Data.DbType.Int64, fl.PagesTransferred);
+                AddCommandParameter(command, "remote_id", System.Data.DbType.String, fl.CallerCSID);
+                AddCommandParameter(command, "result", System.Data.DbType.String, fl.StatusCode == StatusCodeFax.Success ? "SUCCESS" : "FAILURE");
+                AddCommandParameter(command, "routed_to", System.Data.DbType.String, fl.RoutedTo);
+                command.ExecuteNonQuery();
+            }
+            return true;
         }
 
         protected override bool TableExists(string table)

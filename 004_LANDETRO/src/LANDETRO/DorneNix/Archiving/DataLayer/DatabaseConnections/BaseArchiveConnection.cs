@@ -235,7 +235,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
         private string TruncateString(string data, int maxChars, string name)
         {
             // this limitation only applies to Sql Server and Firebird stored procedures
-            if (GetUnderlyingStorageType != EnumDataStoreType.MsSql
+            if (GetUnderlyingStorageType != EnumDataStoreType.MSSQL
                 && GetUnderlyingStorageType != EnumDataStoreType.FireBird)
             {
                 return data;
@@ -281,10 +281,10 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                 command.CommandTimeout = CommandTimeoutInSeconds;
                 AddCommandParameter(command, prefix + "DATEFROM", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateFrom));
                 AddCommandParameter(command, prefix + "DATETO", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateTo));
-                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.Host));
+                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.HostName));
                 AddCommandParameter(command, prefix + "LINENO", System.Data.DbType.Int32, GetDictionaryValue(criteria, FaxFilterType.Line));
-                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.Status));
-                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.User));
+                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.StatusCode));
+                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.UserEmail));
 
                 Logger.Instance.Info("GetInboundFaxes:: Execute command to get records from database");
 
@@ -309,11 +309,11 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                 command.CommandTimeout = CommandTimeoutInSeconds;
                 AddCommandParameter(command, prefix + "DATEFROM", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateFrom));
                 AddCommandParameter(command, prefix + "DATETO", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateTo));
-                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.Host));
+                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.HostName));
                 AddCommandParameter(command, prefix + "BILLINGCODE", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.BillingCode));
                 AddCommandParameter(command, prefix + "LINENO", System.Data.DbType.Int32, GetDictionaryValue(criteria, FaxFilterType.Line));
-                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.Status));
-                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.User));
+                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.StatusCode));
+                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.UserEmail));
 
                 Logger.Instance.Info("GetOutboundFaxes:: Execute command to get records from database");
 
@@ -384,7 +384,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
             FaxActivitySummary result = new FaxActivitySummary();
             var prefix = GetParameterPrefix();
             FaxTrafficSummary tmpSum = null;
-            var unwantedStatus = GetDictionaryValue(criteria, FaxFilterType.Status);
+            var unwantedStatus = GetDictionaryValue(criteria, FaxFilterType.StatusCode);
             // A null status expands to Success and Failed. A value that does not parse yields the
             // enum's default value.
             var statusArray = GetStatusForStoredProcedures(unwantedStatus);
@@ -405,13 +405,13 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                     // or the provider.
                     AddCommandParameter(command, prefix + "DATEFROM", GetDictionaryValue(criteria, FaxFilterType.DateFrom));
                     AddCommandParameter(command, prefix + "DATETO", GetDictionaryValue(criteria, FaxFilterType.DateTo));
-                    AddCommandParameter(command, prefix + "HOSTNAME", GetDictionaryValue(criteria, FaxFilterType.Host));
+                    AddCommandParameter(command, prefix + "HOSTNAME", GetDictionaryValue(criteria, FaxFilterType.HostName));
                     AddCommandParameter(command, prefix + "BILLINGCODE", GetDictionaryValue(criteria, FaxFilterType.BillingCode));
                     AddCommandParameter(command, prefix + "LINENO", GetDictionaryValue(criteria, FaxFilterType.Line));
                     // This overrides any Status filter in criteria with the status value of the
                     // current loop pass.
                     AddCommandParameter(command, prefix + "STATUSCODE", (int)status);
-                    AddCommandParameter(command, prefix + "USEREMAIL", GetDictionaryValue(criteria, FaxFilterType.User));
+                    AddCommandParameter(command, prefix + "USEREMAIL", GetDictionaryValue(criteria, FaxFilterType.UserEmail));
 
                     Logger.Instance.Info("GetFaxActivitySummary:: Execute command to get records from database");
 
@@ -423,7 +423,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                         {
                             result.Success = tmpSum;
                         }
-                        else if (status == StatusCodeFax.Failed)
+                        else if (status == StatusCodeFax.Failure_Generic)
                         {
                             result.Failed = tmpSum;
                         }
@@ -446,11 +446,11 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                 command.CommandTimeout = CommandTimeoutInSeconds;
                 AddCommandParameter(command, prefix + "DATEFROM", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateFrom));
                 AddCommandParameter(command, prefix + "DATETO", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateTo));
-                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.Host));
+                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.HostName));
                 AddCommandParameter(command, prefix + "BILLINGCODE", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.BillingCode));
                 AddCommandParameter(command, prefix + "LINENO", System.Data.DbType.Int32, GetDictionaryValue(criteria, FaxFilterType.Line));
-                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.Status));
-                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.User));
+                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.StatusCode));
+                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.UserEmail));
 
                 Logger.Instance.Info("GetDailyFaxActivity:: Execute command to get records from database");
 
@@ -475,11 +475,11 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                 command.CommandTimeout = CommandTimeoutInSeconds;
                 AddCommandParameter(command, prefix + "DATEFROM", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateFrom));
                 AddCommandParameter(command, prefix + "DATETO", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateTo));
-                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.Host));
+                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.HostName));
                 AddCommandParameter(command, prefix + "BILLINGCODE", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.BillingCode));
                 AddCommandParameter(command, prefix + "LINENO", System.Data.DbType.Int32, GetDictionaryValue(criteria, FaxFilterType.Line));
-                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.Status));
-                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.User));
+                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.StatusCode));
+                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.UserEmail));
 
                 Logger.Instance.Info("GetWeeklyFaxActivity:: Execute command to get records from database");
 
@@ -504,11 +504,11 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                 command.CommandTimeout = CommandTimeoutInSeconds;
                 AddCommandParameter(command, prefix + "DATEFROM", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateFrom));
                 AddCommandParameter(command, prefix + "DATETO", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateTo));
-                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.Host));
+                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.HostName));
                 AddCommandParameter(command, prefix + "BILLINGCODE", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.BillingCode));
                 AddCommandParameter(command, prefix + "LINENO", System.Data.DbType.Int32, GetDictionaryValue(criteria, FaxFilterType.Line));
-                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.Status));
-                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.User));
+                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.StatusCode));
+                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.UserEmail));
 
                 Logger.Instance.Info("GetUserFaxActivity:: Execute command to get records from database");
 
@@ -533,11 +533,11 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                 command.CommandTimeout = CommandTimeoutInSeconds;
                 AddCommandParameter(command, prefix + "DATEFROM", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateFrom));
                 AddCommandParameter(command, prefix + "DATETO", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateTo));
-                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.Host));
+                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.HostName));
                 AddCommandParameter(command, prefix + "BILLINGCODE", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.BillingCode));
                 AddCommandParameter(command, prefix + "LINENO", System.Data.DbType.Int32, GetDictionaryValue(criteria, FaxFilterType.Line));
-                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.Status));
-                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.User));
+                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.StatusCode));
+                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.UserEmail));
 
                 Logger.Instance.Info("GetFaxTrafficGroupByLineSummary:: Execute command to get records from database");
 
@@ -562,11 +562,11 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                 command.CommandTimeout = CommandTimeoutInSeconds;
                 AddCommandParameter(command, prefix + "DATEFROM", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateFrom));
                 AddCommandParameter(command, prefix + "DATETO", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateTo));
-                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.Host));
+                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.HostName));
                 AddCommandParameter(command, prefix + "BILLINGCODE", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.BillingCode));
                 AddCommandParameter(command, prefix + "LINENO", System.Data.DbType.Int32, GetDictionaryValue(criteria, FaxFilterType.Line));
-                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.Status));
-                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.User));
+                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.StatusCode));
+                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.UserEmail));
 
                 Logger.Instance.Info("GetFaxTrafficGroupByLineAndDay:: Execute command to get records from database");
 
@@ -591,11 +591,11 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                 command.CommandTimeout = CommandTimeoutInSeconds;
                 AddCommandParameter(command, prefix + "DATEFROM", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateFrom));
                 AddCommandParameter(command, prefix + "DATETO", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateTo));
-                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.Host));
+                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.HostName));
                 AddCommandParameter(command, prefix + "BILLINGCODE", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.BillingCode));
                 AddCommandParameter(command, prefix + "LINENO", System.Data.DbType.Int32, GetDictionaryValue(criteria, FaxFilterType.Line));
-                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.Status));
-                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.User));
+                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.StatusCode));
+                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.UserEmail));
 
                 Logger.Instance.Info("GetFaxTrafficGroupByLineAndWeek:: Execute command to get records from database");
 
@@ -620,11 +620,11 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                 command.CommandTimeout = CommandTimeoutInSeconds;
                 AddCommandParameter(command, prefix + "DATEFROM", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateFrom));
                 AddCommandParameter(command, prefix + "DATETO", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateTo));
-                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.Host));
+                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.HostName));
                 AddCommandParameter(command, prefix + "BILLINGCODE", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.BillingCode));
                 AddCommandParameter(command, prefix + "LINENO", System.Data.DbType.Int32, GetDictionaryValue(criteria, FaxFilterType.Line));
-                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.Status));
-                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.User));
+                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.StatusCode));
+                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.UserEmail));
 
                 Logger.Instance.Info("GetFaxTrafficGroupByLineAndUser:: Execute command to get records from database");
 
@@ -649,11 +649,11 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                 command.CommandTimeout = CommandTimeoutInSeconds;
                 AddCommandParameter(command, prefix + "DATEFROM", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateFrom));
                 AddCommandParameter(command, prefix + "DATETO", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateTo));
-                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.Host));
+                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.HostName));
                 AddCommandParameter(command, prefix + "BILLINGCODE", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.BillingCode));
                 AddCommandParameter(command, prefix + "LINENO", System.Data.DbType.Int32, GetDictionaryValue(criteria, FaxFilterType.Line));
-                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.Status));
-                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.User));
+                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, FaxFilterType.StatusCode));
+                AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.UserEmail));
 
                 Logger.Instance.Info("GetFaxTrafficGroupByLineAndStatus:: Execute command to get records from database");
 
@@ -677,7 +677,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
             IList<DailyStatusActivity> resultPerDirection;
             DailyStatusActivity matchItem;
             var prefix = GetParameterPrefix();
-            var unwantedDirection = GetDictionaryValue(criteria, FaxFilterType.StatusDirection);
+            var unwantedDirection = GetDictionaryValue(criteria, FaxFilterType.Direction);
             var directionArray = GetDirectionForStoredProcedures(unwantedDirection);
 
             // since we need to select specific status codes that are calculated depending on the direction used
@@ -694,10 +694,10 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                     command.CommandTimeout = CommandTimeoutInSeconds;
                     AddCommandParameter(command, prefix + "DATEFROM", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateFrom));
                     AddCommandParameter(command, prefix + "DATETO", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateTo));
-                    AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.Host));
+                    AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.HostName));
                     AddCommandParameter(command, prefix + "BILLINGCODE", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.BillingCode));
                     AddCommandParameter(command, prefix + "LINENO", System.Data.DbType.Int32, GetDictionaryValue(criteria, FaxFilterType.Line));
-                    AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.User));
+                    AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.UserEmail));
                     AddCommandParameter(command, prefix + "DIRECTION", System.Data.DbType.Int32, (int)direction);
 
                     Logger.Instance.Info("GetFaxStatusGroupByDay:: Execute command to get records from database");
@@ -741,7 +741,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
             IList<WeeklyStatusActivity> resultPerDirection;
             WeeklyStatusActivity matchItem;
             var prefix = GetParameterPrefix();
-            var unwantedDirection = GetDictionaryValue(criteria, FaxFilterType.StatusDirection);
+            var unwantedDirection = GetDictionaryValue(criteria, FaxFilterType.Direction);
             var directionArray = GetDirectionForStoredProcedures(unwantedDirection);
 
             // since we need to select specific status codes that are calculated depending on the direction used
@@ -758,10 +758,10 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                     command.CommandTimeout = CommandTimeoutInSeconds;
                     AddCommandParameter(command, prefix + "DATEFROM", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateFrom));
                     AddCommandParameter(command, prefix + "DATETO", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateTo));
-                    AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.Host));
+                    AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.HostName));
                     AddCommandParameter(command, prefix + "BILLINGCODE", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.BillingCode));
                     AddCommandParameter(command, prefix + "LINENO", System.Data.DbType.Int32, GetDictionaryValue(criteria, FaxFilterType.Line));
-                    AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.User));
+                    AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.UserEmail));
                     AddCommandParameter(command, prefix + "DIRECTION", System.Data.DbType.Int32, (int)direction);
 
                     Logger.Instance.Info("GetFaxStatusGroupByWeek:: Execute command to get records from database");
@@ -803,7 +803,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
             IList<UserStatusActivity> resultPerDirection;
             UserStatusActivity matchItem;
             var prefix = GetParameterPrefix();
-            var unwantedDirection = GetDictionaryValue(criteria, FaxFilterType.StatusDirection);
+            var unwantedDirection = GetDictionaryValue(criteria, FaxFilterType.Direction);
             var directionArray = GetDirectionForStoredProcedures(unwantedDirection);
 
             // since we need to select specific status codes that are calculated depending on the direction used
@@ -820,10 +820,10 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                     command.CommandTimeout = CommandTimeoutInSeconds;
                     AddCommandParameter(command, prefix + "DATEFROM", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateFrom));
                     AddCommandParameter(command, prefix + "DATETO", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateTo));
-                    AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.Host));
+                    AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.HostName));
                     AddCommandParameter(command, prefix + "BILLINGCODE", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.BillingCode));
                     AddCommandParameter(command, prefix + "LINENO", System.Data.DbType.Int32, GetDictionaryValue(criteria, FaxFilterType.Line));
-                    AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.User));
+                    AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.UserEmail));
                     AddCommandParameter(command, prefix + "DIRECTION", System.Data.DbType.Int32, (int)direction);
 
                     Logger.Instance.Info("GetFaxStatusGroupByUser:: Execute command to get records from database");
@@ -864,7 +864,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
             IList<LineStatusActivity> resultPerDirection;
             LineStatusActivity matchItem;
             var prefix = GetParameterPrefix();
-            var unwantedDirection = GetDictionaryValue(criteria, FaxFilterType.StatusDirection);
+            var unwantedDirection = GetDictionaryValue(criteria, FaxFilterType.Direction);
             var directionArray = GetDirectionForStoredProcedures(unwantedDirection);
 
             // since we need to select specific status codes that are calculated depending on the direction used
@@ -881,10 +881,10 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                     command.CommandTimeout = CommandTimeoutInSeconds;
                     AddCommandParameter(command, prefix + "DATEFROM", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateFrom));
                     AddCommandParameter(command, prefix + "DATETO", System.Data.DbType.DateTime, GetDictionaryValue(criteria, FaxFilterType.DateTo));
-                    AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.Host));
+                    AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.HostName));
                     AddCommandParameter(command, prefix + "BILLINGCODE", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.BillingCode));
                     AddCommandParameter(command, prefix + "LINENO", System.Data.DbType.Int32, GetDictionaryValue(criteria, FaxFilterType.Line));
-                    AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.User));
+                    AddCommandParameter(command, prefix + "USEREMAIL", System.Data.DbType.String, GetDictionaryValue(criteria, FaxFilterType.UserEmail));
                     AddCommandParameter(command, prefix + "DIRECTION", System.Data.DbType.Int32, (int)direction);
 
                     Logger.Instance.Info("GetFaxStatusGroupByLine:: Execute command to get records from database");
@@ -928,8 +928,8 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                 command.CommandTimeout = CommandTimeoutInSeconds;
                 AddCommandParameter(command, prefix + "DATEFROM", System.Data.DbType.DateTime, GetDictionaryValue(criteria, SMSFilterType.DateFrom));
                 AddCommandParameter(command, prefix + "DATETO", System.Data.DbType.DateTime, GetDictionaryValue(criteria, SMSFilterType.DateTo));
-                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, SMSFilterType.Host));
-                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, SMSFilterType.Status));
+                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, SMSFilterType.HostName));
+                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, SMSFilterType.StatusCode));
 
                 Logger.Instance.Info("GetDailySMSActivity:: Execute command to get records from database");
 
@@ -954,8 +954,8 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                 command.CommandTimeout = CommandTimeoutInSeconds;
                 AddCommandParameter(command, prefix + "DATEFROM", System.Data.DbType.DateTime, GetDictionaryValue(criteria, SMSFilterType.DateFrom));
                 AddCommandParameter(command, prefix + "DATETO", System.Data.DbType.DateTime, GetDictionaryValue(criteria, SMSFilterType.DateTo));
-                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, SMSFilterType.Host));
-                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, SMSFilterType.Status));
+                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, SMSFilterType.HostName));
+                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, SMSFilterType.StatusCode));
 
                 Logger.Instance.Info("GetWeeklySMSActivity:: Execute command to get records from database");
 
@@ -980,8 +980,8 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                 command.CommandTimeout = CommandTimeoutInSeconds;
                 AddCommandParameter(command, prefix + "DATEFROM", System.Data.DbType.DateTime, GetDictionaryValue(criteria, SMSFilterType.DateFrom));
                 AddCommandParameter(command, prefix + "DATETO", System.Data.DbType.DateTime, GetDictionaryValue(criteria, SMSFilterType.DateTo));
-                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, SMSFilterType.Host));
-                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, SMSFilterType.Status));
+                AddCommandParameter(command, prefix + "HOSTNAME", System.Data.DbType.String, GetDictionaryValue(criteria, SMSFilterType.HostName));
+                AddCommandParameter(command, prefix + "STATUSCODE", System.Data.DbType.Int16, GetDictionaryValue(criteria, SMSFilterType.StatusCode));
 
                 Logger.Instance.Info("GetUserSMSActivity:: Execute command to get records from database");
 
@@ -1026,7 +1026,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
             // if the value was not provided use both Success and Fail status codes
             if (status == null)
             {
-                return new StatusCodeFax[] { StatusCodeFax.Success, StatusCodeFax.Failed };
+                return new StatusCodeFax[] { StatusCodeFax.Success, StatusCodeFax.Failure_Generic };
             }
 
             // convert the string to enum and return the selected status code
@@ -1093,11 +1093,11 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
             string query = "";
 
             // Any table other than FM_FAXIN or FM_FAXOUT leaves the query as an empty string.
-            if (tableType == EnumSourceTables.FM_FAXIN)
+            if (tableType == EnumSourceTables.FaxIn)
             {
                 query = GetFaxINQuery(pagingSize, lastID);
             }
-            else if (tableType == EnumSourceTables.FM_FAXOUT)
+            else if (tableType == EnumSourceTables.FaxOut)
             {
                 query = GetFaxOutQuery(pagingSize, lastID);
             }
@@ -1109,7 +1109,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
 
                 using (var reader = command.ExecuteReader())
                 {
-                    if (tableType == EnumSourceTables.FM_FAXIN)
+                    if (tableType == EnumSourceTables.FaxIn)
                     {
                         result.AddRange(LANDETRO.DorneNix.Archiving.DataLayer.Other.Helper.GetInboundFaxesFromReader(reader));
                     }
@@ -1132,11 +1132,11 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
             var result = new List<BaseSMS>();
             string query = "";
 
-            if (tableType == EnumSourceTables.FM_SMSIN)
+            if (tableType == EnumSourceTables.SmsIn)
             {
                 query = GetSMSInQuery(pagingSize, lastID);
             }
-            else if (tableType == EnumSourceTables.FM_SMSOUT)
+            else if (tableType == EnumSourceTables.SmsOut)
             {
                 query = GetSMSOutQuery(pagingSize, lastID);
             }
@@ -1148,7 +1148,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
 
                 using (var reader = command.ExecuteReader())
                 {
-                    if (tableType == EnumSourceTables.FM_SMSIN)
+                    if (tableType == EnumSourceTables.SmsIn)
                     {
                         result.AddRange(LANDETRO.DorneNix.Archiving.DataLayer.Other.Helper.GetInboundSMSFromReader(reader));
                     }
@@ -1178,7 +1178,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
 
                 using (var reader = command.ExecuteReader())
                 {
-                    if (tableType == EnumSourceTables.FM_FAXIN_ATT)
+                    if (tableType == EnumSourceTables.FaxIn_Attachment)
                     {
                         result.AddRange(LANDETRO.DorneNix.Archiving.DataLayer.Other.Helper.GetInboundFaxAttachmentsItemsFromReader(reader));
                     }
@@ -2156,12 +2156,12 @@ VALUES
         /// </summary>
         protected static Dictionary<EnumSourceTables, string> TableMapping = new Dictionary<EnumSourceTables, string>()
         {
-            { EnumSourceTables.FM_FAXIN, "FM_FAXIN" },
-            { EnumSourceTables.FM_FAXIN_ATT, "FM_FAXIN_ATT" },
-            { EnumSourceTables.FM_FAXOUT, "FM_FAXOUT" },
-            { EnumSourceTables.FM_FAXOUT_ATT, "FM_FAXOUT_ATT" },
-            { EnumSourceTables.FM_SMSIN, "FM_SMSIN" },
-            { EnumSourceTables.FM_SMSOUT, "FM_SMSOUT" },
+            { EnumSourceTables.FaxIn, "FM_FAXIN" },
+            { EnumSourceTables.FaxIn_Attachment, "FM_FAXIN_ATT" },
+            { EnumSourceTables.FaxOut, "FM_FAXOUT" },
+            { EnumSourceTables.FaxOut_Attachment, "FM_FAXOUT_ATT" },
+            { EnumSourceTables.SmsIn, "FM_SMSIN" },
+            { EnumSourceTables.SmsOut, "FM_SMSOUT" },
         };
     }
 }

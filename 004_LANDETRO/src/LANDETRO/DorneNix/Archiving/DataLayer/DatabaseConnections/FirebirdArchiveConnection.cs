@@ -27,7 +27,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
             // string.
             InitConnection(connectionString);
         }
-        public override EnumDataStoreType GetUnderlyingStorageType { get { return EnumDataStoreType.Firebird; } }
+        public override EnumDataStoreType GetUnderlyingStorageType { get { return EnumDataStoreType.FireBird; } }
         protected override void InitConnection(string connectionString)
         {
             try
@@ -84,7 +84,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
         public override bool ValidateSchema()
         {
             bool bRes = false;
-            bRes = ExecuteScript(EnumScriptExecutionType.Validation, 0);
+            bRes = ExecuteScript(EnumScriptExecutionType.Verify, 0);
             return bRes;
         }
 
@@ -92,13 +92,13 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
         {
             bool bRes = false;
             
-            bRes = ExecuteScript(EnumScriptExecutionType.Initialization, 0);
+            bRes = ExecuteScript(EnumScriptExecutionType.Create, 0);
 
             return bRes;
         }
 
         /// <summary>
-        /// currentVersion is not read. Any script type other than Validation or Initialization
+        /// currentVersion is not read. Any script type other than Verify or Create
         /// returns false without touching the database.
         /// </summary>
         protected bool ExecuteScript(EnumScriptExecutionType scripttype, int currentVersion)
@@ -109,13 +109,13 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
 
             string[] ss = Assembly.GetExecutingAssembly().GetManifestResourceNames();            
 
-            if (scripttype == EnumScriptExecutionType.Validation)
+            if (scripttype == EnumScriptExecutionType.Verify)
             {
                 // Resource names must match the embedded script names exactly; an unknown name
                 // yields a null stream and StreamReader then throws.
                 s = Assembly.GetExecutingAssembly().GetManifestResourceStream("LANDETRO.DorneNix.Archiving.DataLayer.Scripts.FB_archiving_check.sql");
             }
-            else if (scripttype == EnumScriptExecutionType.Initialization)
+            else if (scripttype == EnumScriptExecutionType.Create)
             {
                 s = Assembly.GetExecutingAssembly().GetManifestResourceStream("LANDETRO.DorneNix.Archiving.DataLayer.Scripts.FB_archiving_create.sql");
             }
@@ -132,7 +132,8 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
 
             try
             {
-                FbBatchExecution fbe = new FbBatchExecution((FbConnection)Connection, sc);
+                FbBatchExecution fbe = new FbBatchExecution((FbConnection)Connection);
+                fbe.AppendSqlStatements(sc);
                 // Runs every parsed statement against the open connection; the first failure
                 // propagates to the caller.
                 fbe.Execute(true);

@@ -34,12 +34,12 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
         /// </summary>
         protected static readonly Dictionary<EnumSourceTables, string> TableMapping = new Dictionary<EnumSourceTables, string>()
         {
-            {EnumSourceTables.FaxIN, "fm_faxin"},
-            {EnumSourceTables.FaxIN_ATT, "fm_faxin_att"},
-            {EnumSourceTables.FaxOUT, "fm_faxout"},
-            {EnumSourceTables.FaxOUT_ATT, "fm_faxout_att"},
-            {EnumSourceTables.SmsIN, "fm_smsin"},
-            {EnumSourceTables.SmsOUT, "fm_smsout"}
+            {EnumSourceTables.FaxIn, "fm_faxin"},
+            {EnumSourceTables.FaxIn_Attachment, "fm_faxin_att"},
+            {EnumSourceTables.FaxOut, "fm_faxout"},
+            {EnumSourceTables.FaxOut_Attachment, "fm_faxout_att"},
+            {EnumSourceTables.SmsIn, "fm_smsin"},
+            {EnumSourceTables.SmsOut, "fm_smsout"}
         };
 
         public LegacyBase(string connectionStr) : base(connectionStr)
@@ -98,7 +98,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
 
             // FaxIN is checked against the inbound attachment table; every other table type is
             // checked against the outbound one.
-            string sqlQuery = String.Format("SELECT * FROM {0} WHERE id IN ( SELECT id FROM {1} WHERE (attid = 0) GROUP BY id HAVING (COUNT(id) > 1));", TableMapping[tableType], tableType == EnumSourceTables.FaxIN ? TableMapping[EnumSourceTables.FaxIN_ATT] : TableMapping[EnumSourceTables.FaxOUT_ATT]);
+            string sqlQuery = String.Format("SELECT * FROM {0} WHERE id IN ( SELECT id FROM {1} WHERE (attid = 0) GROUP BY id HAVING (COUNT(id) > 1));", TableMapping[tableType], tableType == EnumSourceTables.FaxIn ? TableMapping[EnumSourceTables.FaxIn_Attachment] : TableMapping[EnumSourceTables.FaxOut_Attachment]);
             try
             {
                 using (var cmd = this.Connection.CreateCommand())
@@ -157,7 +157,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                         {
                             // The rows are always parsed as FaxIN, so the cast to InboundFax holds
                             // for every row.
-                            var queueItem = (InboundFax)ParseFaxFromDataReader(reader, EnumSourceTables.FaxIN);
+                            var queueItem = (InboundFax)ParseFaxFromDataReader(reader, EnumSourceTables.FaxIn);
                             // A new OldID closes the previous run. The run is flushed before the
                             // current row is added, so the current row starts the next group.
                             if(oldId != queueItem.OldID && items.Count > 0)
@@ -213,10 +213,10 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                     string selectSql;
                     switch (tableType)
                     {
-                        case EnumSourceTables.FaxIN:
+                        case EnumSourceTables.FaxIn:
                             selectSql = this.GetFaxINQuery(pagingSize, lastProccessedID);
                             break;
-                        case EnumSourceTables.FaxOUT:
+                        case EnumSourceTables.FaxOut:
                             selectSql = GetFaxOutQuery(pagingSize, lastProccessedID);
                             break;
                         default:
@@ -263,10 +263,10 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                     string smsScript;
                     switch (tableType)
                     {
-                        case EnumSourceTables.SmsIN:
+                        case EnumSourceTables.SmsIn:
                             smsScript = this.GetSMSInQuery(pagingSize, last_id);
                             break;
-                        case EnumSourceTables.SmsOUT:
+                        case EnumSourceTables.SmsOut:
                             smsScript = GetSMSOutQuery(pagingSize, last_id);
                             break;
                         default:
@@ -604,7 +604,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
             // A missing status is treated as a failure.
             if (null == sResult)
             {
-                return StatusCodeFax.Failed;
+                return StatusCodeFax.Failure_Generic;
             }
             // The match ignores surrounding whitespace and letter case. Only the four listed words
             // count as success, and anything else is Failed.
@@ -615,7 +615,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
             {
                 return StatusCodeFax.Success;
             }
-            return StatusCodeFax.Failed;
+            return StatusCodeFax.Failure_Generic;
         }
 
         /// <summary>
@@ -625,7 +625,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
         {
             if (null == sResult)
             {
-                return StatusCodeSMS.Failed;
+                return StatusCodeSMS.Failure_Generic;
             }
             sResult = sResult.Trim();
 
@@ -634,7 +634,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
             {
                 return StatusCodeSMS.Success;
             }
-            return StatusCodeSMS.Failed;
+            return StatusCodeSMS.Failure_Generic;
         }
 
         /// <summary>
@@ -653,19 +653,19 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
             if ((sFileName.IndexOf(".fax") != -1) || ((sFileName.IndexOf(".tif") != -1)
                 && (sFileName.IndexOf(".tg4") == -1)))
             {
-                return AttachmentType.FaxResult;
+                return AttachmentType.TIF3;
             }
             if (sFileName.IndexOf(".tif") != -1)
             {
-                return AttachmentType.ImageTiff;
+                return AttachmentType.TIF4;
             }
             if (sFileName.IndexOf(".pdf") != -1)
             {
-                return AttachmentType.ImagePdf;
+                return AttachmentType.PDF;
             }
             if (sFileName.IndexOf(".txt") != -1)
             {
-                return AttachmentType.TextResult;
+                return AttachmentType.TXT;
             }
             return ((AttachmentType)(-1));
         }
@@ -679,7 +679,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
         protected BaseSMS ParseSMSfromDataReader(IDataReader reader, EnumSourceTables tableType)
         {
             BaseSMS item;
-            if (tableType == EnumSourceTables.SmsIN)
+            if (tableType == EnumSourceTables.SmsIn)
             {
                 item = new InboundSMS();
             }
@@ -756,7 +756,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
         protected BaseFax ParseFaxFromDataReader(IDataReader reader, EnumSourceTables tableType)
         {
             BaseFax item;
-            if (tableType == EnumSourceTables.FaxIN)
+            if (tableType == EnumSourceTables.FaxIn)
             {
                 item = new InboundFax();
             }
@@ -860,7 +860,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
         {
             BaseFaxAttachment attachment = null;
 
-            if (tableType == EnumSourceTables.FaxIN_ATT)
+            if (tableType == EnumSourceTables.FaxIn_Attachment)
             {
                 attachment = new InboundFaxAttachment();
             }
@@ -901,8 +901,8 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
 
             switch (tableType)
             {
-                case EnumSourceTables.FaxIN_ATT:
-                case EnumSourceTables.FaxOUT_ATT:
+                case EnumSourceTables.FaxIn_Attachment:
+                case EnumSourceTables.FaxOut_Attachment:
                     {
                         neededColumns.Add("id");
                         neededColumns.Add("filename");
@@ -911,7 +911,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                         neededColumns.Add("attid");
                     }
                     break;
-                case EnumSourceTables.FaxIN:
+                case EnumSourceTables.FaxIn:
                     {
                         neededColumns.Add("date");
                         neededColumns.Add("routed_to");
@@ -930,7 +930,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                         neededColumns.Add("id");
                     }
                     break;
-                case EnumSourceTables.FaxOUT:
+                case EnumSourceTables.FaxOut:
                     {
                         neededColumns.Add("date");
                         neededColumns.Add("sender_email");
@@ -954,8 +954,8 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                         neededColumns.Add("id");
                     }
                     break;
-                case EnumSourceTables.SmsIN:
-                case EnumSourceTables.SmsOUT:
+                case EnumSourceTables.SmsIn:
+                case EnumSourceTables.SmsOut:
                     {
                         neededColumns.Add("date");
                         neededColumns.Add("sender");

@@ -38,7 +38,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
     {
       get
       {
-        return EnumDataStoreType.MsSQL;
+        return EnumDataStoreType.MSSQL;
       }
     }
 
@@ -265,6 +265,18 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
       }
 
       return retValue;
+    }
+
+    /// <summary>
+    /// Returns the size of the database's files in whole MB (file sizes are counted in 8 KB pages).
+    /// </summary>
+    public override int GetDBSize()
+    {
+      using (IDbCommand command = Connection.CreateCommand())
+      {
+        command.CommandText = "SELECT SUM(CAST(size AS BIGINT)) * 8 / 1024 FROM sys.database_files";
+        return Convert.ToInt32(command.ExecuteScalar());
+      }
     }
 
     /// <summary>

@@ -141,7 +141,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
         {
             get
             {
-                return EnumDataStoreType.Marc;
+                return EnumDataStoreType.MArc;
             }
         }
 

@@ -7,7 +7,6 @@ using LANDETRO.DorneNix.Common.DatabaseManagment.Interfaces;
 using LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections;
 
 using IL.PhoneNumberLib;
-using LANDETRO.DorneNix.Common.AbstractFactories;
 
 namespace LANDETRO.DorneNix.Archiving.DataLayer.Interfaces
 {

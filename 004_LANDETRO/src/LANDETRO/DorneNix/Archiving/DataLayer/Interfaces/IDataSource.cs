@@ -5,7 +5,6 @@ using LANDETRO.DorneNix.Common;
 using LANDETRO.DorneNix.Utilities;
 using LANDETRO.DorneNix.Archiving.DataLayer.Common;
 using LANDETRO.DorneNix.Common.DatabaseManagment.Interfaces;
-using LANDETRO.DorneNix.Common.AbstractFactories;
 
 namespace LANDETRO.DorneNix.Archiving.DataLayer.Interfaces
 {

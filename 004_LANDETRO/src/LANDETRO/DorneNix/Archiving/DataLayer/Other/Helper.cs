@@ -782,16 +782,16 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.Other
             // fax. The search is case-sensitive, so "SCAN.TIF" matches none of the checks and
             // returns -1. A null sFileName throws before any check runs.
             if (sFileName.IndexOf(".fax") != -1 || (sFileName.IndexOf(".tif") != -1 && sFileName.IndexOf(".tg4") == -1))
-                return (int)AttachmentType.Fax;
+                return (int)AttachmentType.TIF3;
 
             else if (sFileName.IndexOf(".tif") != -1)
-                return (int)AttachmentType.Tiff;
+                return (int)AttachmentType.TIF4;
 
             else if (sFileName.IndexOf(".pdf") != -1)
-                return (int)AttachmentType.Pdf;
+                return (int)AttachmentType.PDF;
 
             else if (sFileName.IndexOf(".txt") != -1)
-                return (int)AttachmentType.Text;
+                return (int)AttachmentType.TXT;
 
             // Reached when no known extension appears in the name. Callers must handle -1, which
             // is not an AttachmentType value the shown code returns elsewhere.

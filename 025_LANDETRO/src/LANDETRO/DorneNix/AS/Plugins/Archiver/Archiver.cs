@@ -178,7 +178,7 @@ namespace LANDETRO.DorneNix.AS.Plugins.Archiver
 
             // A NONDB store takes the record and its attachments in one call; an attachment error
             // leaves Data false, so a later pass tries again.
-            if (value.Destination.GetUnderlyingStorageType == EnumDataStoreType.NONDB)
+            if (value.Destination.GetUnderlyingStorageType == EnumDataStoreType.MArc)
             {
                 Exception exception;
                 if (value.Destination.InsertFax((BaseFax)item.Data, item.ReferencedItems, out exception))

@@ -5,21 +5,6 @@ using LANDETRO.DorneNix.Utilities;
 
 namespace LANDETRO.DorneNix.AS.Plugins.Archiver
 {
-    #region Collector Delegates
-    /// <summary>
-    /// Receives the full path of a file already renamed to *.processing.
-    /// </summary>
-    public delegate void FileDetected(string file);
-    #endregion CollectorDelegates
-
-    #region CollectorInterface
-    public interface ICollector : IDisposable
-    {
-        event FileDetected OnFileDetected;
-        event SimpleCB OnReconnection;
-        IScheduler GetSechduler();
-    }
-    #endregion CollectorInterface
 
     class Collector : ICollector
     {

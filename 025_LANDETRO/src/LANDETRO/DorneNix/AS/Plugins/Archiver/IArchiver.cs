@@ -2,9 +2,7 @@ using System;
 
 using LANDETRO.DorneNix.Archiving.DataLayer.Common;
 using LANDETRO.DorneNix.Archiving.DataLayer.Interfaces;
-using LANDETRO.DorneNix.Archiving.DataLayer.Search;
 using LANDETRO.DorneNix.Common;
-using LANDETRO.DorneNix.Common.Logging;
 using LANDETRO.DorneNix.AS.Plugins.Archiver.DataDefination;
 
 namespace LANDETRO.DorneNix.AS.Plugins.Archiver

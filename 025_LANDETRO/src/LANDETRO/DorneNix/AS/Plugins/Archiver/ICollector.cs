@@ -3,8 +3,6 @@ using System;
 using LANDETRO.DorneNix.AS.Plugins.Archiver.DataDefination;
 using LANDETRO.DorneNix.AS.Plugins.Archiver.Other;
 using LANDETRO.DorneNix.Common;
-using LANDETRO.DorneNix.Common.Logging;
-using LANDETRO.DorneNix.Common.Repository;
 using LANDETRO.DorneNix.Utilities;
 
 namespace LANDETRO.DorneNix.AS.Plugins.Archiver

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using LANDETRO.DorneNix.Common;
-using LANDETRO.DorneNix.Common.Logging;
-using LANDETRO.DorneNix.Common.Repository;
 using LANDETRO.DorneNix.Archiving.DataLayer.Interfaces;
 using LANDETRO.DorneNix.Common.ConnectionStrings;
 using LANDETRO.DorneNix.AS.Plugins.Archiver.Other;

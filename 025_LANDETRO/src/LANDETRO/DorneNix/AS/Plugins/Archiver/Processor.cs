@@ -4,12 +4,9 @@ using System.IO;
 using System.Diagnostics;
 
 using LANDETRO.DorneNix.Common;
-using LANDETRO.DorneNix.Common.Logging;
 using LANDETRO.DorneNix.Archiving.DataLayer.Common;
 using LANDETRO.DorneNix.Archiving.DataLayer.Interfaces;
-using LANDETRO.DorneNix.Common.Repository;
 using LANDETRO.DorneNix.AS.Plugins.Archiver.DataDefination;
-using LANDETRO.DorneNix.AS.Plugins.Archiver.DataManagement;
 using LANDETRO.DorneNix.AS.Plugins.Archiver;
 using LANDETRO.DorneNix.AS.Plugins.Archiver.Other;
 using LANDETRO.DorneNix.Utilities;
@@ -129,7 +126,7 @@ namespace LANDETRO.DorneNix.AS.Plugins.Archiver
                 // attachment.
                 switch (System.IO.Path.GetExtension(attachment.FullPath).ToUpper().Trim())
                 {
-                    case ".TXT": attachment.AttachmentType = AttachmentType.Text; break;
+                    case ".TXT": attachment.AttachmentType = AttachmentType.TXT; break;
                     // Only the stored file name loses the 3/4 suffix; FullPath keeps the real
                     // extension so the file still loads.
                     case ".TIF4": attachment.AttachmentType = AttachmentType.TIF4; attachment.Filename = attachment.Filename.ToLowerInvariant().Replace(".tif4", ".tif"); break;

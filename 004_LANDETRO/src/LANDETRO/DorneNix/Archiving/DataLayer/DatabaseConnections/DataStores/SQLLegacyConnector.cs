@@ -77,7 +77,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections.DataStores
             }
         }
 
-        public override EnumDataStoreType GetUnderlyingStorageType { get { return EnumDataStoreType.SQLServer; } }
+        public override EnumDataStoreType GetUnderlyingStorageType { get { return EnumDataStoreType.MSSQL; } }
 
 
         protected override string GetValidDuplicateQuery()

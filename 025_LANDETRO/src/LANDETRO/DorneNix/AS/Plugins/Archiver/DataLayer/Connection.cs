@@ -5,7 +5,6 @@ using LANDETRO.Common.Logging;
 using LANDETRO.DorneNix.Utilities;
 using LANDETRO.DorneNix.Common;
 using LANDETRO.DorneNix.Common.DatabaseManagment.Interfaces;
-using LANDETRO.DorneNix.Common.Config;
 using LANDETRO.DorneNix.Common.ConnectionStrings;
 using LANDETRO.DorneNix.UserManagement;
 using LANDETRO.DorneNix.UserManagement.Service;
@@ -83,12 +82,12 @@ namespace LANDETRO.DorneNix.AS.Plugins.Archiver.DataLayer
                 // Only a Firebird archive outside meta-only mode gets the dual connector, which
                 // pairs the archive with the Firebird meta-data connection. Every other case,
                 // including meta-only Firebird, opens the connection string directly.
-                if (_metaOnly == false && ConnectionString.DataStoreType == EnumDataStoreType.Firebird) {
+                if (_metaOnly == false && ConnectionString.DataStoreType == EnumDataStoreType.FireBird) {
 
                     Destination = FactoryDataConnection.GetFBDuelConnector(
                        DorneNixConfiguration.GetFirebirdMetaConnection(),
                        ConnectionString,
-                       ref exception
+                       out exception
                     );
 
                 } else {
@@ -131,11 +130,11 @@ namespace LANDETRO.DorneNix.AS.Plugins.Archiver.DataLayer
                 // Reporting follows the storage type the destination reports, not
                 // ConnectionString.DataStoreType, since a dual connector may report a different
                 // type than its string.
-                if (Destination.GetUnderlyingStorageType == EnumDataStoreType.Now)
+                if (Destination.GetUnderlyingStorageType == EnumDataStoreType.MArc)
                 {
                     Reporting = false;
                 }
-                else if (Destination.GetUnderlyingStorageType == EnumDataStoreType.Firebird)
+                else if (Destination.GetUnderlyingStorageType == EnumDataStoreType.FireBird)
                 {
 
                     Reporting = true;
@@ -251,7 +250,7 @@ namespace LANDETRO.DorneNix.AS.Plugins.Archiver.DataLayer
         public void NotifyConnectionLost() {
             // Only one notification is sent per outage, until a successful Connect clears _warned.
             if (_warned == false) {
-                if (ConnectionString.DataStoreType == EnumDataStoreType.Firebird)
+                if (ConnectionString.DataStoreType == EnumDataStoreType.FireBird)
                 {
                     // immediately send email
                     SendEmail_ConnectionProblem(ConnectionString);
@@ -433,14 +432,14 @@ namespace LANDETRO.DorneNix.AS.Plugins.Archiver.DataLayer
                     switch (type)
                     {
 
-                        case LANDETRO.DorneNix.Common.EnumDataStoreType.Firebird :
+                        case LANDETRO.DorneNix.Common.EnumDataStoreType.FireBird :
 
                             body =  Resources.ArchiveProblemBody_Firebird;
                             body = body.Replace("[database_path]", path);
 
                             break;
 
-                        case EnumDataStoreType.SQL:
+                        case EnumDataStoreType.MSSQL:
 
                             body = Resources.ArchiveProblemBody_SQL;
                             body = body.Replace("[database_path]", path);
@@ -450,7 +449,7 @@ namespace LANDETRO.DorneNix.AS.Plugins.Archiver.DataLayer
 
                             break;
 
-                        case EnumDataStoreType.Now:
+                        case EnumDataStoreType.MArc:
 
                             body = Resources.ArchiveProblemBody_LANDETROArchiver;
                             body = body.Replace("[database_path]", path);

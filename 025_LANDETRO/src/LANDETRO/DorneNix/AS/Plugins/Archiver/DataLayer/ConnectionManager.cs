@@ -78,7 +78,7 @@ namespace LANDETRO.DorneNix.AS.Plugins.Archiver.DataLayer
                 // only Now stores or nothing at all, the meta-only Firebird connection below is
                 // added so that search and reports still work.
                 if (nonmetaonly == false &&
-                    (str.DataStoreType == EnumDataStoreType.Firebird || str.DataStoreType == EnumDataStoreType.SQL))
+                    (str.DataStoreType == EnumDataStoreType.FireBird || str.DataStoreType == EnumDataStoreType.MSSQL))
                 {
                     nonmetaonly = true;
                 }
