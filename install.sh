@@ -141,5 +141,9 @@ no_table() {
 create_db "$ROOT/data/databases/usrmng.fdb" 040_LANDETROCommonUserManagement/usrmng.sql \
   062_LANDETRODorneNixUserManagementService/usrmng.sql 021_LANDETRODorneNixSettingsDataLaye/usrmng.sql \
   054_LANDETRODorneNixAddressBookDataL/usrmng.sql
+# The archive and reporting databases of the archive connection that the configuration store holds.
+S=004_LANDETRO/src/LANDETRO/DorneNix/Archiving/DataLayer/Scripts
+create_db "$ROOT/archive/FM_REPORTING.FDB" $S/FB_archiving_create.sql $S/FB_reporting_create.sql
+create_db "$ROOT/archive/FM_ARCHIVING.FDB" $S/FB_archiving_create.sql
 
 echo "installed into $ROOT"

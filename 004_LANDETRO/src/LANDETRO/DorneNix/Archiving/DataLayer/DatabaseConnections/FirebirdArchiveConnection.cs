@@ -148,7 +148,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
         }
 
         /// <summary>
-        /// Creates the database file with page size 16 and forced writes, overwriting any existing
+        /// Creates the database file with a 16 KB page size and forced writes, overwriting any existing
         /// file, then runs the creation script on it.
         /// </summary>
         public static bool CreateDatabase(string ConnectionString)
@@ -156,7 +156,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
             bool b = true;
 
             // create the database
-            FbConnection.CreateDatabase(ConnectionString, 16, true, true);
+            FbConnection.CreateDatabase(ConnectionString, 16384, true, true);
             // create the tables
             try
             {
