@@ -100,7 +100,7 @@ namespace Program.Tests
         /// Runs the code on a thread of its own: under Mono an earlier test's WCF call leaves a completed
         /// TransactionScope on its thread, and the stores' Firebird connections enlist when they open.
         /// </summary>
-        private static void OnOwnThread(Action code)
+        internal static void OnOwnThread(Action code)
         {
             Exception error = null;
             var thread = new Thread(() =>

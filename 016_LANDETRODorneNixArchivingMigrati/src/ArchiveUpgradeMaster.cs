@@ -37,7 +37,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
             _logger = LogManager.GetLogger("Archiving.SchemaUpgrade");
             _dsManager = new List<ISchemaProvider>();
           
-            if (conn.DataStoreType == EnumDataStoreType.FIREBIRD)
+            if (conn.DataStoreType == EnumDataStoreType.FireBird)
             {
                 //FIREBIRD UPGRADE REQUIREMENTS
                 IConnectionString fbMetaString = DorneNixConfiguration.GetFirebirdMetaConnection();
@@ -92,9 +92,9 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
                     _logger.InfoForce("ArchiveUpgradeMaster::Upgrading: Datastore URI: [{0}]", connectionDetails.URI);
                     // Duplicate ID handling runs only for SQL Server stores, and before the schema
                     // upgrade, which may rely on unique IDs.
-                    if (connectionDetails.DataStoreType == EnumDataStoreType.SQLSERVER)
+                    if (connectionDetails.DataStoreType == EnumDataStoreType.MSSQL)
                         {
-                        notify.UpgradeStage = Common.DatabaseManagment.Interfaces.EnumUpgradeSchema.SearchForDuplicateIDs;
+                        notify.UpgradeStage = Common.DatabaseManagment.Interfaces.EnumUpgradeSchema.HandlingDuplicateIDs;
 
                         using (SQLLegacyConnector connector = new SQLLegacyConnector(connectionDetails.ConnectionString))
                         {
@@ -119,12 +119,12 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
 
                             long inSMS_count;
                             long outSMS_count;
-                            meta_count = connector.RetrieveRecordCount(EnumSourceTables.Fax_Inbound_Meta, null);
-                            attachment_count = connector.RetrieveRecordCount(EnumSourceTables.Fax_Inbound_Attachment, null);
-                            meta_count_out = connector.RetrieveRecordCount(EnumSourceTables.Fax_Outbound_Meta, null);
-                            attachment_count_out = connector.RetrieveRecordCount(EnumSourceTables.Fax_Outbound_Attachment, null);
-                            inSMS_count = connector.RetrieveRecordCount(EnumSourceTables.SMS_Inbound, null);
-                            outSMS_count = connector.RetrieveRecordCount(EnumSourceTables.SMS_Outbound, null);
+                            meta_count = connector.RetrieveRecordCount(EnumSourceTables.FaxIn, null);
+                            attachment_count = connector.RetrieveRecordCount(EnumSourceTables.FaxIn_Attachment, null);
+                            meta_count_out = connector.RetrieveRecordCount(EnumSourceTables.FaxOut, null);
+                            attachment_count_out = connector.RetrieveRecordCount(EnumSourceTables.FaxOut_Attachment, null);
+                            inSMS_count = connector.RetrieveRecordCount(EnumSourceTables.SmsIn, null);
+                            outSMS_count = connector.RetrieveRecordCount(EnumSourceTables.SmsOut, null);
                             _logger.InfoForce("Inbound Faxes [Meta: {0}] [Attachments: {1}]", meta_count, attachment_count);
                             _logger.InfoForce("Outbound Faxes [Meta: {0}] [Attachments: {1}]", meta_count_out, attachment_count_out);
                             _logger.InfoForce("SMS [Inbound: {0}] [Outbound: {1}]", inSMS_count, outSMS_count);
@@ -149,7 +149,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
                         _logger.InfoForce("ArchiveUpgradeMaster::Upgrading: duplicate ID process ready, Datastore should be clean.", connectionDetails.URI);
                     }
                     
-                    notify.UpgradeStage = Common.DatabaseManagment.Interfaces.EnumUpgradeSchema.UpgradeRequired;
+                    notify.UpgradeStage = Common.DatabaseManagment.Interfaces.EnumUpgradeSchema.UpgradingSchema;
                     // A failed provider ends the loop, so later providers are not attempted.
                     if (!provider.UpgradeSchema(notify))
                     {

@@ -90,16 +90,16 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
                 {
                     // With no table given, both inbound and outbound fax tables are processed,
                     // inbound first.
-                    tempDuplicatesCount += FaxHandleDuplicateForTable(failurePath + "\\FIN\\", EnumSourceTables.SourceFin, source);
-                    tempDuplicatesCount += FaxHandleDuplicateForTable(failurePath + "\\FOUT\\", EnumSourceTables.SourceFout, source);
+                    tempDuplicatesCount += FaxHandleDuplicateForTable(failurePath + "\\FIN\\", EnumSourceTables.FaxIn, source);
+                    tempDuplicatesCount += FaxHandleDuplicateForTable(failurePath + "\\FOUT\\", EnumSourceTables.FaxOut, source);
                 }
-                else if (table == EnumSourceTables.SourceFin)
+                else if (table == EnumSourceTables.FaxIn)
                 {
-                    tempDuplicatesCount += FaxHandleDuplicateForTable(failurePath + "\\FIN\\", EnumSourceTables.SourceFin, source);
+                    tempDuplicatesCount += FaxHandleDuplicateForTable(failurePath + "\\FIN\\", EnumSourceTables.FaxIn, source);
                 }
-                else if (table == EnumSourceTables.SourceFout)
+                else if (table == EnumSourceTables.FaxOut)
                 {
-                    tempDuplicatesCount += FaxHandleDuplicateForTable(failurePath + "\\FOUT\\", EnumSourceTables.SourceFout, source);
+                    tempDuplicatesCount += FaxHandleDuplicateForTable(failurePath + "\\FOUT\\", EnumSourceTables.FaxOut, source);
                 }
 
                 // Duplicate SMS rows are only touched in clean mode, and then for both directions
@@ -108,8 +108,8 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
                 {
                     // Inbound and outbound SMS share one SMS folder, so their CSV records end up
                     // side by side.
-                    tempDuplicatesCount += SmsHandleDuplicateForTable(failurePath + "\\SMS\\", EnumSourceTables.SourceSmsIn, source);
-                    tempDuplicatesCount += SmsHandleDuplicateForTable(failurePath + "\\SMS\\", EnumSourceTables.SourceSmsOut, source);
+                    tempDuplicatesCount += SmsHandleDuplicateForTable(failurePath + "\\SMS\\", EnumSourceTables.SmsIn, source);
+                    tempDuplicatesCount += SmsHandleDuplicateForTable(failurePath + "\\SMS\\", EnumSourceTables.SmsOut, source);
                 }
 
                 // The count is only reported when every step succeeded; on any exception it stays
@@ -178,7 +178,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
             var duplicateMerged = 0L;
 
             // needs to be done only for handling inbound faxes since outbound do not support the 70cp feature.
-            if (direction == EnumSourceTables.SourceFin)
+            if (direction == EnumSourceTables.FaxIn)
             {
                 this._logger.InfoForce("DuplicateHandler::FaxHandleDuplicateForTable: starting step two: merge valid duplicated entries.");
                 using (var trans = source.CreateTransaction())
@@ -286,10 +286,10 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
             var sb = new StringBuilder(300);
 
             // we are dealing with batch deleted faxes
-            var direction = fax is InboundFax ? EnumSourceTables.SourceFin : EnumSourceTables.SourceFout;
+            var direction = fax is InboundFax ? EnumSourceTables.FaxIn : EnumSourceTables.FaxOut;
             // The attachment table is chosen from the fax's runtime type; any fax that is not
             // inbound is treated as outbound.
-            var directionAttachment = fax is InboundFax ? EnumSourceTables.SourceFinAttachment : EnumSourceTables.SourceFoutAttachment;
+            var directionAttachment = fax is InboundFax ? EnumSourceTables.FaxIn_Attachment : EnumSourceTables.FaxOut_Attachment;
 
             var attachments = context.GetAttachments(fax, directionAttachment, transaction);
 
@@ -341,8 +341,8 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
         private void HandleValidDuplicateFax(BaseFax fax, LegacyBase context, string path, IDbTransaction transaction)
         {
             // we are dealing with batch deleted faxes
-            var direction = fax is InboundFax ? EnumSourceTables.SourceFin : EnumSourceTables.SourceFout;
-            var directionAttachment = fax is InboundFax ? EnumSourceTables.SourceFinAttachment : EnumSourceTables.SourceFoutAttachment;
+            var direction = fax is InboundFax ? EnumSourceTables.FaxIn : EnumSourceTables.FaxOut;
+            var directionAttachment = fax is InboundFax ? EnumSourceTables.FaxIn_Attachment : EnumSourceTables.FaxOut_Attachment;
 
             try
             {

@@ -158,13 +158,13 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
             NotificationInterface = notificationInterface;
             BaseDirection = table;
 
-            if (BaseDirection == EnumSourceTables.Faxes)
+            if (BaseDirection == EnumSourceTables.FaxIn)
             {
-                BaseAttachment = EnumSourceTables.FaxAttachments;
+                BaseAttachment = EnumSourceTables.FaxIn_Attachment;
             }
             else
             {
-                BaseAttachment = EnumSourceTables.SMSAttachments;
+                BaseAttachment = EnumSourceTables.FaxOut_Attachment;
             }
 
             Logger = LogManager.GetLogger(String.Format("Migration.Core.MigrationAudit.{0}", BaseDirection.ToString()));
@@ -282,7 +282,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
             try
             {
                 // SMS
-                if (BaseDirection == EnumSourceTables.SMS || BaseDirection == EnumSourceTables.SMSArchived)
+                if (BaseDirection == EnumSourceTables.SmsIn || BaseDirection == EnumSourceTables.SmsOut)
                 {
 #if DEBUG
                     Logger.DebugForce("Beginning SMS migration.");
@@ -293,7 +293,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
 #endif
             }
             // DORNENIX
-                else if (BaseDirection == EnumSourceTables.Faxes || BaseDirection == EnumSourceTables.FaxArchived)
+                else if (BaseDirection == EnumSourceTables.FaxIn || BaseDirection == EnumSourceTables.FaxOut)
                 {
 #if DEBUG
                     Logger.DebugForce("Beginning FAX migration.");
@@ -352,7 +352,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
         /// </summary>
         private void CalculateSourceSize()
         {
-            if (BaseDirection == EnumSourceTables.Faxes || BaseDirection == EnumSourceTables.FaxArchived)
+            if (BaseDirection == EnumSourceTables.FaxIn || BaseDirection == EnumSourceTables.FaxOut)
             {
                 //fax 903 source
                 if (_useOldID)
@@ -440,7 +440,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
                 throw new MigrationException(MigrationErrors.InvalidSchema);
             }
 
-            if (BaseDirection == EnumSourceTables.FaxArchived || BaseDirection == EnumSourceTables.Faxes)
+            if (BaseDirection == EnumSourceTables.FaxOut || BaseDirection == EnumSourceTables.FaxIn)
             {
                 if (!Source.ValidateSchema(BaseAttachment))
                 {
@@ -463,7 +463,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
                 //if firebird (DATASTORE MASTER) + 
                 //if metdata is accessible 
                 //if destination connection string is the same
-                if (SourceConnectionString.DataStoreType == EnumDataStoreType.Firebird)
+                if (SourceConnectionString.DataStoreType == EnumDataStoreType.FireBird)
                 {
                     Exception firebirdError;
                     tmp = (IDataSource)FactoryDataConnection.GetFBDuelConnector(DorneNixConfiguration.GetFirebirdMetaConnection(), SourceConnectionString, out firebirdError);
@@ -508,7 +508,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
                 //if firebird (DATASTORE MASTER primary db)
                 //if metdata is accessible 
                 //if destination connection string is the same
-                if (DestinationConnectionString.DataStoreType == EnumDataStoreType.Firebird)
+                if (DestinationConnectionString.DataStoreType == EnumDataStoreType.FireBird)
                 {
                     Exception firebirdError;
                     tmp = FactoryDataConnection.GetFBDuelConnector(DorneNixConfiguration.GetFirebirdMetaConnection(), DestinationConnectionString, out firebirdError);
@@ -548,8 +548,8 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
             {
                 switch (SourceConnectionString.DataStoreType)
                 {
-                    case EnumDataStoreType.None:
-                    case EnumDataStoreType.Unknown:
+                    case EnumDataStoreType.Null:
+                    case EnumDataStoreType.Invalid:
                         {
                             hash = "Invalid_datastore";
                             break;
@@ -562,7 +562,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
                             hash += GetHashFromFile(SourceConnectionString.URI);
                             break;
                         }
-                    case EnumDataStoreType.Firebird:
+                    case EnumDataStoreType.FireBird:
                         {
                             //file name is good enough (do not want to use content hashing, that will be bad performance in big files (gigas)
                             hash = "FB_" + Path.GetFileNameWithoutExtension(SourceConnectionString.URI);
@@ -574,7 +574,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
                             hash = "SQL_" + SourceConnectionString.URI + ((SQLConnectionString)SourceConnectionString).Database;
                             break;
                         }
-                    case EnumDataStoreType.ARCHIVE:
+                    case EnumDataStoreType.MArc:
                         {
                             hash = "ARC_";//+ hashing isnt possible with archive (without breaking corp app)
                             break;
@@ -585,14 +585,14 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
             #region destination
                 switch (DestinationConnectionString.DataStoreType)
                 {
-                    case EnumDataStoreType.None:
-                    case EnumDataStoreType.Unknown:
+                    case EnumDataStoreType.Null:
+                    case EnumDataStoreType.Invalid:
                     case EnumDataStoreType.MSAccess:
                         {
                             hash += "Invalid_datastore";
                             break;
                         }
-                    case EnumDataStoreType.Firebird:
+                    case EnumDataStoreType.FireBird:
                         {
                             //file name is good enough (do not want to use content hashing, that will be bad performance in big files (gigas)
                             hash += "_FB_" + Path.GetFileNameWithoutExtension(DestinationConnectionString.URI);
@@ -604,7 +604,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
                             hash += "_SQL_" + DestinationConnectionString.URI + ((SQLConnectionString)DestinationConnectionString).Database;
                             break;
                         }
-                    case EnumDataStoreType.ARCHIVE:
+                    case EnumDataStoreType.MArc:
                         {
                             hash += "_ARC_";//+ hashing isnt possible with archive (without breaking corp app)
                             break;

@@ -71,19 +71,14 @@ namespace LANDETRO.DorneNix.Archiving.Migration.UI.WpfApp
         {
             switch (error)
             {
-                case MigrationErrors.GenericUnhandledError: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorGeneric"));
-                case MigrationErrors.GenericUpgradeError: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorGeneric"));
-                case MigrationErrors.TheDatabaseSeemsToBeCorrupt: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorGeneric")); 
-                case MigrationErrors.InvalidSchemaVersionFound: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorInvalidSchema")); 
-                case MigrationErrors.InvalidDestinationSetting: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorDestinationFailed")); 
-                case MigrationErrors.NoDestinationStore: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorDestinationFailed")); 
-                case MigrationErrors.DestinationSchemaUpgradeError: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorDestinationFailed")); 
-                case MigrationErrors.OriginalSchemaUpgradeError: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorSourceFailed")); 
-                case MigrationErrors.NoSourceStore: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorSourceFailed")); 
-                case MigrationErrors.WriteErrorOnCache: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorCreateCacheFailed")); 
-                case MigrationErrors.ReadErrorOnCache: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorCreateCacheFailed")); 
-                case MigrationErrors.TaskCancelledByUser: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorMigrationCancelled")); 
-                case MigrationErrors.NotEnoughSpaceInFireBird: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorFireBirdNoSpace")); 
+                case MigrationErrors.GenericError: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorGeneric"));
+                case MigrationErrors.InvalidSchema: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorInvalidSchema")); 
+                case MigrationErrors.InvalidConnectionString: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorDestinationFailed")); 
+                case MigrationErrors.InvalidDestinationConnection: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorDestinationFailed")); 
+                case MigrationErrors.InvalidSourceConnection: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorSourceFailed")); 
+                case MigrationErrors.CreateCacheFailed: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorCreateCacheFailed")); 
+                case MigrationErrors.MigrationCancelled: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorMigrationCancelled")); 
+                case MigrationErrors.FirebirdNoSpace: return(LocalizationCore.GetCurrentDictionary().Translate("ErrorFireBirdNoSpace")); 
                 default: return (error.ToString());
             }
         }
@@ -92,10 +87,10 @@ namespace LANDETRO.DorneNix.Archiving.Migration.UI.WpfApp
         {
             switch (store)
             {
-                case EnumDataStoreType.Access: return("Microsoft Access"); 
-                case EnumDataStoreType.Firebird: return("Firebird");
-                case EnumDataStoreType.SqlServer: return("Microsoft SQL");
-                case EnumDataStoreType.LANDETROArchiver: return("LANDETRO Archiver");
+                case EnumDataStoreType.MSAccess: return("Microsoft Access"); 
+                case EnumDataStoreType.FireBird: return("Firebird");
+                case EnumDataStoreType.MSSQL: return("Microsoft SQL");
+                case EnumDataStoreType.MArc: return("LANDETRO Archiver");
                 default: return (store.ToString());
             }
         }

@@ -49,7 +49,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.Archiving
                 //attempt to locate a fallback to FM_Rules.
                 foreach (IConnectionString connection in connections)
                 {
-                    if ((connection.DataStoreType == EnumDataStoreType.MicrosoftSqlServer) || (connection.DataStoreType == EnumDataStoreType.FireBird))
+                    if ((connection.DataStoreType == EnumDataStoreType.MSSQL) || (connection.DataStoreType == EnumDataStoreType.FireBird))
                     {
                         source = connection;
                         break;
@@ -65,7 +65,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.Archiving
                     source = DorneNixConfiguration.GetFirebirdMetaConnection();
                 }
                 
-                if (source.DataStoreType == EnumDataStoreType.MicrosoftSqlServer)
+                if (source.DataStoreType == EnumDataStoreType.MSSQL)
                 {
                     Logger.InfoForce("Configured archive connection is an SQL connection, schema needs to be upgraded.");
                     Logger.InfoForce("ConnectionDetails: URL: [{0}] Database: [{1}]", source.URI, source.Database);
@@ -123,7 +123,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.Archiving
         private void StopAttendant()
         {
             Logger.InfoForce("Stopping ATTENDENT ...");
-            DorneNixServiceController.StopService(EnumDorneNixServices.Attendant);
+            DorneNixServiceController.StopService(EnumDorneNixServices.FM_ATTENDENT);
             Logger.InfoForce("Changing PLUGIN 'Plugins.Archiver.dll' STATE to FALSE ...");
             DorneNixPluginAttendantController.ChangePluginState("Plugins.Archiver.dll", false);
         }
@@ -136,7 +136,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.Archiving
             Logger.InfoForce("Changing PLUGIN 'Plugins.Archiver.dll' STATE to TRUE ...");
             DorneNixPluginAttendantController.ChangePluginState("Plugins.Archiver.dll", true);
             Logger.InfoForce("Restart ATTENDENT...");
-            DorneNixServiceController.RestartService(EnumDorneNixServices.Attendant);
+            DorneNixServiceController.RestartService(EnumDorneNixServices.FM_ATTENDENT);
         }
 
         /// <summary>

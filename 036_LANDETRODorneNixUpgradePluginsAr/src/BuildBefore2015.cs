@@ -68,7 +68,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.Archiving
 
                 // Only SQL Server and Access archives are handled here; any other store type
                 // returns false without touching the service.
-                if (source.DataStoreType == EnumDataStoreType.MicrosoftSqlServer)
+                if (source.DataStoreType == EnumDataStoreType.MSSQL)
                 {
                     Logger.InfoForce("Configured archive connection is an SQL connection, schema needs to be upgraded.");
                     Logger.InfoForce("ConnectionDetails: URL: [{0}] Database: [{1}]", source.URI, source.Database);
@@ -76,7 +76,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.Archiving
                     // The service is stopped and the archiver plugin disabled before the schema
                     // changes so nothing writes to the archive while the migration tool runs.
                     Logger.InfoForce("Stopping ATTENDENT ...");
-                    LANDETRO.DorneNix.Common.DorneNixServiceController.StopService(LANDETRO.DorneNix.Common.EnumDorneNixServices.Attendant);
+                    LANDETRO.DorneNix.Common.DorneNixServiceController.StopService(LANDETRO.DorneNix.Common.EnumDorneNixServices.FM_ATTENDENT);
 
                     Logger.InfoForce("Changing PLUGIN 'Plugins.Archiver.dll' STATE to FALSE ...");
                     DorneNixPluginAttendantController.ChangePluginState("Plugins.Archiver.dll", false);
@@ -94,11 +94,11 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.Archiving
                         Logger.InfoForce("Changing PLUGIN 'Plugins.Archiver.dll' STATE to TRUE ...");
                         DorneNixPluginAttendantController.ChangePluginState("Plugins.Archiver.dll", true);
                         Logger.InfoForce("Restart ATTENDENT...");
-                        DorneNixServiceController.RestartService(EnumDorneNixServices.Attendant);
+                        DorneNixServiceController.RestartService(EnumDorneNixServices.FM_ATTENDENT);
                     }
                 }
                 
-                else if (source.DataStoreType == EnumDataStoreType.Access)
+                else if (source.DataStoreType == EnumDataStoreType.MSAccess)
                 {
                     Logger.InfoForce("Configured archive connection is an Access connection, data needs to be migrated.");
                     Logger.InfoForce("ConnectionDetails: URL: [{0}]", source.URI);
@@ -196,7 +196,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.Archiving
                 DorneNixConfiguration.CreateNewArchiveConnectionString(source);
 
                 Logger.InfoForce("Start ATTENDENT ...");
-                DorneNixServiceController.StartService(EnumDorneNixServices.Attendant);
+                DorneNixServiceController.StartService(EnumDorneNixServices.FM_ATTENDENT);
             }
             catch(Exception )
             {
@@ -257,7 +257,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.Archiving
                 DorneNixConfiguration.CreateNewArchiveConnectionString(destination);
 
                 Logger.InfoForce("Restarting ATTENDENT...");
-                DorneNixServiceController.RestartService(EnumDorneNixServices.Attendant);
+                DorneNixServiceController.RestartService(EnumDorneNixServices.FM_ATTENDENT);
             }
             catch (Exception)
             {
@@ -350,8 +350,8 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.Archiving
                             new XMLConnectionString(FMDirectory.ArchiveCacheDirectory),
                             false, //dont delete from source
                             true); //ignore errors.
-                        migrator.Start(EnumSourceTables.dbeml_cachedSMS, smsEmailTracker);
-                        migrator.Start(EnumSourceTables.dbatta_cachedSMS, smsAttachmentTracker);
+                        migrator.Start(EnumSourceTables.SmsIn, smsEmailTracker);
+                        migrator.Start(EnumSourceTables.SmsOut, smsAttachmentTracker);
                     }
                     catch (Exception ex)
                     {
@@ -381,8 +381,8 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.Archiving
                             new XMLConnectionString(FMDirectory.ArchiveCacheDirectory),
                             false, //dont delete from source
                             true); //ignore errors.
-                        migrator.Start(EnumSourceTables.dbeml_cache, faxEmailTracker);
-                        migrator.Start(EnumSourceTables.dbatta_cache, faxAttachmentTracker);
+                        migrator.Start(EnumSourceTables.FaxIn, faxEmailTracker);
+                        migrator.Start(EnumSourceTables.FaxOut, faxAttachmentTracker);
                     }
                     catch (Exception ex)
                     {

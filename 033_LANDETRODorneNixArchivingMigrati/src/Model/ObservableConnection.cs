@@ -72,9 +72,9 @@ namespace LANDETRO.DorneNix.Archiving.Migration.UI.WpfApp.Model
                 if (Mode != ModelMode.DestinationMode)
                     return (new List<ObservableDatastore>()
                     {
-                        new ObservableDatastore(EnumDataStoreType.Firebird),
-                        new ObservableDatastore(EnumDataStoreType.Access),
-                        new ObservableDatastore(EnumDataStoreType.SqlServer),
+                        new ObservableDatastore(EnumDataStoreType.FireBird),
+                        new ObservableDatastore(EnumDataStoreType.MSAccess),
+                        new ObservableDatastore(EnumDataStoreType.MSSQL),
                     });
                 else
                 {
@@ -82,12 +82,12 @@ namespace LANDETRO.DorneNix.Archiving.Migration.UI.WpfApp.Model
                     // must be set before this is read, or Statics.SourceConnection.Database throws
                     // a NullReferenceException.
                     var items = new List<ObservableDatastore>();
-                    items.Add(new ObservableDatastore(EnumDataStoreType.SqlServer));
-                    items.Add(new ObservableDatastore(EnumDataStoreType.LANDETROArchiver));
+                    items.Add(new ObservableDatastore(EnumDataStoreType.MSSQL));
+                    items.Add(new ObservableDatastore(EnumDataStoreType.MArc));
                     // Firebird is offered as a destination only when the source is Access or
                     // another non-SQL Server, non-Firebird store.
-                    if ((Statics.SourceConnection.Database.DataStoreType != EnumDataStoreType.SqlServer) && (Statics.SourceConnection.Database.DataStoreType != EnumDataStoreType.Firebird ))
-                        items.Add(new ObservableDatastore(EnumDataStoreType.Firebird));
+                    if ((Statics.SourceConnection.Database.DataStoreType != EnumDataStoreType.MSSQL) && (Statics.SourceConnection.Database.DataStoreType != EnumDataStoreType.FireBird ))
+                        items.Add(new ObservableDatastore(EnumDataStoreType.FireBird));
                     return (items);
                 }
             }
@@ -110,7 +110,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.UI.WpfApp.Model
                 // guards against an unexpected null.
                 if (con == null)
                 {
-                    e = MigrationErrors.InvalidDestinationSetting;
+                    e = MigrationErrors.InvalidConnectionString;
                     return (false);
                 }
 
@@ -131,11 +131,11 @@ namespace LANDETRO.DorneNix.Archiving.Migration.UI.WpfApp.Model
                     // Only SQL Server archive sources are checked for schema upgrades. The source
                     // is disposed and set to null first, so the upgrade check never runs while it
                     // is open, and the finally block does not dispose it a second time.
-                    if ((src.GetUnderlyingStorageType == EnumDataStoreType.SqlServer) && (src is IArchiveConnection))
+                    if ((src.GetUnderlyingStorageType == EnumDataStoreType.MSSQL) && (src is IArchiveConnection))
                     {
                         src.Dispose(); src = null;
                         var mig = new ArchiveUpgradeMaster(con);
-                        NeedUpgrade = mig.Needed(out _requiredVersion, out _currentVersion);
+                        NeedUpgrade = mig.Needed(ref _requiredVersion, ref _currentVersion);
                     }
                     else
                     {
@@ -146,11 +146,11 @@ namespace LANDETRO.DorneNix.Archiving.Migration.UI.WpfApp.Model
                     // keeps whatever CurrentSize it held before.
                     switch (con.DataStoreType)
                     {
-                        case EnumDataStoreType.Access:
+                        case EnumDataStoreType.MSAccess:
                             CurrentSize = Statics.GetFileAproxMBLength(con.URI);
                             break;
 
-                            case EnumDataStoreType.Firebird:
+                            case EnumDataStoreType.FireBird:
                             CurrentSize = Statics.GetFileAproxMBLength(con.URI);
                             break;
                     }
@@ -166,7 +166,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.UI.WpfApp.Model
             }
             catch (Exception)
             {
-                e = MigrationErrors.GenericUnhandledError;
+                e = MigrationErrors.GenericError;
                 return (false);
             }
             finally
@@ -190,22 +190,22 @@ namespace LANDETRO.DorneNix.Archiving.Migration.UI.WpfApp.Model
             if (this.Database == null)
             {
                 if (Mode == ModelMode.SourceMode)
-                    throw new MigrationException(MigrationErrors.NoSourceStore);
+                    throw new MigrationException(MigrationErrors.InvalidSourceConnection);
                 else
-                    throw new MigrationException(MigrationErrors.NoDestinationStore);
+                    throw new MigrationException(MigrationErrors.InvalidDestinationConnection);
             }
 
             try
             {
                 switch (this.Database.DataStoreType)
                 {
-                    case EnumDataStoreType.Access:
+                    case EnumDataStoreType.MSAccess:
                         if (String.IsNullOrWhiteSpace(this.DataStorePath))
                             throw (new ArgumentException());
 
                         return (new AccessConnectionString(this.DataStorePath));
 
-                    case EnumDataStoreType.Firebird:
+                    case EnumDataStoreType.FireBird:
                         if (String.IsNullOrWhiteSpace(this.DataStorePath))
                             throw (new ArgumentException());
 
@@ -221,12 +221,12 @@ namespace LANDETRO.DorneNix.Archiving.Migration.UI.WpfApp.Model
                             var x = Statics.GetFileAproxMBLength(this.DataStorePath);
 
                             if ((Statics.SourceConnection.CurrentSize + x) > 11000) // Give some room for also query writes
-                                throw new MigrationException(MigrationErrors.NotEnoughSpaceInFireBird);
+                                throw new MigrationException(MigrationErrors.FirebirdNoSpace);
                         }
 
                         return (new FireBirdConnectionString(this.DataStoreUser, this.DataStorePath, "landetro"));
 
-                    case EnumDataStoreType.SqlServer:
+                    case EnumDataStoreType.MSSQL:
                         if (String.IsNullOrWhiteSpace(this.DataStorePath))
                             throw (new ArgumentException());
                         if (String.IsNullOrWhiteSpace(this.DataStoreDatabase))
@@ -238,7 +238,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.UI.WpfApp.Model
 
                         return (new SQLConnectionString(this.DataStorePath, this.DataStoreDatabase, this.DataStoreUser, this.DataStorePassword));
 
-                    case EnumDataStoreType.LANDETROArchiver:
+                    case EnumDataStoreType.MArc:
                         if (String.IsNullOrWhiteSpace(this.DataStorePath))
                             throw (new ArgumentException());                       
                         if (String.IsNullOrWhiteSpace(this.DataStoreUser))
@@ -256,7 +256,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.UI.WpfApp.Model
             }
             catch (ArgumentException)
             {
-                throw (new MigrationException(MigrationErrors.InvalidDestinationSetting));
+                throw (new MigrationException(MigrationErrors.InvalidConnectionString));
             }
         }
 
@@ -272,34 +272,34 @@ namespace LANDETRO.DorneNix.Archiving.Migration.UI.WpfApp.Model
 
             switch (value.DataStoreType)
             {
-                case EnumDataStoreType.Access:
+                case EnumDataStoreType.MSAccess:
                     var access = value as AccessConnectionString;
-                    this.Database = new ObservableDatastore(EnumDataStoreType.Access);
+                    this.Database = new ObservableDatastore(EnumDataStoreType.MSAccess);
                     this.DataStorePath = access.URI;
                     this.DataStoreDatabase = "";
                     this.DataStoreUser = "";
                     break;
 
-                case EnumDataStoreType.Firebird:
+                case EnumDataStoreType.FireBird:
                     var fire = value as FireBirdConnectionString;
-                    this.Database = new ObservableDatastore(EnumDataStoreType.Firebird);
+                    this.Database = new ObservableDatastore(EnumDataStoreType.FireBird);
                     this.DataStorePath = fire.URI;
                     this.DataStoreDatabase = "";
                     this.DataStoreUser = fire.User;
                     break;
 
-                case EnumDataStoreType.SqlServer:
+                case EnumDataStoreType.MSSQL:
                     var sql = value as SQLConnectionString;
-                    this.Database = new ObservableDatastore(EnumDataStoreType.SqlServer);
+                    this.Database = new ObservableDatastore(EnumDataStoreType.MSSQL);
                     this.DataStorePath = sql.URI;
                     this.DataStoreDatabase = sql.Database;
                     this.DataStoreUser = sql.UserName;
                     break;
 
-                case EnumDataStoreType.LANDETROArchiver:
+                case EnumDataStoreType.MArc:
 
                     var lan = value as LANDETROArchiverConnectionString;
-                    this.Database = new ObservableDatastore(EnumDataStoreType.LANDETROArchiver);
+                    this.Database = new ObservableDatastore(EnumDataStoreType.MArc);
                     this.DataStorePath = lan.URI;
                     this.DataStoreDatabase = "";
                     this.DataStoreUser = lan.User;
@@ -329,13 +329,13 @@ namespace LANDETRO.DorneNix.Archiving.Migration.UI.WpfApp.Model
             {
                 switch (this.Database.DataStoreType)
                 {
-                    case EnumDataStoreType.Access:
+                    case EnumDataStoreType.MSAccess:
                         return 0;
-                    case EnumDataStoreType.Firebird:
+                    case EnumDataStoreType.FireBird:
                         return 2;
-                    case EnumDataStoreType.SqlServer:
+                    case EnumDataStoreType.MSSQL:
                         return 0;
-                    case EnumDataStoreType.LANDETROArchiver:
+                    case EnumDataStoreType.MArc:
                         return 1;
                     default:
                         return 0;
@@ -345,13 +345,13 @@ namespace LANDETRO.DorneNix.Archiving.Migration.UI.WpfApp.Model
             {
                 switch (this.Database.DataStoreType)
                 {
-                    case EnumDataStoreType.LANDETROArchiver:
+                    case EnumDataStoreType.MArc:
                         return 0;
-                    case EnumDataStoreType.Firebird:
+                    case EnumDataStoreType.FireBird:
                         return 0;
-                    case EnumDataStoreType.SqlServer:
+                    case EnumDataStoreType.MSSQL:
                         return 2;
-                    case EnumDataStoreType.Access:
+                    case EnumDataStoreType.MSAccess:
                         return 1;
                     default:
                         return 0;
@@ -468,7 +468,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.UI.WpfApp.Model
                  {
                      switch (this.UpgradeStage)
                      {
-                         case LANDETRO.DorneNix.Common.DatabaseManagment.Interfaces.EnumUpgradeSchema.CleanDupes:
+                         case LANDETRO.DorneNix.Common.DatabaseManagment.Interfaces.EnumUpgradeSchema.HandlingDuplicateIDs:
                              return LANDETRO.Common.WPF.Localization.LocalizationCore.GetCurrentDictionary().Translate("TextCleaningDupes");
 
                          default:
@@ -479,23 +479,23 @@ namespace LANDETRO.DorneNix.Archiving.Migration.UI.WpfApp.Model
                  {
                      switch (Stage)
                      {
-                         case EnumMigrationStages.Connect:
+                         case EnumMigrationStages.Connecting:
                              return LANDETRO.Common.WPF.Localization.LocalizationCore.GetCurrentDictionary().Translate("TextConnecting");
 
-                         case EnumMigrationStages.Precount:
+                         case EnumMigrationStages.CalculatingSize:
                              return LANDETRO.Common.WPF.Localization.LocalizationCore.GetCurrentDictionary().Translate("TextCalculatingSize");
 
-                         case EnumMigrationStages.Precache:
+                         case EnumMigrationStages.HasingSource:
                              return LANDETRO.Common.WPF.Localization.LocalizationCore.GetCurrentDictionary().Translate("TextBuildingMigrationCache");
 
-                         case EnumMigrationStages.Migrating:
+                         case EnumMigrationStages.Migration:
                              string what;
                              switch (this.BaseDirection)
                              {
-                                 case DataLayer.Common.EnumSourceTables.InFax: what = LANDETRO.Common.WPF.Localization.LocalizationCore.GetCurrentDictionary().Translate("TextInFax"); break;
-                                 case DataLayer.Common.EnumSourceTables.OutFax: what = LANDETRO.Common.WPF.Localization.LocalizationCore.GetCurrentDictionary().Translate("TextOutFax"); break;
-                                 case DataLayer.Common.EnumSourceTables.InSms: what = LANDETRO.Common.WPF.Localization.LocalizationCore.GetCurrentDictionary().Translate("TextInSMS"); break;
-                                 case DataLayer.Common.EnumSourceTables.OutSms: what = LANDETRO.Common.WPF.Localization.LocalizationCore.GetCurrentDictionary().Translate("TextOutSMS"); break;
+                                 case DataLayer.Common.EnumSourceTables.FaxIn: what = LANDETRO.Common.WPF.Localization.LocalizationCore.GetCurrentDictionary().Translate("TextInFax"); break;
+                                 case DataLayer.Common.EnumSourceTables.FaxOut: what = LANDETRO.Common.WPF.Localization.LocalizationCore.GetCurrentDictionary().Translate("TextOutFax"); break;
+                                 case DataLayer.Common.EnumSourceTables.SmsIn: what = LANDETRO.Common.WPF.Localization.LocalizationCore.GetCurrentDictionary().Translate("TextInSMS"); break;
+                                 case DataLayer.Common.EnumSourceTables.SmsOut: what = LANDETRO.Common.WPF.Localization.LocalizationCore.GetCurrentDictionary().Translate("TextOutSMS"); break;
                                  default: what = LANDETRO.Common.WPF.Localization.LocalizationCore.GetCurrentDictionary().Translate("TextData"); break;
                              }
                              // Places the table name in front of the verb, for example "In fax
@@ -505,7 +505,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.UI.WpfApp.Model
                          case EnumMigrationStages.ValidatingSchema:
                              return LANDETRO.Common.WPF.Localization.LocalizationCore.GetCurrentDictionary().Translate("TextValidatingSchema");
 
-                         case EnumMigrationStages.CleanupDupes:
+                         case EnumMigrationStages.HandlingDuplicateID:
                              return LANDETRO.Common.WPF.Localization.LocalizationCore.GetCurrentDictionary().Translate("TextCleaningDupes");
 
                          default:
@@ -586,11 +586,11 @@ namespace LANDETRO.DorneNix.Archiving.Migration.UI.WpfApp.Model
         {
             switch (_store)
             {
-                case EnumDataStoreType.NULL: return("NULL");
-                case EnumDataStoreType.Access: return("Microsoft Access"); 
-                case EnumDataStoreType.Firebird: return("FireBird");
-                case EnumDataStoreType.SqlServer: return("Microsoft SQL");
-                case EnumDataStoreType.LANDETROArchiver: return("LANDETRO Archiver");
+                case EnumDataStoreType.Null: return("NULL");
+                case EnumDataStoreType.MSAccess: return("Microsoft Access"); 
+                case EnumDataStoreType.FireBird: return("FireBird");
+                case EnumDataStoreType.MSSQL: return("Microsoft SQL");
+                case EnumDataStoreType.MArc: return("LANDETRO Archiver");
                 // Any value not listed above throws, which would break display of the list.
                 default: throw new Exception("Invalid Data Source");
             }
