@@ -65,7 +65,7 @@ namespace LANDETRO.DorneNix.ArchiveViewer
 
             // Any direction other than INBOUND is treated as outbound, which matches ResendFax
             // only when that direction is OUTGOING.
-            if (m_faxdirection == FaxDirection.INBOUND)
+            if (m_faxdirection == FaxDirection.In)
             {
                 InboundFaxDetails Fax = (InboundFaxDetails)m_fax;
                 addDetailItem(ArchiveViewerFormStrings.HeaderID, Fax.ID.ToString());
@@ -97,7 +97,7 @@ namespace LANDETRO.DorneNix.ArchiveViewer
                 addDetailItem(ArchiveViewerFormStrings.HeaderBillingCode, Fax.BillingCode);
                 // Outbound results show only success or failure; any status other than SUCCESS
                 // reads as failure.
-                addDetailItem(ArchiveViewerFormStrings.HeaderResult, (Fax.Result == StatusCodeFax.SUCCESS
+                addDetailItem(ArchiveViewerFormStrings.HeaderResult, (Fax.Result == StatusCodeFax.Success
                     ? ArchiveViewerFormStrings.strCmbResultValSuccess : ArchiveViewerFormStrings.strCmbResultValFailure));
                 addDetailItem(ArchiveViewerFormStrings.HeaderInfo, Fax.Information);
                 addDetailItem(ArchiveViewerFormStrings.HeaderCallDuration, Fax.CallDuraction.ToString());
@@ -243,7 +243,7 @@ namespace LANDETRO.DorneNix.ArchiveViewer
         {
             string FaxImage = null;
             if (!m_dbconnection.GetFaxImage(getFaxID(), m_faxdirection,
-                ref FaxImage))
+                out FaxImage))
             {
                 return false;
             }
@@ -270,7 +270,7 @@ namespace LANDETRO.DorneNix.ArchiveViewer
         /// </summary>
         protected bool ResendFax()
         {
-            if (m_faxdirection != FaxDirection.OUTGOING)
+            if (m_faxdirection != FaxDirection.Out)
             {
                 return false;
             }
@@ -285,8 +285,8 @@ namespace LANDETRO.DorneNix.ArchiveViewer
             }
             
             string FaxImage = null;
-            if (!m_dbconnection.GetFaxImage(Fax.ID, FaxDirection.OUTGOING,
-                ref FaxImage))
+            if (!m_dbconnection.GetFaxImage(Fax.ID, FaxDirection.Out,
+                out FaxImage))
             {
                 _log.Info("ReSend:: Failed retrieving fax image for outgoing fax: " + Fax.ID);
                 return false;
@@ -296,7 +296,7 @@ namespace LANDETRO.DorneNix.ArchiveViewer
         }
         protected string getFaxID()
         {
-            if (m_faxdirection == FaxDirection.INBOUND)
+            if (m_faxdirection == FaxDirection.In)
             {
                 InboundFaxDetails Fax = (InboundFaxDetails)m_fax;
                 return Fax.ID;

@@ -630,7 +630,7 @@ namespace LANDETRO.DorneNix.ArchiveViewer
                     },                
                 new FilterTypeEntry 
                     {
-                        FilterType = FilterType.FaxSubject, 
+                        FilterType = FilterType.Subject, 
                         ControlType = FilterTypeEntry.FilterControlType.Textbox, 
                         DisplayText = ArchiveViewerFormStrings.strCmbSubject,
                         Direction = FilterDirection.InOut
@@ -658,7 +658,7 @@ namespace LANDETRO.DorneNix.ArchiveViewer
                     },
                 new FilterTypeEntry 
                     {
-                        FilterType = FilterType.RecipientCompanyName, 
+                        FilterType = FilterType.RecipientCompany, 
                         ControlType = FilterTypeEntry.FilterControlType.Textbox, 
                         DisplayText = ArchiveViewerFormStrings.strCmbRecipientCompany,
                         Direction = FilterDirection.Out
@@ -707,7 +707,7 @@ namespace LANDETRO.DorneNix.ArchiveViewer
                     },   
                 new FilterTypeEntry 
                     {
-                        FilterType = FilterType.DestinationAddress, 
+                        FilterType = FilterType.RoutedTo, 
                         ControlType = FilterTypeEntry.FilterControlType.Textbox, 
                         DisplayText = ArchiveViewerFormStrings.strCmbRoutedTo,
                         Direction = FilterDirection.In
@@ -720,15 +720,15 @@ namespace LANDETRO.DorneNix.ArchiveViewer
         protected void populateDataGridHeaderList()
         {
             m_DataGridHeaders = new Dictionary<FMArchiveColumnHeaders, string>();
-            m_DataGridHeaders[FMArchiveColumnHeaders.HeaderID] = ArchiveViewerFormStrings.HeaderID;
-            m_DataGridHeaders[FMArchiveColumnHeaders.HeaderDate] = ArchiveViewerFormStrings.HeaderDate;
-            m_DataGridHeaders[FMArchiveColumnHeaders.HeaderSenderName] = ArchiveViewerFormStrings.HeaderSenderName;
-            m_DataGridHeaders[FMArchiveColumnHeaders.HeaderRecipientRoutedTo] = ArchiveViewerFormStrings.HeaderRecipientRoutedTo;
-            m_DataGridHeaders[FMArchiveColumnHeaders.HeaderSubject] = ArchiveViewerFormStrings.HeaderSubject;
-            m_DataGridHeaders[FMArchiveColumnHeaders.HeaderTotalPages] = ArchiveViewerFormStrings.HeaderTotalPages;
-            m_DataGridHeaders[FMArchiveColumnHeaders.HeaderResult] = ArchiveViewerFormStrings.HeaderResult;
-            m_DataGridHeaders[FMArchiveColumnHeaders.HeaderDirection] = ArchiveViewerFormStrings.HeaderDirection;
-            m_DataGridHeaders[FMArchiveColumnHeaders.HeaderComment] = ArchiveViewerFormStrings.HeaderInfo;
+            m_DataGridHeaders[FMArchiveColumnHeaders.ID] = ArchiveViewerFormStrings.HeaderID;
+            m_DataGridHeaders[FMArchiveColumnHeaders.Date] = ArchiveViewerFormStrings.HeaderDate;
+            m_DataGridHeaders[FMArchiveColumnHeaders.SenderName] = ArchiveViewerFormStrings.HeaderSenderName;
+            m_DataGridHeaders[FMArchiveColumnHeaders.RecipientName] = ArchiveViewerFormStrings.HeaderRecipientRoutedTo;
+            m_DataGridHeaders[FMArchiveColumnHeaders.Subject] = ArchiveViewerFormStrings.HeaderSubject;
+            m_DataGridHeaders[FMArchiveColumnHeaders.TotalPages] = ArchiveViewerFormStrings.HeaderTotalPages;
+            m_DataGridHeaders[FMArchiveColumnHeaders.Result] = ArchiveViewerFormStrings.HeaderResult;
+            m_DataGridHeaders[FMArchiveColumnHeaders.Direction] = ArchiveViewerFormStrings.HeaderDirection;
+            m_DataGridHeaders[FMArchiveColumnHeaders.Info] = ArchiveViewerFormStrings.HeaderInfo;
         }
        
         //Populates the Grid with the correct Result Image (Success / Failure icon) depending on the Result hidden property / column above
@@ -743,7 +743,7 @@ namespace LANDETRO.DorneNix.ArchiveViewer
                 
                 var fStatus = (StatusCodeFax)iResult;
                 // Any status other than SUCCESS shows the failure icon.
-                if (fStatus == StatusCodeFax.SUCCESS)
+                if (fStatus == StatusCodeFax.Success)
                 {
                     e.Value = ArchiveViewerFormStrings.IcnSuccess;
                 }                

@@ -66,15 +66,15 @@ namespace LANDETRO.DorneNix.ArchiveViewer.DBConnection
                 // Each alias is wrapped in the provider's identifier quotes, so display names with
                 // spaces or mixed case are valid. Every header used here must be in
                 // TableColumnNames, or the dictionary lookup throws.
-                _query.Append("SELECT 'OUT' AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.Type] +
+                _query.Append("SELECT 'OUT' AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.Direction] +
                     AsCloseParenthesis + ", ID AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.ID] + AsCloseParenthesis + 
                     ", PROCESS_DATE AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.Date] + AsCloseParenthesis + ", ");
                 _query.Append("CALLER_NAME AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.SenderName] + 
                     AsCloseParenthesis + ", CALLED_NAME AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.RecipientName] + AsCloseParenthesis + ", ");
                 _query.Append("SUBJECT AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.Subject] + AsCloseParenthesis + ", ");
-                _query.Append("TOTAL_PAGES AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.Pages] + AsCloseParenthesis + 
+                _query.Append("TOTAL_PAGES AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.TotalPages] + AsCloseParenthesis + 
                     ", STATUS_CODE AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.Result] + AsCloseParenthesis + " , ");
-                _query.Append("INFO AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.Information] + AsCloseParenthesis + " ");
+                _query.Append("INFO AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.Info] + AsCloseParenthesis + " ");
                 _query.Append("FROM FM_FAXOUT");
 
                 // Add filters for query string
@@ -89,7 +89,7 @@ namespace LANDETRO.DorneNix.ArchiveViewer.DBConnection
 
                     switch (item.Key)
                     {
-                        case FilterType.FromDate:
+                        case FilterType.DateFrom:
                             
                             _sbTemp.Append(" (FM_FAXOUT.PROCESS_DATE>=@DATEFROM) ");
                             DbParameter _paramFrom = _command.CreateParameter();
@@ -105,7 +105,7 @@ namespace LANDETRO.DorneNix.ArchiveViewer.DBConnection
                             _command.Parameters.Add(_paramFrom);
                             break;
 
-                        case FilterType.ToDate:
+                        case FilterType.DateTo:
                             _sbTemp.Append(" (FM_FAXOUT.PROCESS_DATE<=@DATETO) ");
                             DbParameter _paramDateTo = _command.CreateParameter();
                             DateTime _dateTo = (DateTime)item.Value;
@@ -127,17 +127,17 @@ namespace LANDETRO.DorneNix.ArchiveViewer.DBConnection
                             AddParameter(_command, "@SUBJECT", "%" + ((string)item.Value).ToUpper() + "%");
                             break;
 
-                        case FilterType.Line:
+                        case FilterType.LineNumber:
                             _sbTemp.Append(" (FM_FAXOUT.LINE=@LINE) ");
                             AddParameter(_command, "@LINE", (string)item.Value);
                             break;
 
-                        case FilterType.RemoteId:
+                        case FilterType.RemoteID:
                             _sbTemp.Append(" (UPPER(FM_FAXOUT.CALLED_CSID) LIKE @REMOTEID) ");
                             AddParameter(_command, "@REMOTEID", "%" + ((string)item.Value).ToUpper() + "%");
                             break;
 
-                        case FilterType.Status:
+                        case FilterType.Result:
                             // The value must be a boxed int. It is written into the SQL as a
                             // number rather than bound as a parameter.
                             _sbTemp.Append(" (FM_FAXOUT.STATUS_CODE=" + (int)item.Value + ") ");
@@ -236,7 +236,7 @@ namespace LANDETRO.DorneNix.ArchiveViewer.DBConnection
 
                 // The constant 'IN' or 'OUT' in the Type column lets rows from both tables be told
                 // apart once they are shown together.
-                _query.Append("SELECT 'IN' AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.Type] +
+                _query.Append("SELECT 'IN' AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.Direction] +
                     AsCloseParenthesis + ", ID AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.ID] + AsCloseParenthesis +
                     ", PROCESS_DATE AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.Date] + AsCloseParenthesis + ", ");
                 // Inbound text columns are trimmed in SQL, so padded CHAR values show without
@@ -244,9 +244,9 @@ namespace LANDETRO.DorneNix.ArchiveViewer.DBConnection
                 _query.Append(TrimFunction + "(CALLER_CSID) AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.SenderName] +
                     AsCloseParenthesis + ", " + TrimFunction + "(ROUTED_TO) AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.RecipientName] + AsCloseParenthesis + ", ");
                 _query.Append(TrimFunction + "(SUBJECT) AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.Subject] + AsCloseParenthesis + ", ");
-                _query.Append("PAGES_TRANSFERRED AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.Pages] +
+                _query.Append("PAGES_TRANSFERRED AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.TotalPages] +
                     AsCloseParenthesis + ", STATUS_CODE AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.Result] + AsCloseParenthesis + " , ");
-                _query.Append("INFO AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.Information] + AsCloseParenthesis + " ");
+                _query.Append("INFO AS " + AsOpenParenthesis + TableColumnNames[FMArchiveColumnHeaders.Info] + AsCloseParenthesis + " ");
                 _query.Append("FROM FM_FAXIN");
 
                 // Add filters for query string
@@ -257,7 +257,7 @@ namespace LANDETRO.DorneNix.ArchiveViewer.DBConnection
                     if (_hasInsertedCond) _sbTemp.Append(" AND ");
                     switch (item.Key)
                     {
-                        case FilterType.FromDate:
+                        case FilterType.DateFrom:
 
                             _sbTemp.Append(" (FM_FAXIN.PROCESS_DATE>=@DATEFROM) ");
                             DbParameter _paramFrom = _command.CreateParameter();
@@ -269,7 +269,7 @@ namespace LANDETRO.DorneNix.ArchiveViewer.DBConnection
                             _command.Parameters.Add(_paramFrom);
                             break;
 
-                        case FilterType.ToDate:
+                        case FilterType.DateTo:
                             _sbTemp.Append(" (FM_FAXIN.PROCESS_DATE<=@DATETO) ");
                             DbParameter _paramDateTo = _command.CreateParameter();
                             DateTime _dateTo = (DateTime)item.Value;
@@ -285,17 +285,17 @@ namespace LANDETRO.DorneNix.ArchiveViewer.DBConnection
                             AddParameter(_command, "@SUBJECT", "%" + ((string)item.Value).ToUpper() + "%");
                             break;
 
-                        case FilterType.Line:
+                        case FilterType.LineNumber:
                             _sbTemp.Append(" (FM_FAXIN.LINE=@LINE) ");
                             AddParameter(_command, "@LINE", (string)item.Value);
                             break;
 
-                        case FilterType.RemoteId:
+                        case FilterType.RemoteID:
                             _sbTemp.Append(" (UPPER(FM_FAXIN.CALLER_CSID) LIKE @REMOTEID) ");
                             AddParameter(_command, "@REMOTEID", "%" + ((string)item.Value).ToUpper() + "%");
                             break;
 
-                        case FilterType.Status:
+                        case FilterType.Result:
                             _sbTemp.Append(" (FM_FAXIN.STATUS_CODE = " + (int)item.Value + ") ");
                             break;
 
@@ -472,7 +472,7 @@ namespace LANDETRO.DorneNix.ArchiveViewer.DBConnection
                 DbCommand _command = _conn.CreateCommand();
                 // The table name is one of two fixed literals chosen by direction, so only the fax
                 // ID needs to be a bound parameter.
-                _command.CommandText = String.Format("SELECT FILE_NAME, ATTACHMENT_DATA FROM {0} WHERE FAX_ID=@FAXID", Direction == FaxDirection.Inbound ? "FM_FAXIN_ATT" : "FM_FAXOUT_ATT");
+                _command.CommandText = String.Format("SELECT FILE_NAME, ATTACHMENT_DATA FROM {0} WHERE FAX_ID=@FAXID", Direction == FaxDirection.In ? "FM_FAXIN_ATT" : "FM_FAXOUT_ATT");
                 AddParameter(_command, "@FAXID", FaxID);
                 _log.Info("GetFaxImage: SQL Command: " + _command.CommandText);
 

@@ -78,14 +78,14 @@ namespace LANDETRO.DorneNix.ArchiveViewer.DBConnection
                 {
                     switch (archiveConnection.DataStoreType)
                     {
-                        case EnumDataStoreType.Firebird:
+                        case EnumDataStoreType.FireBird:
                             archiveEnabled = true;
                             // The Firebird archive also needs the reporting connection, which
                             // FirebirdArchiveConnection uses for the fax image queries.
                             IConnectionString rulConnection = DorneNixConfiguration.GetReportingConnectionString();
                             conn = new FirebirdArchiveConnection(rulConnection.ConnectionString, archiveConnection.ConnectionString);
                             break;
-                        case EnumDataStoreType.SQL:
+                        case EnumDataStoreType.MSSQL:
                             archiveEnabled = true;
                             conn = new MSSQLArchiveConnection(archiveConnection.ConnectionString);
                             break;
