@@ -359,7 +359,9 @@ namespace LANDETRO.DorneNix.WCF.User.Service
             if (connection != null)
             {
                 Logger.Instance.Info("GetReportOptionsStore:: Connection retrieved ({0}), get database store", connection.URI);
-                return DorneNix.Settings.DataLayer.DatabaseConnections.FactoryDataConnection.GetReportOptionsStore(connection.ConnectionString);
+                // Not enlisted: the scheduler call below leaves a completed ambient TransactionScope on
+                // this thread under Mono, which the next request's connection would join.
+                return DorneNix.Settings.DataLayer.DatabaseConnections.FactoryDataConnection.GetReportOptionsStore(connection.ConnectionString + ";Enlist=false");
             }
             else
             {

@@ -7,6 +7,10 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.Common
     [Flags]
     public enum RoutingMechanism
     {
+        /// <summary>
+        /// No mechanism matched: the fax went to the default router.
+        /// </summary>
+        Default = 0,
         CSID = 1,
         DTMF = 2,
         OCR = 4,

@@ -20,7 +20,9 @@ namespace LANDETRO.DorneNix.WCF.ReportScheduler.Service
 
             if (userManagementConnection != null)
             {
-                return LANDETRO.DorneNix.Settings.DataLayer.DatabaseConnections.FactoryDataConnection.GetReportOptionsStore(userManagementConnection.ConnectionString);
+                // Not enlisted: under Mono a WCF call leaves a completed ambient TransactionScope
+                // on its thread, which an enlisting connection would join.
+                return LANDETRO.DorneNix.Settings.DataLayer.DatabaseConnections.FactoryDataConnection.GetReportOptionsStore(userManagementConnection.ConnectionString + ";Enlist=false");
             }
 
             return null;
@@ -33,7 +35,7 @@ namespace LANDETRO.DorneNix.WCF.ReportScheduler.Service
 
             if (connectionString != null)
             {
-                return LANDETRO.DorneNix.Archiving.DataLayer.FactoryDataConnection.GetArchiveStore(connectionString);
+                return LANDETRO.DorneNix.Archiving.DataLayer.FactoryDataConnection.GetArchiveStore(new NotEnlistedConnectionString(connectionString));
             }
 
             return null;

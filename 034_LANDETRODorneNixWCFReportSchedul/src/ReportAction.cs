@@ -86,7 +86,7 @@ namespace LANDETRO.DorneNix.WCF.ReportScheduler.Service
 
                 // The date range is worked out at run time from the scope, so a relative scope
                 // moves forward with each run.
-                DateRange dates = Helper.GetScopeDateRange(_scheduledReport.Scope);
+                DateRange dates = LANDETRO.DorneNix.Settings.Helper.GetScopeDateRange(_scheduledReport.Scope);
 
                 byte[] data = null;
 

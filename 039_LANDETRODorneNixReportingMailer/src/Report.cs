@@ -137,7 +137,7 @@ namespace LANDETRO.DorneNix.Reporting.Mailer
 					 // Direction stays Undefined when no direction filter is chosen, so
 					 // GetBillingCode then falls through to the billing code filter or the
 					 // not-selected text.
-					 direction = directionFilter != null ? (DirectionType)int.Parse(directionFilter.FilterValue) : DirectionType.Undefined;
+					 direction = directionFilter != null ? (DirectionType)int.Parse(directionFilter.FilterValue) : DirectionType.None;
 
 					 // set parameters
 					 emailDictionary.Add(EmailTemplate_HostName, hostNameFilter == null ? Strings.NotSelected : hostNameFilter.FilterValue);

@@ -79,41 +79,41 @@ namespace LANDETRO.DorneNix.Reporting.ReportGenerator
                 case ReportType.FaxUsage:
                     xtraReport = GenerateFaxUsage(faxCriteria, faxReportFilter);
                     return ExportReport(xtraReport, exportFormat);
-                case ReportType.FaxUsageGroupByDay:
+                case ReportType.DailyFaxUsage:
                     xtraReport = GenerateFaxUsageGroupByDay(faxCriteria, faxReportFilter);
                     return ExportReport(xtraReport, exportFormat);
-                case ReportType.FaxUsageGroupByWeek:
+                case ReportType.WeeklyFaxUsage:
                     xtraReport = GenerateFaxUsageGroupByWeek(faxCriteria, faxReportFilter);
                     return ExportReport(xtraReport, exportFormat);
-                case ReportType.FaxUsageGroupByUser:
+                case ReportType.UserFaxUsage:
                     xtraReport = GenerateFaxUsageGroupByUser(faxCriteria, faxReportFilter);
                     return ExportReport(xtraReport, exportFormat);
                 case ReportType.FaxLineUsage:
                     xtraReport = GenerateFaxLineUsage(faxCriteria, faxReportFilter);
                     return ExportReport(xtraReport, exportFormat);
-                case ReportType.SMSUsage:
+                case ReportType.SmsUsage:
                     xtraReport = GenerateSMSUsage(smsCriteria, smsReportFilter);
                     return ExportReport(xtraReport, exportFormat);
-                case ReportType.SMSUsageGroupByDay:
+                case ReportType.DailySmsUsage:
                     xtraReport = GenerateSMSUsageGroupByDay(smsCriteria, smsReportFilter);
                     return ExportReport(xtraReport, exportFormat);
-                case ReportType.SMSUsageGroupByWeek:
+                case ReportType.WeeklySmsUsage:
                     xtraReport = GenerateSMSUsageGroupByWeek(smsCriteria, smsReportFilter);
                     return ExportReport(xtraReport, exportFormat);
-                case ReportType.SMSUsageGroupByUser:
+                case ReportType.UserSmsUsage:
                     xtraReport = GenerateSMSUsageGroupByUser(smsCriteria, smsReportFilter);
                     return ExportReport(xtraReport, exportFormat);
-                case ReportType.ArchiveData:
+                case ReportType.FaxSMSArchive:
                     // Archive exports skip the XtraReport path and write CSV rows directly, so
                     // they only honour Csv and CompressedCsv.
                     IList<ArchiveExport> archiveData = GenerateArchiveData(faxCriteria, smsCriteria);
                     IDictionary<string, string> exportAllcolumns = Helper.GetAllExportColumns();
                     return ExportArchiveData(reportName, archiveData, exportAllcolumns, exportFormat);
-                case ReportType.FaxArchiveData:
+                case ReportType.FaxArchive:
                     IList<ArchiveExport> faxArchiveData = GenerateFaxArchiveData(faxCriteria);
                     IDictionary<string, string> faxExportColumns = Helper.GetFaxExportColumns();
                     return ExportArchiveData(reportName, faxArchiveData, faxExportColumns, exportFormat);
-                case ReportType.SMSArchiveData:
+                case ReportType.SMSArchive:
                     IList<ArchiveExport> smsArchiveData = GenerateSMSArchiveData(smsCriteria);
                     IDictionary<string, string> smsExportColumns = Helper.GetSMSExportColumns();
                     return ExportArchiveData(reportName, smsArchiveData, smsExportColumns, exportFormat);
@@ -132,22 +132,22 @@ namespace LANDETRO.DorneNix.Reporting.ReportGenerator
                 case ReportType.FaxStatusGroupByLine:
                     xtraReport = GenerateFaxStatusGroupByLine(faxCriteria, faxReportFilter);
                     return ExportReport(xtraReport, exportFormat);
-                case ReportType.DetailedFaxLineUsage:
+                case ReportType.DetailedLineUsage:
                     xtraReport = GenerateDetailedFaxLineUsage(faxCriteria, faxReportFilter);
                     return ExportReport(xtraReport, exportFormat);
-                case ReportType.DetailedFaxLineUsageGroupByDay:
+                case ReportType.DetailedLineUsageGroupByDay:
                     xtraReport = GenerateDetailedFaxLineUsageGroupByDay(faxCriteria, faxReportFilter);
                     return ExportReport(xtraReport, exportFormat);
-                case ReportType.DetailedFaxLineUsageGroupByWeek:
+                case ReportType.DetailedLineUsageGroupByWeek:
                     xtraReport = GenerateDetailedFaxLineUsageGroupByWeek(faxCriteria, faxReportFilter);
                     return ExportReport(xtraReport, exportFormat);
-                case ReportType.DetailedFaxLineUsageGroupByUser:
+                case ReportType.DetailedLineUsageGroupByUser:
                     xtraReport = GenerateDetailedFaxLineUsageGroupByUser(faxCriteria, faxReportFilter);
                     return ExportReport(xtraReport, exportFormat);
-                case ReportType.DetailedFaxLineUsageGroupByStatus:
+                case ReportType.DetailedLineUsageGroupByStatus:
                     xtraReport = GenerateDetailedFaxLineUsageGroupByStatus(faxCriteria, faxReportFilter);
                     return ExportReport(xtraReport, exportFormat);
-                case ReportType.GraphicalFaxLineUsage:
+                case ReportType.GraphicalLineUsage:
                     xtraReport = GenerateGraphicalFaxLineUsage(faxCriteria, faxReportFilter);
                     return ExportReport(xtraReport, exportFormat);
             }
@@ -335,7 +335,7 @@ namespace LANDETRO.DorneNix.Reporting.ReportGenerator
                     // A line filter narrows the padding to that one line, so a filtered report
                     // never gains rows for other lines; the compare is by string because the
                     // filter value is stored as an untyped object.
-                    if (criteria.ContainsKey(FaxFilterType.LineNumber) && criteria[FaxFilterType.LineNumber].ToString() != line.ToString()) continue;
+                    if (criteria.ContainsKey(FaxFilterType.Line) && criteria[FaxFilterType.Line].ToString() != line.ToString()) continue;
                     // Padded rows are appended after the archived rows, so their order in the list
                     // follows the configuration, not the query.
                     faxLineActivitiesSummary.Add(new LineTrafficActivitySummary() { Line = line, TotalInbound = 0, TotalOutbound = 0 });
@@ -585,13 +585,13 @@ namespace LANDETRO.DorneNix.Reporting.ReportGenerator
         {
             // Every value is cast straight from the criteria dictionary, so each filter value must
             // already hold the exact type asked for here or the cast throws.
-            DateTime from = GetDictionaryValue<DateTime>(criteria, FaxFilterType.FromDate);
-            DateTime to = GetDictionaryValue<DateTime>(criteria, FaxFilterType.ToDate);
-            string agentPhone = GetDictionaryValue<String>(criteria, FaxFilterType.Phone);
-            string user = GetDictionaryValue<String>(criteria, FaxFilterType.User);
-            string lineNumber = GetDictionaryValue<String>(criteria, FaxFilterType.LineNumber);
-            string status = GetDictionaryValue<String>(criteria, FaxFilterType.Status);
-            string numberOfPages = GetDictionaryValue<String>(criteria, FaxFilterType.NumberOfPages);
+            DateTime from = GetDictionaryValue<DateTime>(criteria, FaxFilterType.DateFrom);
+            DateTime to = GetDictionaryValue<DateTime>(criteria, FaxFilterType.DateTo);
+            string agentPhone = GetDictionaryValue<String>(criteria, FaxFilterType.HostName);
+            string user = GetDictionaryValue<String>(criteria, FaxFilterType.BillingCode);
+            string lineNumber = GetDictionaryValue<String>(criteria, FaxFilterType.UserEmail);
+            string status = GetDictionaryValue<String>(criteria, FaxFilterType.StatusCode);
+            string numberOfPages = GetDictionaryValue<String>(criteria, FaxFilterType.Line);
             // A missing or empty status becomes -1, which means no status filter here; a
             // non-numeric status makes int.Parse throw and stops the whole report.
             StatusCodeFax statusCode = (StatusCodeFax)(string.IsNullOrEmpty(status) ? -1 : int.Parse(status));
@@ -612,10 +612,10 @@ namespace LANDETRO.DorneNix.Reporting.ReportGenerator
         /// <returns>SMSActivityReportFilter type parameter containing all setting for the report filter</returns>
         private SMSActivityReportFilter GetSMSReportFilter(IDictionary<SMSFilterType, Object> criteria, int utcOffset)
         {
-            DateTime from = GetDictionaryValue<DateTime>(criteria, SMSFilterType.FromDate);
-            DateTime to = GetDictionaryValue<DateTime>(criteria, SMSFilterType.ToDate);
-            string agentPhone = GetDictionaryValue<String>(criteria, SMSFilterType.Phone);
-            string status = GetDictionaryValue<String>(criteria, SMSFilterType.Status);
+            DateTime from = GetDictionaryValue<DateTime>(criteria, SMSFilterType.DateFrom);
+            DateTime to = GetDictionaryValue<DateTime>(criteria, SMSFilterType.DateTo);
+            string agentPhone = GetDictionaryValue<String>(criteria, SMSFilterType.HostName);
+            string status = GetDictionaryValue<String>(criteria, SMSFilterType.StatusCode);
             // Same -1 rule as the fax filter: empty status means none, non-numeric throws.
             StatusCodeSMS statusCode = (StatusCodeSMS)(string.IsNullOrEmpty(status) ? -1 : int.Parse(status));
 
@@ -638,8 +638,8 @@ namespace LANDETRO.DorneNix.Reporting.ReportGenerator
 
             // DateFrom and DateTo are read through Value, so a range missing either date throws
             // here before any report is chosen.
-            criteria.Add(new KeyValuePair<FaxFilterType, Object>(FaxFilterType.FromDate, periodDates.DateFrom.Value));
-            criteria.Add(new KeyValuePair<FaxFilterType, Object>(FaxFilterType.ToDate, periodDates.DateTo.Value));
+            criteria.Add(new KeyValuePair<FaxFilterType, Object>(FaxFilterType.DateFrom, periodDates.DateFrom.Value));
+            criteria.Add(new KeyValuePair<FaxFilterType, Object>(FaxFilterType.DateTo, periodDates.DateTo.Value));
 
             if (reportFilters != null)
             {
@@ -666,8 +666,8 @@ namespace LANDETRO.DorneNix.Reporting.ReportGenerator
         {
             IDictionary<SMSFilterType, Object> criteria = new Dictionary<SMSFilterType, Object>();
 
-            criteria.Add(new KeyValuePair<SMSFilterType, Object>(SMSFilterType.FromDate, periodDates.DateFrom.Value));
-            criteria.Add(new KeyValuePair<SMSFilterType, Object>(SMSFilterType.ToDate, periodDates.DateTo.Value));
+            criteria.Add(new KeyValuePair<SMSFilterType, Object>(SMSFilterType.DateFrom, periodDates.DateFrom.Value));
+            criteria.Add(new KeyValuePair<SMSFilterType, Object>(SMSFilterType.DateTo, periodDates.DateTo.Value));
 
             if (reportFilters != null)
             {
@@ -706,11 +706,11 @@ namespace LANDETRO.DorneNix.Reporting.ReportGenerator
 
             switch (exportFormat)
             {
-                case ReportExportFormat.Pdf:
+                case ReportExportFormat.PDF:
                     _logger.Info("Export report to pdf");
                     report.ExportToPdf(stream);
                     break;
-                case ReportExportFormat.Xls:
+                case ReportExportFormat.XLS:
                     _logger.Info("Export report to xls");
                     report.ExportToXls(stream);
                     break;
@@ -746,7 +746,7 @@ namespace LANDETRO.DorneNix.Reporting.ReportGenerator
             // bytes are still returned.
             switch (exportFormat)
             {
-                case ReportExportFormat.CompressedCsv:
+                case ReportExportFormat.CSV_COMPRESSED:
                     _logger.Info("Export report to compressed csv");
                     // The name passed in is turned into the entry name inside the zip, so the
                     // archive holds a single file named from the report name.
@@ -755,7 +755,7 @@ namespace LANDETRO.DorneNix.Reporting.ReportGenerator
                     // returned for this format.
                     memStream = Compress(memStream, filename);
                     break;
-                case ReportExportFormat.Csv:
+                case ReportExportFormat.CSV:
                     _logger.Info("Export report to csv");
                     break;
                 default:

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 
 using LANDETRO.DorneNix.Archiving.DataLayer.Common;
 using LANDETRO.DorneNix.Reporting.Reports.Filters;
-using LANDETRO.DorneNix.Reporting.Reports.Localization;
-using LANDETRO.DorneNix.Reporting.Reports.Localization.Properties;
-using LANDETRO.DorneNix.Reporting.Reports.Utils;
 
 namespace LANDETRO.DorneNix.Reporting.Reports.DataSource
 {

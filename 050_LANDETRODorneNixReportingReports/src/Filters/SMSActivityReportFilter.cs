@@ -20,7 +20,7 @@ namespace LANDETRO.DorneNix.Reporting.Reports.Filters
             StatusValue = status;
             // The status text comes from the resource key "_SMSStatus" plus the enum member name,
             // so renaming a member needs a matching resource entry.
-            Status = status != StatusCodeSMS.NotSelected ? 
+            Status = status != StatusCodeSMS.None ? 
                 Helper.GetResourceString("_SMSStatus" + status.ToString()) 
                 : ResourceFiles.Strings.NotSelected;
         }
