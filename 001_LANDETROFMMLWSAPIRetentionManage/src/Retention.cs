@@ -289,7 +289,7 @@ namespace LANDETRO.FM.ML.WSAPI.RetentionManager
             _log.Info("Checking for TTL expiring notifications");
             // Only faxes with status None are selected, so a fax that has already been warned is
             // not warned again.
-            if (!m_dbrecvengine.GetFaxesOlderThanDate(notificationdatetime, NotificationStatus.None, out faxestonotify))
+            if (!m_dbrecvengine.GetFaxesOlderThanDate(notificationdatetime, NotificationStatus.NoNotification, out faxestonotify))
             {
                 _log.ErrorFormat("SendFaxTILExpiringWarning:: GetFaxesOlderThanData {0} {1} failed",
                     notificationdatetime.ToShortDateString(), notificationdatetime.ToShortTimeString());
@@ -304,7 +304,7 @@ namespace LANDETRO.FM.ML.WSAPI.RetentionManager
                 if (m_notificationmanager != null && m_notificationmanager.SendWarningNotificationFaxTILExpiring(faxestonotify, m_moveawaytimespan.Days))
                 {
                     //change notification status for sent fax notifications
-                    if (!m_dbrecvengine.setFaxesNotificationStatus(faxestonotify, NotificationStatus.Sent))
+                    if (!m_dbrecvengine.setFaxesNotificationStatus(faxestonotify, NotificationStatus.ExpiringWarningSent))
                     {
                         _log.Error("SendFaxTILExpiringWarning:: Setting fax notification status to notification sent failed");
                         return;
@@ -332,7 +332,7 @@ namespace LANDETRO.FM.ML.WSAPI.RetentionManager
 
             // Selecting only faxes with status Sent means a fax is never moved away unless its
             // owner was warned first.
-            if (!m_dbrecvengine.GetFaxesOlderThanDate(moveawaydatetime, NotificationStatus.Sent, out faxestomoveaway))
+            if (!m_dbrecvengine.GetFaxesOlderThanDate(moveawaydatetime, NotificationStatus.ExpiringWarningSent, out faxestomoveaway))
             {
                 _log.ErrorFormat("MoveAwayOldFaxes:: GetFaxesOlderThanData {0} {1} failed",
                     moveawaydatetime.ToShortDateString(), moveawaydatetime.ToShortTimeString());

@@ -109,7 +109,7 @@ namespace LANDETRO.DorneNix.WebServiceWrapper
 
                     return new FaxResult()
                     {
-                        Error = result,
+                        Error = (ErrorCode)result,
                         FaxJobIds = jobIds
                     };
                 }

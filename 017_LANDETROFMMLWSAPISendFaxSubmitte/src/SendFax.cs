@@ -62,14 +62,14 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
             if (!m_init)
             {
                 _log.Error("SendFax is not initialized");
-                return FMResult.SendingFaxlibInitializeFailed;
+                return FMResult.InitError;
             }
             // This check runs once for the whole batch, so a missing sender email rejects every
             // recipient before any ID is taken from the database.
             if (String.IsNullOrEmpty(senderdetails.Email))
             {
                 _log.Error("Sender email not set");
-                return FMResult.FaxSenderNotSpecified;
+                return FMResult.NoSenderEmail;
             }
 
             List<FaxJobID> list_of_jobids = new List<FaxJobID>();
@@ -82,12 +82,12 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
                 // Each recipient uses its own database ID. That ID names the job file and is
                 // written into the uid field, so one ID is consumed per recipient even if that
                 // recipient later fails.
-                if (!m_dbengine.GetSendFaxID(ref uid))
+                if (!m_dbengine.GetSendFaxID(out uid))
                 {
                     _log.Error("SendFaxJob:: could not get send fax id");
                     // Returning here skips the assignment of faxjobids at the end, so jobs already
                     // moved for earlier recipients are not reported back to the caller.
-                    return FMResult.FaxJobIDGenerationFailed;
+                    return FMResult.DBError;
                 }
                 //create uniq. filename
                 string xmlfilename = uid + ".wsxml";
@@ -117,7 +117,7 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
                         else
                         {
                             _log.Error("No sender email address!");
-                            fmres = FMResult.FaxSenderNotSpecified;
+                            fmres = FMResult.NoSenderEmail;
                             // This cannot normally be reached, because the same check at the top
                             // of the method has already returned.
                             break;
@@ -149,7 +149,7 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
                             // a schedule of 3 PM on the previous day is still written.
                             w.WriteElementString("schedule", messagedetails.Schedule.ToString("yyyy-MM-dd-HH:mm:ss"));
                         }
-                        if (messagedetails.Priority != FaxPriority.Undefined)
+                        if (messagedetails.Priority != FaxPriority.None)
                         {
                             string priority = "";
                             switch (messagedetails.Priority)
@@ -175,7 +175,7 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
                         }
                         if (!String.IsNullOrEmpty(messagedetails.BillingCode))
                             w.WriteElementString("billingcode", messagedetails.BillingCode);
-                        if (messagedetails.Resolution != FaxResolution.Undefined)
+                        if (messagedetails.Resolution != FaxResolution.NotSet)
                         {
                             string resolution = "";
                             switch (messagedetails.Resolution)
@@ -191,10 +191,10 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
                             w.WriteElementString("coverpage", messagedetails.Coverpage);
                         if (!String.IsNullOrEmpty(messagedetails.FrontCoverNote))
                             w.WriteElementString("frontcovernote", messagedetails.FrontCoverNote);
-                        if (messagedetails.UseFaxLine != FaxLineType.Undefined)
+                        if (messagedetails.UseFaxLine != FaxLineType.None)
                         {
                             w.WriteStartElement("faxline");
-                            if (messagedetails.UseFaxLine == FaxLineType.OnDemand)
+                            if (messagedetails.UseFaxLine == FaxLineType.DemandLine)
                                 w.WriteAttributeString("demandline", "true");
                             // The line value goes out as its ToString() text. The demandline
                             // attribute is added only for OnDemand and is otherwise absent.
@@ -246,7 +246,7 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
                             catch (IOException e)
                             {
                                 _log.ErrorFormat("writing temporary file for message body failed, exception:{0}", e.Message);
-                                fmres = FMResult.FileWriteFailed;
+                                fmres = FMResult.FileDataError;
                                 // The body and attachment temp files written up to this point are
                                 // not removed on this path.
                                 break;
@@ -269,7 +269,7 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
                                 catch (IOException e)
                                 {
                                     _log.ErrorFormat("writing temporary file for attachement failed, exception:{0}", e.Message);
-                                    fmres = FMResult.FileWriteFailed;
+                                    fmres = FMResult.FileDataError;
                                     // This break leaves only the attachment loop, not the
                                     // recipient loop. The code then carries on to the messageset
                                     // check and to the rest of the XML, while fmres already holds
@@ -281,7 +281,7 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
                         if (!messageset)
                         {
                             _log.Error("No message body or attachment specified!");
-                            fmres = FMResult.ProcessingErrorOccured;
+                            fmres = FMResult.Failure;
                             break;
                         }
                         w.WriteEndElement();//end fields tag
@@ -305,7 +305,7 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
                         else
                         {
                             _log.Error("No fax number specified. Fax number is required");
-                            fmres = FMResult.FaxRecipientNotSpecified;
+                            fmres = FMResult.NoFaxNumber;
                             break;
                         }
                         if (!String.IsNullOrEmpty(recipient.PhoneNumber))
@@ -322,7 +322,7 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
                     catch (Exception e)
                     {
                         _log.ErrorFormat("SendFax exception: {0}", e.Message);
-                        fmres = FMResult.ProcessingErrorOccured;
+                        fmres = FMResult.Failure;
                     }
                 }
 
@@ -344,7 +344,7 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
                     catch (Exception e)
                     {
                         _log.ErrorFormat("Failed moving generated XML API file '{0}' exception: {1}", pickupfile, e.Message);
-                        fmres = FMResult.ProcessingErrorOccured;
+                        fmres = FMResult.Failure;
                     }
                 }
                 else
@@ -382,12 +382,12 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
             if (!m_init)
             {
                 _log.Error("SendFax is not initialized");
-                return FMResult.SendingFaxlibInitializeFailed;
+                return FMResult.InitError;
             }
             if (String.IsNullOrEmpty(senderdetails.Email))
             {
                 _log.Error("Sender email not set");
-                return FMResult.FaxSenderNotSpecified;
+                return FMResult.NoSenderEmail;
             }
 
             List<JobID> list_of_jobids = new List<JobID>();
@@ -419,7 +419,7 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
                         else
                         {
                             _log.Error("No sender email address!");
-                            fmres = FMResult.FaxSenderNotSpecified;
+                            fmres = FMResult.NoSenderEmail;
                             break;
                         }
                         if (!String.IsNullOrEmpty(senderdetails.FirstName))
@@ -474,14 +474,14 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
                             catch (IOException e)
                             {
                                 _log.ErrorFormat("writing temporary file for message body failed, exception:{0}", e.Message);
-                                fmres = FMResult.FileWriteFailed;
+                                fmres = FMResult.FileDataError;
                                 break;
                             }
                         }
                         else
                         {
                             _log.Error("No SMS Body!");
-                            fmres = FMResult.SMSMessageIsEmpty;
+                            fmres = FMResult.NoSMSBody;
                             break;
                         }
                         w.WriteEndElement();//end fields tag
@@ -506,7 +506,7 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
                         {
                             _log.Error("No sms number specified. SMS number is required");
                             // This reuses the fax recipient result code for a missing SMS number.
-                            fmres = FMResult.FaxRecipientNotSpecified;
+                            fmres = FMResult.NoFaxNumber;
                             break;
                         }
                         if (!String.IsNullOrEmpty(recipient.PhoneNumber))
@@ -523,7 +523,7 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
                     catch (Exception e)
                     {
                         _log.ErrorFormat("SMS SendFax exception: {0}", e.Message);
-                        fmres = FMResult.ProcessingErrorOccured;
+                        fmres = FMResult.Failure;
                     }
                 }
 
@@ -540,7 +540,7 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
                     catch (Exception e)
                     {
                         _log.ErrorFormat("Failed moving generated sms XML API file '{0}' exception: {1}", pickupfile, e.Message);
-                        fmres = FMResult.ProcessingErrorOccured;
+                        fmres = FMResult.Failure;
                     }
                 }
                 else

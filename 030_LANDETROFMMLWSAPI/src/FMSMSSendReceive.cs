@@ -39,34 +39,34 @@ namespace LANDETRO.FM.ML.WSAPI
 
             if (senderdetails == null)
             {
-                return FMResult.InvalidSender;
+                return FMResult.NoSender;
             }
             if (recipients == null)
             {
-                return FMResult.InvalidRecipient;
+                return FMResult.NoRecipients;
             }
             if (messagedetails == null)
             {
-                return FMResult.InvalidNoSMSMessage;
+                return FMResult.NoSMSBody;
             }
 
             CallerSource source;
             if (!validateFMUser(user, out source))
             {
                 _log.Warn("SendSMS::WSAPI User Authentication failed");
-                return FMResult.UserAuthenticationFailed;
+                return FMResult.UserNotValid;
             }
 
             if (recipients.Count <= 0)
             {
                 _log.Warn("SendSMS:: No Recipients");
-                return FMResult.InvalidRecipient;
+                return FMResult.NoRecipients;
             }
 
             if (string.IsNullOrEmpty(senderdetails.Email))
             {
                 _log.Warn("SendSMS:: Sender email not set!");
-                return FMResult.NoSenderEmailAddress;
+                return FMResult.NoSenderEmail;
             }
 
             // OK, good enough, try sending

@@ -48,34 +48,34 @@ namespace LANDETRO.FM.ML.WSAPI
 
             if (senderdetails == null)
             {
-                return FMResult.InvalidSender;
+                return FMResult.NoSender;
             }
             if (recipients == null)
             {
-                return FMResult.InvalidRecipient;
+                return FMResult.NoRecipients;
             }
             if (messagedetails == null)
             {
-                return FMResult.EmptyMessage;
+                return FMResult.NoBodyOrAttachmentFile;
             }
 
             CallerSource source;
             if (!validateFMUser(user, out source))
             {
                 _log.Warn("SendFax::WSAPI User Authentication failed");
-                return FMResult.UserAuthenticationFailed;
+                return FMResult.UserNotValid;
             }
 
             if (recipients.Count <= 0)
             {
                 _log.Warn("SendFax:: No Recipients");
-                return FMResult.InvalidRecipient;
+                return FMResult.NoRecipients;
             }
 
             if (string.IsNullOrEmpty(senderdetails.Email))
             {
                 _log.Warn("SendFax:: Sender email not set!");
-                return FMResult.NoSenderEmailAddress;
+                return FMResult.NoSenderEmail;
             }
 
             // OK, good enough, try sending
@@ -114,10 +114,10 @@ namespace LANDETRO.FM.ML.WSAPI
             else
             {
                 _log.Error("<< CheckForUnreadFaxes - User not valid");
-                return FMResult.UserAuthenticationFailed;
+                return FMResult.UserNotValid;
             }
 
-            return FMResult.OK;
+            return FMResult.Success;
         }
 
         protected ReceivedFaxDetails toReceivedFaxDetails(DBReceivedFax fax)
@@ -127,7 +127,7 @@ namespace LANDETRO.FM.ML.WSAPI
             ret.FaxUID = fax.ID;
             ret.NosPages = fax.Pages;
             ret.WhenReceived = fax.ReceivedTime;
-            ret.Resolution = fax.Resolution == DBFaxResolution.Normal ? FaxResolution.Standard : FaxResolution.Fine;
+            ret.Resolution = fax.Resolution == DBFaxResolution.Low ? FaxResolution.Normal : FaxResolution.High;
             ret.DTMF_DID = fax.DTMF;
             ret.RemoteID = fax.RemoteID;
             return ret;
@@ -143,12 +143,12 @@ namespace LANDETRO.FM.ML.WSAPI
             // validate user
             if (user == null || !validateFMUser(user))
             {
-                return FMResult.UserAuthenticationFailed;
+                return FMResult.UserNotValid;
             }
 
             // get the oldest received fax for this user
             DBReceivedFax recfax = null;
-            if (!m_dbrecengine.GetNextFaxForUser(user.Email, NextFaxSearchCriteria.OldestUnsetFaxFirst, null, out recfax))
+            if (!m_dbrecengine.GetNextFaxForUser(user.Email, NextFaxSearchCriteria.None, null, out recfax))
             {
                 _log.Error("<< GetNextFax - DB Error");
                 return FMResult.DBError;
@@ -169,17 +169,17 @@ namespace LANDETRO.FM.ML.WSAPI
                 catch (Exception e)
                 {
                     _log.ErrorFormat("GetNextFax:: exception while reading fax image data, exception: '{0}'", e.Message);
-                    return FMResult.FileSystemError;
+                    return FMResult.FaxImageNotFound;
                 }
             }
             else
             {
                 // no faxes available for this user
-                return FMResult.NoFaxAvailable;
+                return FMResult.NoFaxFound;
             }
 
             _log.Info("<< GetNextFax");
-            return FMResult.OK;
+            return FMResult.Success;
         }
 
         public FMResult GetNextFaxByCriteria(FMUser user, SearchCriteria criteria, string criteriavalue, out ReceivedFaxDetails faxdetails, out FileData fax)
@@ -191,13 +191,13 @@ namespace LANDETRO.FM.ML.WSAPI
             // validate user
             if (user == null || !validateFMUser(user))
             {
-                return FMResult.UserAuthenticationFailed;
+                return FMResult.UserNotValid;
             }
 
             // get the oldest received fax for this user
             DBReceivedFax recfax = null;
 
-            Base.NextFaxSearchCriteria newcriteria = (criteria == SearchCriteria.OldestUnsetFaxThatMatchesDTMFDID) ? Base.NextFaxSearchCriteria.OldestUnsetFaxThatMatchesDTMFDID : Base.NextFaxSearchCriteria.OldestUnsetFaxThatMatchesRemoteID;
+            Base.NextFaxSearchCriteria newcriteria = (criteria == SearchCriteria.DTMF) ? Base.NextFaxSearchCriteria.DTMF : Base.NextFaxSearchCriteria.RemoteID;
             if (!m_dbrecengine.GetNextFaxForUser(user.Email, newcriteria, criteriavalue, out recfax))
             {
                 return FMResult.DBError;
@@ -218,17 +218,17 @@ namespace LANDETRO.FM.ML.WSAPI
                 catch (Exception e)
                 {
                     _log.ErrorFormat("GetNextFaxByCriteria:: exception while reading fax image data, exception: '{0}'", e.Message);
-                    return FMResult.FileSystemError;
+                    return FMResult.FaxImageNotFound;
                 }
             }
-            return FMResult.OK;
+            return FMResult.Success;
         }
 
         public FMResult DeleteFax(FMUser user, long FaxID)
         {
             if (user == null || !validateFMUser(user))
             {
-                return FMResult.UserAuthenticationFailed;
+                return FMResult.UserNotValid;
             }
 
             if (!m_dbrecengine.DeleteFax(user.Email, FaxID, true))
@@ -236,7 +236,7 @@ namespace LANDETRO.FM.ML.WSAPI
                 return FMResult.DBError;
             }
 
-            return FMResult.OK;
+            return FMResult.Success;
         }
 
         public FMResult GetSendingFaxStatusUpdates(FMUser user, long FaxJobID, out FaxSendingStatus FaxStatus)
@@ -245,13 +245,13 @@ namespace LANDETRO.FM.ML.WSAPI
 
             if (user == null || !validateFMUser(user))
             {
-                return FMResult.UserAuthenticationFailed;
+                return FMResult.UserNotValid;
             }
 
             if (m_dbsendengine == null)
             {
                 _log.Error("GetSendingFaxStatusUpdates:: Sending DB is null");
-                return FMResult.NoDBConnection;
+                return FMResult.DBError;
             }
 
             DBFaxSendStatus rfstatus;
@@ -264,7 +264,7 @@ namespace LANDETRO.FM.ML.WSAPI
             // make return data
             FaxStatus = toFaxSendingStatus(rfstatus);
 
-            return FMResult.OK;
+            return FMResult.Success;
         }
 
 
@@ -286,60 +286,60 @@ namespace LANDETRO.FM.ML.WSAPI
             // simplified status mapping for WSAPI
             switch (status.Status)
             {
-                case SendStatus.SentFaxSuccessfully:
-                    ret.Status = SendingStatus.Done;
+                case SendStatus.Pending:
+                    ret.Status = SendingStatus.Pending;
                     break;
 
-                case SendStatus.QueuedForSending:
+                case SendStatus.Sent:
+                    ret.Status = SendingStatus.Sent;
+                    break;
+
+                case SendStatus.Failed:
+                    ret.Status = SendingStatus.Failed;
+                    break;
+
+                case SendStatus.Queued:
                     ret.Status = SendingStatus.Queued;
                     break;
 
-                case SendStatus.InProgress:
-                    ret.Status = SendingStatus.InProgress;
+                case SendStatus.Cancelled:
+                    ret.Status = SendingStatus.Cancelled;
                     break;
 
-                case SendStatus.Deleted:
+                case SendStatus.Sending:
+                    ret.Status = SendingStatus.Sending;
+                    break;
+
+                case SendStatus.Done:
                     ret.Status = SendingStatus.Done;
                     break;
 
-                case SendStatus.SendFailedCallFailed:
-                    ret.Status = SendingStatus.NoAnswer;
+                case SendStatus.Requeued:
+                    ret.Status = SendingStatus.Requeued;
                     break;
 
-                case SendStatus.SendFailedDeviceInUse:
-                    ret.Status = SendingStatus.DeviceInUse;
+                case SendStatus.Convertattachment:
+                    ret.Status = SendingStatus.ConvertingAttachment;
                     break;
 
-                case SendStatus.WaitingForRetry:
-                    ret.Status = SendingStatus.Queued;
+                case SendStatus.Preparing:
+                    ret.Status = SendingStatus.Preparing;
                     break;
 
-                case SendStatus.SendFailedConversionServerError:
-                    ret.Status = SendingStatus.ConversionServerError;
+                case SendStatus.NotDorneNixUser:
+                    ret.Status = SendingStatus.NotDorneNixUser;
                     break;
 
-                case SendStatus.SendFailedFileFormatError:
-                    ret.Status = SendingStatus.FileFormatError;
+                case SendStatus.NoRecipients:
+                    ret.Status = SendingStatus.NoRecipients;
                     break;
 
-                case SendStatus.SendFailedTiffToFaxInternalError:
-                    ret.Status = SendingStatus.TiffToFaxInternalError;
+                case SendStatus.InvalidDemandLine:
+                    ret.Status = SendingStatus.InvalidDemandLine;
                     break;
 
-                case SendStatus.SendFailedGenericError:
-                    ret.Status = SendingStatus.GenericError;
-                    break;
-
-                case SendStatus.SendFailedCurrentTransmitDataLost:
-                    ret.Status = SendingStatus.CurrentTransmitDataLost;
-                    break;
-
-                case SendStatus.TransmissionInitialized:
-                    ret.Status = SendingStatus.TransmissionInitialized;
-                    break;
-
-                case SendStatus.InitializationOfTransmissionFailed:
-                    ret.Status = SendingStatus.InitializationOfTransmissionFailed;
+                case SendStatus.InvalidBillingCode:
+                    ret.Status = SendingStatus.InvalidBillingCode;
                     break;
 
                 default:
@@ -358,7 +358,7 @@ namespace LANDETRO.FM.ML.WSAPI
             Base.IFMUserDetails dtl = m_authenticator.getUserDetails(user.Email, user.Password);
             if (dtl == null)
             {
-                return FMResult.UserAuthenticationFailed;
+                return FMResult.UserNotValid;
             }
 
             FMUserDetails info = new FMUserDetails();
@@ -371,7 +371,7 @@ namespace LANDETRO.FM.ML.WSAPI
             info.TelephoneNumber = dtl.TelephoneNumber;
 
             details = info;
-            return FMResult.OK;
+            return FMResult.Success;
         }
     }
 }

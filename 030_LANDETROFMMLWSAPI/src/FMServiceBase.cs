@@ -12,7 +12,7 @@ namespace LANDETRO.FM.ML.WSAPI
 
         protected bool validateFMUser(FMUser user, out CallerSource source)
         {
-            source = CallerSource.None;
+            source = CallerSource.FMWSAPI;
 
             if (user == null)
             {

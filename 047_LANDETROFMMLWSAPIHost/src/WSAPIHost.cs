@@ -10,7 +10,6 @@ using LANDETRO.Common.Logging;
 using System.Threading;
 using System.ServiceModel;
 using LANDETRO.FM.ML.WSAPI.Authentication;
-using LANDETRO.FM.Core.WSAPIV2;
 using System.Configuration;
 
 namespace LANDETRO.FM.ML.WSAPI.Host
@@ -55,7 +54,7 @@ namespace LANDETRO.FM.ML.WSAPI.Host
             _log.Info("Initializing WSAPI");
 
             // Creates the database engine
-            m_dbengine = new DBEngine();
+            m_dbengine = new DBEngine.FB.DBEngine();
             
             // Create and initialize the user authentification engine
             m_LANDETROUserauthenticator = new LANDETROUserAuthentication();

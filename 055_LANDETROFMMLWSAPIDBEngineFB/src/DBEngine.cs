@@ -105,7 +105,9 @@ namespace LANDETRO.FM.ML.WSAPI.DBEngine.FB
 
             try
             {
-                FbConnection connection = new FirebirdSql.Data.FirebirdClient.FbConnection(CONNECTIONSTRING);
+                // The embedded engine takes the database and its client library from the product root, with native separators.
+                string root = LANDETRO.DorneNix.Common.FMDirectory.GetRootDirectory().Replace('\\', Path.DirectorySeparatorChar);
+                FbConnection connection = new FirebirdSql.Data.FirebirdClient.FbConnection(CONNECTIONSTRING.Replace("Database=WSAPI\\", "Database=" + root + "WSAPI" + Path.DirectorySeparatorChar) + "ClientLibrary=" + root + "fbembed.dll");
                 connection.Open();
                 return connection;
             }
@@ -234,7 +236,7 @@ namespace LANDETRO.FM.ML.WSAPI.DBEngine.FB
                             // HIGHRESOLUTION is stored as 'T' or 'F'. The readers below test only
                             // the first character, so anything other than 'T' reads back as
                             // standard resolution.
-                            cmd.Parameters.AddWithValue("@highresolution", FaxMetaData.Resolution == DBFaxResolution.HighResolution ? 'T' : 'F');
+                            cmd.Parameters.AddWithValue("@highresolution", FaxMetaData.Resolution == DBFaxResolution.High ? 'T' : 'F');
                             cmd.Parameters.AddWithValue("@remoteid", FaxMetaData.RemoteID);
                             cmd.Parameters.AddWithValue("@dtmf", FaxMetaData.DTMF);
                             cmd.Parameters.AddWithValue("@faximagefile", imageid);
@@ -383,7 +385,7 @@ namespace LANDETRO.FM.ML.WSAPI.DBEngine.FB
 
                                         // Only the first character is checked, so an empty
                                         // HIGHRESOLUTION string would throw here.
-                                        fax.Resolution = resolution[0] == 'T' ? DBFaxResolution.HighResolution : DBFaxResolution.StandardResolution;
+                                        fax.Resolution = resolution[0] == 'T' ? DBFaxResolution.High : DBFaxResolution.Low;
 
                                         fax.RemoteID = reader.GetString(4);
                                         fax.DTMF = reader.GetString(5);
@@ -545,7 +547,7 @@ namespace LANDETRO.FM.ML.WSAPI.DBEngine.FB
 
                                 string resolution = reader.GetString(3);
 
-                                fax.Resolution = resolution[0] == 'T' ? DBFaxResolution.HighResolution : DBFaxResolution.StandardResolution;
+                                fax.Resolution = resolution[0] == 'T' ? DBFaxResolution.High : DBFaxResolution.Low;
 
                                 fax.RemoteID = reader.GetString(4);
                                 fax.DTMF = reader.GetString(5);
@@ -609,7 +611,7 @@ namespace LANDETRO.FM.ML.WSAPI.DBEngine.FB
                         // REMOTEID, not on RECEIVED_FAXES.ID.
                         switch (criteria)
                         {
-                            case NextFaxSearchCriteria.FaxID:
+                            case NextFaxSearchCriteria.RemoteID:
                                 query = "select FIRST 1 RECEIVED_FAXES.ID , RECEIVED_FAXES.RECEIVEDTIME , RECEIVED_FAXES.PAGES , RECEIVED_FAXES.HIGHRESOLUTION , " +
                                   "RECEIVED_FAXES.REMOTEID , RECEIVED_FAXES.DTMF , FAX_IMAGES.FILENAME " +
                                    "FROM RECEIVED_FAXES " +
@@ -663,7 +665,7 @@ namespace LANDETRO.FM.ML.WSAPI.DBEngine.FB
 
                                 string resolution = reader.GetString(3);
 
-                                resultfax.Resolution = resolution[0] == 'T' ? DBFaxResolution.HighResolution : DBFaxResolution.StandardResolution;
+                                resultfax.Resolution = resolution[0] == 'T' ? DBFaxResolution.High : DBFaxResolution.Low;
 
                                 resultfax.RemoteID = reader.GetString(4);
                                 resultfax.DTMF = reader.GetString(5);
@@ -820,7 +822,7 @@ namespace LANDETRO.FM.ML.WSAPI.DBEngine.FB
         }
 
         /// <summary>
-        /// Passing NotificationStatus.NotDefined returns every older fax, whatever its status. The
+        /// Passing NotificationStatus.All returns every older fax, whatever its status. The
         /// comparison is strictly less than the given date.
         /// </summary>
         public bool GetFaxesOlderThanDate(DateTime date, NotificationStatus notification, out DBReceivedFax[] faxes)
@@ -849,7 +851,7 @@ namespace LANDETRO.FM.ML.WSAPI.DBEngine.FB
 
                         // The filter is appended to the SQL text after the command is created.
                         // That works because the parameter is added before execution.
-                        if(notification != NotificationStatus.NotDefined) // Filter on the notification status only when one is given
+                        if(notification != NotificationStatus.All) // Filter on the notification status only when one is given
                         {
                             cmd.CommandText += " AND RECEIVED_FAXES.NOTIFICATION_STATUS = @notification";
                             cmd.Parameters.AddWithValue("@notification", (int)notification);
@@ -871,7 +873,7 @@ namespace LANDETRO.FM.ML.WSAPI.DBEngine.FB
 
                                 string resolution = reader.GetString(3);
 
-                                fax.Resolution = resolution[0] == 'T' ? DBFaxResolution.HighResolution : DBFaxResolution.StandardResolution;
+                                fax.Resolution = resolution[0] == 'T' ? DBFaxResolution.High : DBFaxResolution.Low;
 
                                 fax.RemoteID = reader.GetString(4);
                                 fax.DTMF = reader.GetString(5);
@@ -1030,7 +1032,7 @@ namespace LANDETRO.FM.ML.WSAPI.DBEngine.FB
 
             // PrepareFaxForAPI, -1 and an empty RemoteID each mean "leave unchanged". When all
             // four are unchanged there is nothing to set, and the call is refused.
-            if (status.Status == SendStatus.PrepareFaxForAPI && status.CurrentPage == -1 && status.TotalPages == -1 && status.RemoteID == string.Empty)
+            if (status.Status == SendStatus.NotSet && status.CurrentPage == -1 && status.TotalPages == -1 && status.RemoteID == string.Empty)
             { 
                 _log.ErrorFormat("updateSendingFaxStatus:: no updated status for ID: {0}", status.ID);
                 return false;
@@ -1059,7 +1061,7 @@ namespace LANDETRO.FM.ML.WSAPI.DBEngine.FB
 
                         // PrepareFaxForAPI can never be written through this method, because it is
                         // the "no change" value.
-                        if (status.Status != SendStatus.PrepareFaxForAPI)
+                        if (status.Status != SendStatus.NotSet)
                         {
                             query.Append(", STATUS = @status ");
 

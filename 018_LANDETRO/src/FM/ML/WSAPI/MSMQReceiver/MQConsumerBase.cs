@@ -224,7 +224,8 @@ namespace LANDETRO.FM.ML.WSAPI.MSMQReceiver
                     //Initialize the middle man object 
                     LANDETRO.ML.MiddleMan.IPropertyBag pbag;
                     // A nonzero return is treated as failure and pbag is not used.
-                    uint result = NativeMethods.CreatePropertyHolder(out pbag);
+                    pbag = (LANDETRO.ML.MiddleMan.IPropertyBag)Activator.CreateInstance(Type.GetType("MiddleMan.StandIn.PropertyHolder, MiddleMan.StandIn", true));
+                    uint result = 0;
                     if (result != 0)
                      {
                         _log.ErrorFormat("Failed to create Receiver property bag, error: {0}", result);
@@ -254,7 +255,7 @@ namespace LANDETRO.FM.ML.WSAPI.MSMQReceiver
                     //now lets initialize the main queue reader
 
                     //cast an instance 
-                    m_middleman = (LANDETRO.ML.MiddleMan.IMiddleManRx)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("95DDD64E-A970-429B-A714-57B4E17B70A7")));
+                    m_middleman = (LANDETRO.ML.MiddleMan.IMiddleManRx)Activator.CreateInstance(Type.GetType("MiddleMan.StandIn.MiddleManRx, MiddleMan.StandIn", true));
                     m_middleman.Init(pbag);
 
                 _log.Info("Initializializing MiddleMan... OK");
@@ -263,7 +264,7 @@ namespace LANDETRO.FM.ML.WSAPI.MSMQReceiver
                     if (m_recoveryenabled)
                     {
 
-                        result = NativeMethods.CreatePropertyHolder(out pbag);
+                        pbag = (LANDETRO.ML.MiddleMan.IPropertyBag)Activator.CreateInstance(Type.GetType("MiddleMan.StandIn.PropertyHolder, MiddleMan.StandIn", true));
                         if (result != 0)
                         {
                             _log.ErrorFormat("Failed to create Recovery property bag: {0}", result);
@@ -280,7 +281,7 @@ namespace LANDETRO.FM.ML.WSAPI.MSMQReceiver
                         pbag.Write(PROP_QNAMEBASE, ref val5);
 
 
-                        m_middlemanRecovery = (LANDETRO.ML.MiddleMan.IMiddleManRxRecovery)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("FCB39A99-A1A0-403E-AEAD-DFA0C43BA5A7")));
+                        m_middlemanRecovery = (LANDETRO.ML.MiddleMan.IMiddleManRxRecovery)Activator.CreateInstance(Type.GetType("MiddleMan.StandIn.MiddleManRxRecovery, MiddleMan.StandIn", true));
                         m_middlemanRecovery.Init(pbag);
 
                        _log.Info("Initializializing MiddleManRecovery... OK");

@@ -75,7 +75,7 @@ namespace LANDETRO.FM.ML.WSAPI.MSMQReceiver
                     case "receivedtime": rxfax.ReceivedTime = System.Convert.ToDateTime(val.Value); break;
                     case "recipients": rxfax.Recipients = parseRecipients(System.Convert.ToString(val.Value)); break;
                     case "pages": rxfax.Pages = System.Convert.ToInt32(val.Value); break;
-                    case "highres": rxfax.Resolution = System.Convert.ToBoolean(val.Value) == false ? DBFaxResolution.RESOLUTION_NORMAL : DBFaxResolution.RESOLUTION_HIGH; break;
+                    case "highres": rxfax.Resolution = System.Convert.ToBoolean(val.Value) == false ? DBFaxResolution.Low : DBFaxResolution.High; break;
                     case "remoteid": rxfax.RemoteID = System.Convert.ToString(val.Value); break;
                     case "dtmf": rxfax.DTMF = System.Convert.ToString(val.Value); break;
                     
