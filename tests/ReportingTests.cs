@@ -109,6 +109,10 @@ namespace Program.Tests
                 Thread.Sleep(500);
             }
 
+            using (var client = new WCFClient<IUserReportOptions, WindowsClientMessageInspector>(Authentication.Windows))
+            {
+                client.Client.DeleteScheduledReport(report.ID);
+            }
             Assert.Contains(name + ".pdf", mail());
             Assert.Contains("ann@example.test", mail());
         }
