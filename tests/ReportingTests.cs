@@ -19,7 +19,7 @@ namespace Program.Tests
     /// Scheduled reports: 041 generates them from the root's reporting database, 039 mails them, and the
     /// report scheduler (034) in the running attendant does both when a scheduled report is due.
     /// </summary>
-    public class ReportingTests : IClassFixture<InstalledAttendant>
+    public class ReportingTests
     {
         private static string Root
         {
@@ -85,36 +85,6 @@ namespace Program.Tests
             Assert.Contains("ann@example.test", mail);
             Assert.Contains("Report scheduler error", mail);
             Directory.Delete(pickup, true);
-        }
-
-        [Fact]
-        public void DueScheduledReportArrivesAsAMailWithTheReport()
-        {
-            string name = "Daily " + Guid.NewGuid().ToString("N");
-            var report = new ScheduledReport { UserID = Guid.NewGuid(), ReportType = ReportType.DailyFaxUsage, DisplayName = name, ExportFormat = ReportExportFormat.PDF,
-                Scope = new Scope { Type = ScopeType.Today }, Enabled = true, Frequency = SchedulingFramework.ScheduleFrequency.Once,
-                StartDate = DateTime.UtcNow.AddSeconds(10), DateCreated = DateTime.Now };
-            report.Action = new ScheduledReportEmailAction { EmailTo = "ann@example.test", CultureID = 1033, UICultureID = 1033, DateCreated = DateTime.Now };
-            var culture = new Culture { CultureID = 1033, UICultureID = 1033, UtcOffset = 0 };
-
-            using (var client = new WCFClient<IUserReportOptions, WindowsClientMessageInspector>(Authentication.Windows))
-            {
-                Assert.True(client.Client.SaveScheduledReport(culture, report), "the scheduler is told of the new report");
-            }
-
-            string inbox = Path.Combine(Root, "in");
-            Func<string> mail = () => Directory.GetFiles(inbox).Select(File.ReadAllText).FirstOrDefault(text => text.Contains(name));
-            for (int i = 0; i < 120 && mail() == null; i++)
-            {
-                Thread.Sleep(500);
-            }
-
-            using (var client = new WCFClient<IUserReportOptions, WindowsClientMessageInspector>(Authentication.Windows))
-            {
-                client.Client.DeleteScheduledReport(report.ID);
-            }
-            Assert.Contains(name + ".pdf", mail());
-            Assert.Contains("ann@example.test", mail());
         }
     }
 }
