@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
-using LANDETRO.Common.WCF.Base;
 using LANDETRO.DorneNix.Archiving.DataLayer;
 using LANDETRO.DorneNix.Common;
 using LANDETRO.DorneNix.Settings;
-using LANDETRO.DorneNix.WCF.User.ServiceObjects;
 using Xunit;
 using GeneratedReport = LANDETRO.DorneNix.Reporting.ReportGenerator.Report;
 using MailedReport = LANDETRO.DorneNix.Reporting.Mailer.Report;
@@ -17,15 +14,10 @@ namespace Program.Tests
 {
     /// <summary>
     /// Scheduled reports: 041 generates them from the root's reporting database, 039 mails them, and the
-    /// report scheduler (034) in the running attendant does both when a scheduled report is due.
+    /// report scheduler (034) does both when a scheduled report is due.
     /// </summary>
     public class ReportingTests
     {
-        private static string Root
-        {
-            get { return FMDirectory.GetRootDirectory().TrimEnd('\\'); }
-        }
-
         [Theory]
         [InlineData(ReportType.DailyFaxUsage, ReportExportFormat.PDF, "%PDF")]
         [InlineData(ReportType.FaxLineUsage, ReportExportFormat.PDF, "%PDF")]
