@@ -8,7 +8,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 ROOT="$(realpath -m "${1:-/opt/program}")"
 
-packages="mono-complete xvfb firebird3.0-server-core libfbclient2 firebird3.0-utils cups printer-driver-cups-pdf"
+packages="mono-complete xvfb firebird3.0-server-core libfbclient2 firebird3.0-utils cups printer-driver-cups-pdf gcc"
 missing=""
 for p in $packages; do
   dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"
@@ -30,7 +30,7 @@ done
 
 # The root's folders.
 for d in Data/Templates data/databases archive/DBCache archive/MigrationCache wsapi/out in out/administration \
-         WebUI/temp logs; do
+         WebUI/temp logs WSAPI; do
   mkdir -p "$ROOT/$d"
 done
 
@@ -77,6 +77,11 @@ if ! grep -q "Plugins.Archiver.dll" "$ROOT/asettings.xml"; then
   sed -i 's#</Plugins>#  <Plugin Enabled="true"><Path>Plugins.Archiver.dll</Path></Plugin>\n</Plugins>#' "$ROOT/asettings.xml"
 fi
 
+# The fax and SMS web services (WSAPI plug-in, its own configuration file beside it).
+if ! grep -q "LANDETRO.FM.ML.WSAPI.Host.dll" "$ROOT/asettings.xml"; then
+  sed -i 's#</Plugins>#  <Plugin Enabled="true"><Path>LANDETRO.FM.ML.WSAPI.Host.dll</Path></Plugin>\n</Plugins>#' "$ROOT/asettings.xml"
+fi
+
 # The configuration store (the GFIDB stand-in's file): the Firebird archive connection, as the archiving setup
 # screens write it.
 archive_rule='  <rule type="archiveconnections" key="archive"><value name="id" int="false">archive</value>
@@ -96,6 +101,16 @@ fi
 # shares a database between processes (the default, Super, locks it to the first one).
 ln -sfn "$(ls /usr/lib/*/libfbclient.so.2 | head -n 1)" "$ROOT/fbembed.dll"
 sed -i 's/^#\?ServerMode = .*/ServerMode = SuperClassic/' /etc/firebird/3.0/firebird.conf
+# Firebird 3.0.11 opens its shared-memory files (lock, monitor) with a loop that repeats fstat for as long as errno
+# says EINTR, even when fstat succeeded; under Mono a thread's errno is often left at EINTR by an interrupted wait, and
+# that thread then spins for good, holding the engine's global lock (/tmp/firebird/fb_init) so that every process
+# waits. A preloaded fstat64 clears errno when it succeeds.
+mkdir -p /usr/local/lib
+printf '%s\n' '#define _GNU_SOURCE' '#include <errno.h>' '#include <fcntl.h>' '#include <sys/stat.h>' \
+  'int fstat64(int fd, struct stat64 *buf) { int rc = fstatat64(fd, "", buf, AT_EMPTY_PATH); if (rc == 0) errno = 0; return rc; }' \
+  > /tmp/fstat-errno.c
+gcc -shared -fPIC -O2 -o /usr/local/lib/fstat-errno.so /tmp/fstat-errno.c
+grep -qx /usr/local/lib/fstat-errno.so /etc/ld.so.preload 2>/dev/null || echo /usr/local/lib/fstat-errno.so >> /etc/ld.so.preload
 
 # Registry values the code reads.
 csharp -e '
@@ -145,5 +160,6 @@ create_db "$ROOT/data/databases/usrmng.fdb" 040_LANDETROCommonUserManagement/usr
 S=004_LANDETRO/src/LANDETRO/DorneNix/Archiving/DataLayer/Scripts
 create_db "$ROOT/archive/FM_REPORTING.FDB" $S/FB_archiving_create.sql $S/FB_reporting_create.sql
 create_db "$ROOT/archive/FM_ARCHIVING.FDB" $S/FB_archiving_create.sql
+create_db "$ROOT/WSAPI/WSAPI.fdb" 055_LANDETROFMMLWSAPIDBEngineFB/WSAPI.sql
 
 echo "installed into $ROOT"

@@ -49,12 +49,12 @@ namespace Program.Tests
             info.RedirectStandardOutput = true;
             info.RedirectStandardError = true;
             host = Process.Start(info);
+            // It says so once every plug-in (the WSAPI services included) has started.
+            ManualResetEvent started = new ManualResetEvent(false);
+            host.OutputDataReceived += (sender, e) => { if (e.Data != null && e.Data.StartsWith("Attendant started")) started.Set(); };
             host.BeginOutputReadLine();
             host.BeginErrorReadLine();
-            for (int i = 0; i < 100 && !ports.All(Listening); i++)
-            {
-                Thread.Sleep(100);
-            }
+            started.WaitOne(120000);
         }
 
         public void Dispose()

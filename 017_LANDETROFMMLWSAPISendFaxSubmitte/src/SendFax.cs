@@ -20,7 +20,7 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
         /// This is a relative path, so it is resolved against the process's current directory when
         /// the file is moved, not against the temp folder.
         /// </summary>
-        protected const string XMLPICKUPFOLDER = "wsapi\\out\\";
+        protected static readonly string XMLPICKUPFOLDER = "wsapi\\out\\".Replace('\\', Path.DirectorySeparatorChar);
         protected const string XMLAPISUBMITEXTENSION = "wsxml";
         protected IDBSendingFaxes m_dbengine;
         protected static ILogger _log = LogManager.GetLogger("WSAPI_SENDING");

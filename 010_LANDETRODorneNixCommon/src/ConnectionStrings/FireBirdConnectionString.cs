@@ -64,8 +64,10 @@ namespace LANDETRO.DorneNix.Common.ConnectionStrings
                 toRet.Append(";Initial Catalog=");
                 toRet.Append(URI.Replace('\\', System.IO.Path.DirectorySeparatorChar));
                 // Fixed options: embedded server on localhost, SQL dialect 3, pooled connections
-                // and UTF8. Only user, password and catalog come from this object.
+                // and UTF8. Only user, password and catalog come from this object. Named, so the client does not look
+                // for an ASP.NET host (under Mono that replaces a plug-in AppDomain's configuration).
                 toRet.Append(";DataSource=localhost;Server Type=Embedded;Dialect=3;Pooling=True;Connection Lifetime=15;Charset=UTF8");
+                toRet.Append(";Application Name=DorneNix");
                 toRet.Append(@";client library=");
                 toRet.Append(fmbasepath.Replace('\\', System.IO.Path.DirectorySeparatorChar));
                 toRet.Append("fbembed.dll");
