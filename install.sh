@@ -72,6 +72,16 @@ if ! grep -q "LANDETRO.DorneNix.WCF.User.ServiceObjects.IUserSettings" "$ROOT/as
 XML
 fi
 
+# The report scheduler (added to a settings file that lacks it).
+if ! grep -q "LANDETRO.DorneNix.WCF.Reporting.ServiceObjects.IReportScheduler" "$ROOT/asettings.xml"; then
+  sed -i '/<\/Plugins>/d' "$ROOT/asettings.xml"
+  cat >> "$ROOT/asettings.xml" <<'XML'
+  <Plugin Enabled="true"><Path>LANDETRO.DorneNix.WCF.ReportScheduler.Service.dll</Path><Service>LANDETRO.DorneNix.WCF.ReportScheduler.Service.PluginMain</Service>
+    <Contract>LANDETRO.DorneNix.WCF.Reporting.ServiceObjects.IReportScheduler</Contract><Name>ReportScheduler</Name><Port>8207</Port></Plugin>
+</Plugins>
+XML
+fi
+
 # The archiver plug-in (added to a settings file that lacks it).
 if ! grep -q "Plugins.Archiver.dll" "$ROOT/asettings.xml"; then
   sed -i 's#</Plugins>#  <Plugin Enabled="true"><Path>Plugins.Archiver.dll</Path></Plugin>\n</Plugins>#' "$ROOT/asettings.xml"

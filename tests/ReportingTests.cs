@@ -3,9 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using LANDETRO.Common.WCF.Base;
 using LANDETRO.DorneNix.Archiving.DataLayer;
 using LANDETRO.DorneNix.Common;
 using LANDETRO.DorneNix.Settings;
+using LANDETRO.DorneNix.WCF.User.ServiceObjects;
 using Xunit;
 using GeneratedReport = LANDETRO.DorneNix.Reporting.ReportGenerator.Report;
 using MailedReport = LANDETRO.DorneNix.Reporting.Mailer.Report;
@@ -14,10 +17,15 @@ namespace Program.Tests
 {
     /// <summary>
     /// Scheduled reports: 041 generates them from the root's reporting database, 039 mails them, and the
-    /// report scheduler (034) does both when a scheduled report is due.
+    /// report scheduler (034) in the running attendant does both when a scheduled report is due.
     /// </summary>
-    public class ReportingTests
+    public class ReportingTests : IClassFixture<InstalledAttendant>
     {
+        private static string Root
+        {
+            get { return FMDirectory.GetRootDirectory().TrimEnd('\\'); }
+        }
+
         [Theory]
         [InlineData(ReportType.DailyFaxUsage, ReportExportFormat.PDF, "%PDF")]
         [InlineData(ReportType.FaxLineUsage, ReportExportFormat.PDF, "%PDF")]
@@ -77,6 +85,36 @@ namespace Program.Tests
             Assert.Contains("ann@example.test", mail);
             Assert.Contains("Report scheduler error", mail);
             Directory.Delete(pickup, true);
+        }
+
+        [Fact]
+        public void DueScheduledReportArrivesAsAMailWithTheReport()
+        {
+            string name = "Daily " + Guid.NewGuid().ToString("N");
+            var report = new ScheduledReport { UserID = Guid.NewGuid(), ReportType = ReportType.DailyFaxUsage, DisplayName = name, ExportFormat = ReportExportFormat.PDF,
+                Scope = new Scope { Type = ScopeType.Today }, Enabled = true, Frequency = SchedulingFramework.ScheduleFrequency.Once,
+                StartDate = DateTime.UtcNow.AddSeconds(10), DateCreated = DateTime.Now };
+            report.Action = new ScheduledReportEmailAction { EmailTo = "ann@example.test", CultureID = 1033, UICultureID = 1033, DateCreated = DateTime.Now };
+            var culture = new Culture { CultureID = 1033, UICultureID = 1033, UtcOffset = 0 };
+
+            using (var client = new WCFClient<IUserReportOptions, WindowsClientMessageInspector>(Authentication.Windows))
+            {
+                Assert.True(client.Client.SaveScheduledReport(culture, report), "the scheduler is told of the new report");
+            }
+
+            string inbox = Path.Combine(Root, "in");
+            Func<string> mail = () => Directory.GetFiles(inbox).Select(File.ReadAllText).FirstOrDefault(text => text.Contains(name));
+            for (int i = 0; i < 120 && mail() == null; i++)
+            {
+                Thread.Sleep(500);
+            }
+
+            using (var client = new WCFClient<IUserReportOptions, WindowsClientMessageInspector>(Authentication.Windows))
+            {
+                client.Client.DeleteScheduledReport(report.ID);
+            }
+            Assert.Contains(name + ".pdf", mail());
+            Assert.Contains("ann@example.test", mail());
         }
     }
 }

@@ -88,11 +88,11 @@ namespace Program.Tests
         {
             Guid user = Guid.NewGuid();
             var report = new ScheduledReport { UserID = user, ReportType = ReportType.DailyFaxUsage, DisplayName = "Daily " + user, Scope = new Scope { Type = ScopeType.Yesterday },
-                Enabled = true, StartDate = DateTime.Now, DateCreated = DateTime.Now };
+                Enabled = true, Frequency = SchedulingFramework.ScheduleFrequency.Daily, StartDate = DateTime.UtcNow.AddDays(1), DateCreated = DateTime.Now };
             report.Action = new ScheduledReportEmailAction { EmailTo = "a@x.test;b@x.test", DateCreated = DateTime.Now };
 
-            // It answers false while no report scheduler is published to be told of the new run.
-            Call((IUserReportOptions r) => r.SaveScheduledReport(Culture, report));
+            // The report scheduler is told of the new run.
+            Assert.True(Call((IUserReportOptions r) => r.SaveScheduledReport(Culture, report)));
             ScheduledReport back = Call((IUserReportOptions r) => r.GetScheduledReportByID(Culture, report.ID));
 
             Assert.Equal(report.DisplayName, back.DisplayName);

@@ -340,7 +340,7 @@ namespace LANDETRO.DorneNix.WCF.User.Service
             if (connection != null)
             {
                 Logger.Instance.Info("GetUserSettingsStore:: Connection retrieved ({0}), get database store", connection.URI);
-                return DorneNix.Settings.DataLayer.DatabaseConnections.FactoryDataConnection.GetUserSettingsStore(connection.ConnectionString);
+                return DorneNix.Settings.DataLayer.DatabaseConnections.FactoryDataConnection.GetUserSettingsStore(connection.ConnectionString + ";Enlist=false");
             }
             else
             {
