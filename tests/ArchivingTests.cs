@@ -32,7 +32,7 @@ namespace Program.Tests
 
         private static object Scalar(string database, string sql, params object[] values)
         {
-            using (var connection = new FbConnection(new FireBirdConnectionString("LANDETRO", database, "").ConnectionString + ";Enlist=false"))
+            using (var connection = new FbConnection(new FireBirdConnectionString("LANDETRO", database, "").ConnectionString))
             using (var command = new FbCommand(sql, connection))
             {
                 connection.Open();

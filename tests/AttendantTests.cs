@@ -174,9 +174,12 @@ namespace Program.Tests
             return output.ToString();
         }
 
-        private static bool WaitFor(Func<bool> condition)
+        /// <summary>
+        /// Whether the condition holds within the given tenths of a second (10 s unless told).
+        /// </summary>
+        internal static bool WaitFor(Func<bool> condition, int tenths = 100)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
+            for (int i = 0; i < tenths && !condition(); i++)
             {
                 Thread.Sleep(100);
             }

@@ -59,9 +59,7 @@ namespace Program.Tests
         {
             IConnectionString connection = DorneNixConfiguration.GetUserManagementConnection();
 
-            // Not enlisted, as the user-management service opens it: the tests run one after another,
-            // and under Mono a WCF call of an earlier test leaves a completed TransactionScope on the thread.
-            using (var fb = new FbConnection(connection.ConnectionString + ";Enlist=false"))
+            using (var fb = new FbConnection(connection.ConnectionString))
             {
                 fb.Open();
                 Assert.Equal(System.Data.ConnectionState.Open, fb.State);

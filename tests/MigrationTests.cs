@@ -70,7 +70,7 @@ namespace Program.Tests
 
         private static object Query(FireBirdConnectionString archive, string sql)
         {
-            using (var connection = new FbConnection(archive.ConnectionString + ";Enlist=false"))
+            using (var connection = new FbConnection(archive.ConnectionString))
             using (var command = new FbCommand(sql, connection))
             {
                 connection.Open();

@@ -97,12 +97,12 @@ namespace Program.Tests
         }
 
         /// <summary>
-        /// The permission store as the service opens it (not enlisted, see FMUserManagementService).
+        /// The permission store as the service opens it.
         /// </summary>
         private static PermissionStore Store()
         {
             PermissionStore store = new PermissionStore();
-            Assert.True(store.Init(DatabaseType.Firebird, DorneNixConfiguration.GetUserManagementConnection().ConnectionString + ";Enlist=false"));
+            Assert.True(store.Init(DatabaseType.Firebird, DorneNixConfiguration.GetUserManagementConnection().ConnectionString));
             return store;
         }
 

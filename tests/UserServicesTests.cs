@@ -111,8 +111,8 @@ namespace Program.Tests
             added.Company = "NewCo";
             Assert.True(Call((IServiceAddressBook b) => b.UpdatePersonalAddressBookContact(user, added)));
             Assert.Equal("NewCo", Call((IServiceAddressBook b) => b.GetPersonalAddressBookContacts(user)).Single().Company);
-            // Search is the address book's own (011), not the service's; not enlisted, as after a WCF call under Mono.
-            string connection = DorneNixConfiguration.GetUserManagementConnection().ConnectionString + ";Enlist=false";
+            // Search is the address book's own (011), not the service's.
+            string connection = DorneNixConfiguration.GetUserManagementConnection().ConnectionString;
             Assert.Equal("Joachim Berg", FactoryAddressBook.GetPersonalAddressBook(connection, user).Search("oach").Single().FullName);
 
             // Another user's delete removes nothing.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
-using System.Threading;
 using System.Xml.Linq;
 using FirebirdSql.Data.FirebirdClient;
 using LANDETRO.Common.Logging;
@@ -267,11 +266,7 @@ namespace Program.Tests
 
         private static void WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 300 && !condition(); i++)
-            {
-                Thread.Sleep(100);
-            }
-            Assert.True(condition());
+            Assert.True(AttendantTests.WaitFor(condition, 300));
         }
     }
 }

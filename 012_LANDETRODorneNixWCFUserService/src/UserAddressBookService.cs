@@ -308,7 +308,7 @@ namespace LANDETRO.DorneNix.WCF.User.Service
             if (connection != null)
             {
                 Logger.Instance.Info("GetPersonalAddressBookStore:: Connection retrieved ({0}), get database store", connection.URI);
-                return FactoryAddressBook.GetPersonalAddressBook(connection.ConnectionString + ";Enlist=false", userId);
+                return FactoryAddressBook.GetPersonalAddressBook(connection.ConnectionString, userId);
             }
             else
             {
@@ -328,7 +328,7 @@ namespace LANDETRO.DorneNix.WCF.User.Service
             if (connection != null)
             {
                 Logger.Instance.Info("GetSharedAddressBookStore:: Connection retrieved ({0}), get database store", connection.URI);
-                return FactoryAddressBook.GetSharedAddressBook(connection.ConnectionString + ";Enlist=false", userId);
+                return FactoryAddressBook.GetSharedAddressBook(connection.ConnectionString, userId);
             }
             else
             {

@@ -340,7 +340,7 @@ namespace LANDETRO.DorneNix.WCF.User.Service
             if (connection != null)
             {
                 Logger.Instance.Info("GetUserSettingsStore:: Connection retrieved ({0}), get database store", connection.URI);
-                return DorneNix.Settings.DataLayer.DatabaseConnections.FactoryDataConnection.GetUserSettingsStore(connection.ConnectionString + ";Enlist=false");
+                return DorneNix.Settings.DataLayer.DatabaseConnections.FactoryDataConnection.GetUserSettingsStore(connection.ConnectionString);
             }
             else
             {
@@ -359,9 +359,7 @@ namespace LANDETRO.DorneNix.WCF.User.Service
             if (connection != null)
             {
                 Logger.Instance.Info("GetReportOptionsStore:: Connection retrieved ({0}), get database store", connection.URI);
-                // Not enlisted: the scheduler call below leaves a completed ambient TransactionScope on
-                // this thread under Mono, which the next request's connection would join.
-                return DorneNix.Settings.DataLayer.DatabaseConnections.FactoryDataConnection.GetReportOptionsStore(connection.ConnectionString + ";Enlist=false");
+                return DorneNix.Settings.DataLayer.DatabaseConnections.FactoryDataConnection.GetReportOptionsStore(connection.ConnectionString);
             }
             else
             {

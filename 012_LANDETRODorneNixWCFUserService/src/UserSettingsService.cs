@@ -109,7 +109,7 @@ namespace LANDETRO.DorneNix.WCF.User.Service
                 // If a connection string has been successfully retrieved the retrieve the user settings data 
                 // structure using the connect string.
                 Logger.Instance.Info("GetUserSettingsStore:: Connection retrieved ({0}), get database store", connectionString.URI);
-                return FactoryDataConnection.GetUserSettingsStore(connectionString.ConnectionString + ";Enlist=false");
+                return FactoryDataConnection.GetUserSettingsStore(connectionString.ConnectionString);
             }
 
             Logger.Instance.Error("GetUserSettingsStore:: Connection could not be retrieved");

@@ -20,9 +20,7 @@ namespace LANDETRO.DorneNix.WCF.ReportScheduler.Service
 
             if (userManagementConnection != null)
             {
-                // Not enlisted: under Mono a WCF call leaves a completed ambient TransactionScope
-                // on its thread, which an enlisting connection would join.
-                return LANDETRO.DorneNix.Settings.DataLayer.DatabaseConnections.FactoryDataConnection.GetReportOptionsStore(userManagementConnection.ConnectionString + ";Enlist=false");
+                return LANDETRO.DorneNix.Settings.DataLayer.DatabaseConnections.FactoryDataConnection.GetReportOptionsStore(userManagementConnection.ConnectionString);
             }
 
             return null;
@@ -35,7 +33,7 @@ namespace LANDETRO.DorneNix.WCF.ReportScheduler.Service
 
             if (connectionString != null)
             {
-                return LANDETRO.DorneNix.Archiving.DataLayer.FactoryDataConnection.GetArchiveStore(new NotEnlistedConnectionString(connectionString));
+                return LANDETRO.DorneNix.Archiving.DataLayer.FactoryDataConnection.GetArchiveStore(connectionString);
             }
 
             return null;

@@ -61,9 +61,7 @@ namespace LANDETRO.DorneNix.UserManagement.Service
         {
             dsType = (DSType)(int)FMDirectory.DSType;
 
-            // Not enlisted: under Mono a WCF call leaves a completed ambient TransactionScope behind,
-            // on which an enlisting connection fails to open.
-            if (!store.Init(DatabaseType.Firebird, DorneNixConfiguration.GetUserManagementConnection().ConnectionString + ";Enlist=false"))
+            if (!store.Init(DatabaseType.Firebird, DorneNixConfiguration.GetUserManagementConnection().ConnectionString))
             {
                 throw Fault("The user management database could not be opened.", FMUserManagementException.INIT_FAILED);
             }
