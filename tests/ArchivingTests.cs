@@ -199,32 +199,72 @@ namespace Program.Tests
             Directory.Delete(folder, true);
         }
 
-        [Fact]
-        public void FaxIsUploadedToTheArchiverService()
+        /// <summary>
+        /// Starts the archiver service stand-in on port 8310 with the account fax/pw, once it listens.
+        /// </summary>
+        private static Process StartArchiverService(string store)
         {
-            string store = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             string host = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MArc.StandIn.Host.exe");
             var info = new ProcessStartInfo("mono", "\"" + host + "\" http://localhost:8310/archiver \"" + store + "\" fax pw")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             };
-            using (Process service = Process.Start(info))
+            Process service = Process.Start(info);
+            // It prints its address once it listens.
+            Assert.StartsWith("Listening", service.StandardOutput.ReadLine());
+            return service;
+        }
+
+        private static InboundFax NewFax()
+        {
+            return new InboundFax { ID = Guid.NewGuid(), ProcessedDate = DateTime.Now, CallerFaxNumber = "+4930123456", RoutedTo = "ann@example.test" };
+        }
+
+        [Fact]
+        public void FaxIsUploadedToTheArchiverService()
+        {
+            string store = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            using (Process service = StartArchiverService(store))
             {
                 try
                 {
-                    // It prints its address once it listens.
-                    Assert.StartsWith("Listening", service.StandardOutput.ReadLine());
-                    var fax = new InboundFax { ID = Guid.NewGuid(), ProcessedDate = DateTime.Now, CallerFaxNumber = "+4930123456", RoutedTo = "ann@example.test" };
                     var attachment = new InboundFaxAttachment { Filename = "order.tif", AttachmentType = AttachmentType.TIF4, Data = new byte[] { 0x49, 0x49, 0x2A, 0 } };
                     Exception attachmentError;
 
                     IDataDestination archiver = FactoryDataConnection.GetDataDestination(new LANDETROArchiverConnectionString("fax", "pw", "http://localhost:8310/archiver"));
-                    Assert.True(archiver.InsertFax(fax, new List<BaseFaxAttachment> { attachment }, out attachmentError));
+                    Assert.True(archiver.InsertFax(NewFax(), new List<BaseFaxAttachment> { attachment }, out attachmentError));
 
                     Assert.Null(attachmentError);
                     Assert.Contains("order.tif", File.ReadAllText(Directory.GetFiles(store, "*.eml").Single()));
                     Assert.ThrowsAny<System.ServiceModel.FaultException>(() => FactoryDataConnection.GetDataDestination(new LANDETROArchiverConnectionString("fax", "wrong", "http://localhost:8310/archiver")));
+                }
+                finally
+                {
+                    service.Kill();
+                }
+            }
+        }
+
+        [Fact]
+        public void FaxRefusedByARestartedArchiverServiceFailsItsInsert()
+        {
+            string store = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            IDataDestination archiver;
+            using (Process service = StartArchiverService(store))
+            {
+                archiver = FactoryDataConnection.GetDataDestination(new LANDETROArchiverConnectionString("fax", "pw", "http://localhost:8310/archiver"));
+                service.Kill();
+                service.WaitForExit();
+            }
+
+            // The restarted service no longer knows the token it handed out.
+            using (Process service = StartArchiverService(store))
+            {
+                try
+                {
+                    Assert.Throws<ArchiverUploadException>(() => archiver.InsertFax(NewFax()));
+                    Assert.Empty(Directory.GetFiles(store, "*.eml"));
                 }
                 finally
                 {

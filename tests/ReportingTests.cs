@@ -88,6 +88,22 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ReportWithNoFrequencyAndAPastStartLeavesTheSchedulerAnswering()
+        {
+            var report = new ScheduledReport { UserID = Guid.NewGuid(), ReportType = ReportType.DailyFaxUsage, DisplayName = "None " + Guid.NewGuid().ToString("N"),
+                Scope = new Scope { Type = ScopeType.Today }, Enabled = true, StartDate = DateTime.UtcNow.AddDays(-1), DateCreated = DateTime.Now };
+            report.Action = new ScheduledReportEmailAction { EmailTo = "ann@example.test", DateCreated = DateTime.Now };
+            var culture = new Culture { CultureID = 1033, UICultureID = 1033, UtcOffset = 0 };
+
+            using (var client = new WCFClient<IUserReportOptions, WindowsClientMessageInspector>(Authentication.Windows))
+            {
+                Assert.True(client.Client.SaveScheduledReport(culture, report));
+                Assert.Equal(report.DisplayName, client.Client.GetScheduledReportByID(culture, report.ID).DisplayName);
+                Assert.True(client.Client.DeleteScheduledReport(report.ID));
+            }
+        }
+
+        [Fact]
         public void DueScheduledReportArrivesAsAMailWithTheReport()
         {
             string name = "Daily " + Guid.NewGuid().ToString("N");

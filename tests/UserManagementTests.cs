@@ -207,6 +207,23 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void UserInTwoGroupsAuthenticatesWithBothGroupsPermissions()
+        {
+            string name = NewName();
+            string user = CreateUser(name, "Secret123", FMPermissionSet.Fax);
+            TalnoVoManagement directory = new TalnoVoManagement();
+            string sms = directory.CreateGroup(new AdGroup { CommonName = NewName() }), wsapi = directory.CreateGroup(new AdGroup { CommonName = NewName() });
+            Assert.True(directory.AddMemberToGroup(sms, user) && directory.AddMemberToGroup(wsapi, user));
+            um.AddFMObject(sms, FMPermissionSet.Sms);
+            um.AddFMObject(wsapi, FMPermissionSet.WSAPI);
+
+            FMIdentity identity = um.Authenticate(name, "Secret123").FMIdentity;
+
+            Assert.Equal((FMPermissions)(FMPermissionSet.Fax | FMPermissionSet.Sms | FMPermissionSet.WSAPI), identity.Permissions);
+            Assert.True(directory.DeleteGroup(sms) && directory.DeleteGroup(wsapi));
+        }
+
+        [Fact]
         public void RolesGrantThroughTheObjectAndItsHierarchyLevels()
         {
             string user = CreateUser(NewName(), "Secret123", FMPermissionSet.WSAPI);

@@ -94,6 +94,26 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void SmsGetsANewJobFileBesideTheJobFilesOfAnEarlierRun()
+        {
+            string[] earlier = Enumerable.Range(0, 100).Select(i => Path.Combine(Root, "wsapi/out", i + ".wsxml")).Where(f => !File.Exists(f)).ToArray();
+            foreach (string file in earlier)
+            {
+                File.WriteAllText(file, "<dornenixdata/>");
+            }
+
+            string number = "555" + new Random().Next(1000000, 9999999);
+            Result result = new SMS(SmsUrl, LogManager.GetLogger("WebServiceTests")).SendSMS(mail, Password, new[] { number }, "After a restart");
+
+            foreach (string file in earlier)
+            {
+                File.Delete(file);
+            }
+            Assert.True(result.Success, result.ErrorString);
+            File.Delete(Directory.GetFiles(Path.Combine(Root, "wsapi/out"), "*.wsxml").Single(f => File.ReadAllText(f).Contains("<smsnumber>" + number + "<")));
+        }
+
+        [Fact]
         public void StatusOfTheMonitorQueueIsTheSendingStatusOfTheJob()
         {
             FaxJobID[] ids;

@@ -1,7 +1,7 @@
 namespace SchedulingFramework
 {
     /// <summary>
-    /// None has no period, so a recurring calculation never advances for it.
+    /// None has no period, so it runs once, as Once does.
     /// </summary>
     public enum ScheduleFrequency
     {

@@ -276,8 +276,7 @@ namespace LANDETRO.DorneNix.ArchiveViewer
 
                 var filterAvailableList = getAvailableFilterComboList();
                 // Syncs every row's type list with the new availability: missing entries are
-                // added, and at most one stale entry per row is removed, because the foreach
-                // cannot keep iterating after Items is modified.
+                // added, and stale entries are removed.
                 foreach (var filtercontrol in m_filtercontrols)
                 {
                     var cmbFilterType = filtercontrol.FilterTypeComboBox;
@@ -288,12 +287,11 @@ namespace LANDETRO.DorneNix.ArchiveViewer
                             cmbFilterType.Items.Add(filterEntry);
                     }
 
-                    foreach (var item in cmbFilterType.Items)
+                    foreach (var item in cmbFilterType.Items.Cast<object>().ToList())
                     {
                         if (item != selectedItemDescription && !filterAvailableList.Contains(item))
                         {
                             cmbFilterType.Items.Remove(item);
-                            break;
                         }
                     }
                 }
@@ -488,10 +486,9 @@ namespace LANDETRO.DorneNix.ArchiveViewer
                             criteria[selectedItem.FilterType] = ((DateTimePicker)fControl.FilterValueControl).Value;
                         else if (selectedItem.FilterType == FilterType.Direction)
                             m_Direction = (string.Compare(fControl.FilterValueControl.Text, ArchiveViewerFormStrings.strIn, true) == 0) ? FilterDirection.In : FilterDirection.Out;
-                        else if (selectedItem.FilterType == FilterType.Result)
+                        else if (selectedItem.FilterType == FilterType.Result && !string.IsNullOrEmpty(fControl.FilterValueControl.Text))
                         {
-                            // Success maps to 1 and anything else, including no selection, maps to
-                            // 0, so an empty Result row filters for failures.
+                            // Success maps to 1 and Failure to 0; an empty Result row does not filter.
                             var tmp = (fControl.FilterValueControl.Text == ArchiveViewerFormStrings.strCmbResultValSuccess) ? 1 : 0;
                             criteria[selectedItem.FilterType] = tmp; //Value is cast into a int
                         }

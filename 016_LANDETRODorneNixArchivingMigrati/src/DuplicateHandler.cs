@@ -208,8 +208,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
                 {
                     var duplicatedIDs = source.GetDuplicates(direction, null);
                     this._logger.InfoForce("DuplicateHandler::FaxHandleDuplicateForTable: number of dupicates IDs left {0} ", duplicatedIDs.Length);
-                    // This transaction is disposed without Commit, so deletes made with it depend
-                    // on how the connection treats an uncommitted transaction.
+                    // The deletes are committed once every duplicated ID is handled.
                     using (var trans = source.CreateTransaction())
                     {
                         foreach (var id in duplicatedIDs)
@@ -221,6 +220,8 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
                                 this.HandleInvalidDuplicateFax(fax, source, failurePath, trans);
                             }
                         }
+
+                        trans.Commit();
                     }
                 }
                 catch (Exception ex)

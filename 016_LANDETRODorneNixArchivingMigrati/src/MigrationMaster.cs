@@ -896,7 +896,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
 				    // 'using source cof357 specific flags'
                     // 'inject the arc_batch_files id from the destination into the source cof357'
                     // send back the calcukated next lastid
-				    if (_useOldID && string.Compare(nextLastId, lastid) <= 0)
+				    if (_useOldID && double.Parse(nextLastId).CompareTo(double.Parse(lastid)) <= 0)
 				    {
                         Logger.Warn("MigrateFax: step result is same, skipping id.");
 					    nextLastId = (faxs.Last().OldID+1).ToString();

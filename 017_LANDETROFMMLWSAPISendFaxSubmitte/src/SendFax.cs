@@ -370,11 +370,10 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
         }
 
         /// <summary>
-        /// The counter belongs to the process, starts at 0 on every start, and is not taken from
-        /// the database. IDs from an earlier run can therefore match names of files still sitting
-        /// in the pickup folder.
+        /// The counter belongs to the process and starts from the clock's ticks, above the
+        /// database's fax job ids and the IDs of every earlier run.
         /// </summary>
-        static Int64 tempuid = 0;
+        static Int64 tempuid = DateTime.UtcNow.Ticks;
         public FMResult SendSMSJob(CallerSource source, UserDetails senderdetails, List<UserDetails> recipients, SMSMessageDetails messagedetails, out JobID[] jobids)
         {
             jobids = null;

@@ -1662,11 +1662,8 @@ namespace LANDETRO.Common.UserManagement
                                         AddDbCommandParameter(command, "@PRODUCTID", productId);
                                         using (DbDataReader reader = command.ExecuteReader())
                                         {
-                                            // Only the first permission row in the batch is read,
-                                            // so when several groups in one batch have their own
-                                            // permission rows, only one group's allow bits are
-                                            // added.
-                                            if (reader.Read())
+                                            // Every group's allow bits in the batch are added.
+                                            while (reader.Read())
                                             {
                                                 groupPermissions |= reader.GetInt64(0);
                                                 // no denied... that will be resolved in the roll up

@@ -76,7 +76,7 @@ namespace SchedulingFramework.Triggers
                 tempDate = lastExecutedDate.Value;
             }
 
-            if (frequency == ScheduleFrequency.Once)
+            if (frequency == ScheduleFrequency.Once || frequency == ScheduleFrequency.None)
             {
                 // A one-off run in the past or exactly now never fires again.
                 if (tempDate > DateTime.UtcNow)
@@ -97,8 +97,6 @@ namespace SchedulingFramework.Triggers
                     return tempDate;
                 }
 
-                // For None no step is added, so the recursion below never ends once the date has
-                // passed.
                 if (frequency == ScheduleFrequency.Daily)
                 {
                     tempDate = tempDate.AddDays(1);

@@ -174,9 +174,8 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core.Cache
                 return;
             }
 
-            // Comparison is ordinal-culture string order, not numeric: "9" sorts after "10", so
-            // IDs of different lengths compare unexpectedly.
-            var compState = string.Compare(itemID, cachedID);
+            // Old numeric IDs compare as numbers, GUIDs as strings.
+            var compState = this._useOldID ? double.Parse(itemID).CompareTo(double.Parse(cachedID)) : string.Compare(itemID, cachedID);
             // Items at or below the cached ID reuse its flags, treating everything up to the last
             // saved item as done to the same stage.
             if (compState <= 0)

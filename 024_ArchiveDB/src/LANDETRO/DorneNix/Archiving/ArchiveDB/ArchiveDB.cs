@@ -141,9 +141,7 @@ namespace LANDETRO.DorneNix.Archiving.ArchiveDB
                         connection = csb.ConnectionString;
                         break;
                     case LANDETRO.DorneNix.Common.EnumDataStoreType.MSSQL:
-                        // Uses the server, user and password fields from the last TestDatabase
-                        // call, not this call's arguments.
-                        SQLConnectionString cs = new SQLConnectionString(m_dbserver, databaseFullPath, m_dbuser, m_dbpass);
+                        SQLConnectionString cs = new SQLConnectionString(dbserver, databaseFullPath, dbuser, dbpass);
                         connection = cs.ConnectionString;
                         break;
                 }

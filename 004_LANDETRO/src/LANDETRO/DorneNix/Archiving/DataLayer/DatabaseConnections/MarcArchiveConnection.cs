@@ -401,8 +401,12 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                             }
                         }
                         // If not even the first chunk was accepted, no reference is sent and the
-                        // method returns without an error.
-                        if (totalParts != 0)
+                        // upload fails.
+                        if (totalParts == 0)
+                        {
+                            throw new ArchiverUploadException("Could not upload any part of the file.");
+                        }
+                        else
                         {
                             //sucessfull upload
                             //Send a reference to the uploaded item

@@ -87,7 +87,7 @@ namespace LANDETRO.DorneNix.AS.Plugins.Archiver
         }
 
         /// <summary>
-        /// An upload error drops and reopens the connection, then retries the whole section; any
+        /// An upload error drops and reopens the connection, then retries the section once; any
         /// other error except a store-full one marks the connection lost before rethrowing.
         /// </summary>
         private void ArchiveSection(Section section, IConnection conn, ArchiveState state)
@@ -116,9 +116,8 @@ namespace LANDETRO.DorneNix.AS.Plugins.Archiver
                     throw new Exception("Failed to re-connect");
                 }
 
-                // The retry has no limit; it ends only when the upload succeeds, a reconnect fails
-                // or another error is thrown.
-                ArchiveSection(section, conn, state);
+                // One retry; a second failure goes to the Archive loop.
+                DoArchive(section, conn, state);
             }
             catch (Exception)
             {
