@@ -92,7 +92,7 @@ if ! grep -q "LANDETRO.FM.ML.WSAPI.Host.dll" "$ROOT/asettings.xml"; then
   sed -i 's#</Plugins>#  <Plugin Enabled="true"><Path>LANDETRO.FM.ML.WSAPI.Host.dll</Path></Plugin>\n</Plugins>#' "$ROOT/asettings.xml"
 fi
 
-# The configuration store (the GFIDB stand-in's file): the Firebird archive connection, as the archiving setup
+# The configuration store (its stand-in's file): the Firebird archive connection, as the archiving setup
 # screens write it.
 archive_rule='  <rule type="archiveconnections" key="archive"><value name="id" int="false">archive</value>
     <value name="Archive_Enabled" int="true">1</value><value name="Archive_Password" int="false"></value>

@@ -216,24 +216,20 @@ namespace Program.Tests
             return service;
         }
 
-        private static InboundFax NewFax()
-        {
-            return new InboundFax { ID = Guid.NewGuid(), ProcessedDate = DateTime.Now, CallerFaxNumber = "+4930123456", RoutedTo = "ann@example.test" };
-        }
-
         [Fact]
-        public void FaxIsUploadedToTheArchiverService()
+        public void FaxIsUploadedToTheArchiverServiceAndRefusedOnceTheServiceRestarted()
         {
             string store = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            var fax = new InboundFax { ID = Guid.NewGuid(), ProcessedDate = DateTime.Now, CallerFaxNumber = "+4930123456", RoutedTo = "ann@example.test" };
+            var attachment = new InboundFaxAttachment { Filename = "order.tif", AttachmentType = AttachmentType.TIF4, Data = new byte[] { 0x49, 0x49, 0x2A, 0 } };
+            Exception attachmentError;
+            IDataDestination archiver;
             using (Process service = StartArchiverService(store))
             {
                 try
                 {
-                    var attachment = new InboundFaxAttachment { Filename = "order.tif", AttachmentType = AttachmentType.TIF4, Data = new byte[] { 0x49, 0x49, 0x2A, 0 } };
-                    Exception attachmentError;
-
-                    IDataDestination archiver = FactoryDataConnection.GetDataDestination(new LANDETROArchiverConnectionString("fax", "pw", "http://localhost:8310/archiver"));
-                    Assert.True(archiver.InsertFax(NewFax(), new List<BaseFaxAttachment> { attachment }, out attachmentError));
+                    archiver = FactoryDataConnection.GetDataDestination(new LANDETROArchiverConnectionString("fax", "pw", "http://localhost:8310/archiver"));
+                    Assert.True(archiver.InsertFax(fax, new List<BaseFaxAttachment> { attachment }, out attachmentError));
 
                     Assert.Null(attachmentError);
                     Assert.Contains("order.tif", File.ReadAllText(Directory.GetFiles(store, "*.eml").Single()));
@@ -242,20 +238,8 @@ namespace Program.Tests
                 finally
                 {
                     service.Kill();
+                    service.WaitForExit();
                 }
-            }
-        }
-
-        [Fact]
-        public void FaxRefusedByARestartedArchiverServiceFailsItsInsert()
-        {
-            string store = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            IDataDestination archiver;
-            using (Process service = StartArchiverService(store))
-            {
-                archiver = FactoryDataConnection.GetDataDestination(new LANDETROArchiverConnectionString("fax", "pw", "http://localhost:8310/archiver"));
-                service.Kill();
-                service.WaitForExit();
             }
 
             // The restarted service no longer knows the token it handed out.
@@ -263,8 +247,8 @@ namespace Program.Tests
             {
                 try
                 {
-                    Assert.Throws<ArchiverUploadException>(() => archiver.InsertFax(NewFax()));
-                    Assert.Empty(Directory.GetFiles(store, "*.eml"));
+                    Assert.Throws<ArchiverUploadException>(() => archiver.InsertFax(fax));
+                    Assert.Single(Directory.GetFiles(store, "*.eml"));
                 }
                 finally
                 {

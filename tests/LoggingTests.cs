@@ -81,7 +81,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void PrintImgStopsAtAMissingFile()
+        public void PrintImgStopsAtAnImageThatIsNotThere()
         {
             MethodInfo main = Assembly.Load("print_img").GetType("print_img.Program")
                 .GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);

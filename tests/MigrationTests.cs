@@ -144,7 +144,8 @@ namespace Program.Tests
         {
             ArchivingTests.OnOwnThread(() =>
             {
-                // An archive of version 2 that lacks one report procedure, made by isql (the schema script of 004).
+                // An archive of version 2 that lacks one report procedure, made by isql (the schema script of 004); a
+                // schema that matches counts as current whatever its version row says.
                 string file = Path.Combine(Path.GetTempPath(), "A" + Guid.NewGuid().ToString("N") + ".FDB"), script = file + ".sql";
                 using (var reader = new StreamReader(typeof(FactoryDataConnection).Assembly.GetManifestResourceStream("LANDETRO.DorneNix.Archiving.DataLayer.Scripts.FB_archiving_create.sql")))
                 {

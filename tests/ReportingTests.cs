@@ -3,9 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
+using System.Xml.Linq;
+using ICSharpCode.SharpZipLib.Zip;
 using LANDETRO.Common.WCF.Base;
 using LANDETRO.DorneNix.Archiving.DataLayer;
+using LANDETRO.DorneNix.Archiving.DataLayer.Common;
 using LANDETRO.DorneNix.Common;
 using LANDETRO.DorneNix.Settings;
 using LANDETRO.DorneNix.WCF.User.ServiceObjects;
@@ -26,25 +30,71 @@ namespace Program.Tests
             get { return FMDirectory.GetRootDirectory().TrimEnd('\\'); }
         }
 
+        /// <summary>
+        /// The report's lines: a PDF's, a spreadsheet's rows (cells joined by spaces), a CSV, or a zipped one.
+        /// </summary>
+        private static string Text(byte[] report, ReportExportFormat format)
+        {
+            if (format == ReportExportFormat.PDF)
+            {
+                string pdf = Encoding.GetEncoding("iso-8859-1").GetString(report);
+                return string.Join("\n", Regex.Matches(pdf, @"^\((.*)\) Tj T\*$", RegexOptions.Multiline).Cast<Match>().Select(m => m.Groups[1].Value));
+            }
+            if (format == ReportExportFormat.XLS)
+            {
+                XNamespace ss = "urn:schemas-microsoft-com:office:spreadsheet";
+                return string.Join("\n", XDocument.Load(new MemoryStream(report)).Descendants(ss + "Row").Select(row => string.Join(" ", row.Elements().Select(cell => cell.Value))));
+            }
+            Stream csv = new MemoryStream(report);
+            if (format == ReportExportFormat.CSV_COMPRESSED)
+            {
+                var zip = new ZipInputStream(csv);
+                zip.GetNextEntry();
+                csv = zip;
+            }
+            return new StreamReader(csv).ReadToEnd().Replace("\r", "");
+        }
+
+        /// <summary>
+        /// A day of its own, far back, where one user on line 7 sent faxes of 4, 5 and 6 pages (the last failed),
+        /// got faxes of 2 and 3 pages and sent two SMS; the pattern ({0}: the user) is a line computed from them.
+        /// </summary>
         [Theory]
-        [InlineData(ReportType.DailyFaxUsage, ReportExportFormat.PDF, "%PDF")]
-        [InlineData(ReportType.FaxLineUsage, ReportExportFormat.PDF, "%PDF")]
-        [InlineData(ReportType.DetailedLineUsage, ReportExportFormat.PDF, "%PDF")]
-        [InlineData(ReportType.GraphicalLineUsage, ReportExportFormat.PDF, "%PDF")]
-        [InlineData(ReportType.FaxStatus, ReportExportFormat.XLS, "<?xml")]
-        [InlineData(ReportType.SmsUsage, ReportExportFormat.XLS, "<?xml")]
-        [InlineData(ReportType.FaxArchive, ReportExportFormat.CSV, "\uFEFFType,Direction")]
-        [InlineData(ReportType.FaxSMSArchive, ReportExportFormat.CSV_COMPRESSED, "PK")]
-        public void EachReportKindIsGeneratedFromTheReportingDatabase(ReportType type, ReportExportFormat format, string start)
+        [InlineData(ReportType.DailyFaxUsage, ReportExportFormat.PDF, @"^TotalFaxPages +14$")]
+        [InlineData(ReportType.FaxLineUsage, ReportExportFormat.PDF, @" 2 +3$")]
+        [InlineData(ReportType.DetailedLineUsage, ReportExportFormat.PDF, @"^{0} +2 +3 +5$")]
+        [InlineData(ReportType.GraphicalLineUsage, ReportExportFormat.PDF, @"^7 +2 +3 +5$")]
+        [InlineData(ReportType.FaxStatus, ReportExportFormat.XLS, @"^{0} 4 1 5$")]
+        [InlineData(ReportType.SmsUsage, ReportExportFormat.XLS, @"^{0} 0 2 2$")]
+        [InlineData(ReportType.FaxArchive, ReportExportFormat.CSV, @"^Fax,Outbound,.*,{0},\+12025550143,,,7,6,6,6,.*,Failed,$")]
+        [InlineData(ReportType.FaxSMSArchive, ReportExportFormat.CSV_COMPRESSED, @"^SMS,Outbound,.*,{0},\+4917000,.*,2,.*,Success,$")]
+        public void EachReportKindShowsWhatTheReportingDatabaseHolds(ReportType type, ReportExportFormat format, string pattern)
         {
             ArchivingTests.OnOwnThread(() =>
             {
                 var connection = FactoryDataConnection.GetArchiveStore(DorneNixConfiguration.GetReportingConnectionString());
-                DateRange dates = Helper.GetScopeDateRange(new Scope { Type = ScopeType.Last12Months });
+                DateTime day = new DateTime(1980, 1, 1).AddDays(new Random().Next(7000));
+                string user = "rpt" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.test";
+                foreach (int pages in new[] { 4, 5, 6 })
+                {
+                    connection.InsertFax(new OutboundFax { ID = Guid.NewGuid(), ProcessedDate = day.AddHours(pages), StatusCode = pages == 6 ? StatusCodeFax.Failure_Generic : StatusCodeFax.Success,
+                        Line = 7, CallerEmail = user, CalledNumber = "+12025550143", TotalPages = pages, PagesTransferred = pages, FaxPages = pages });
+                }
+                foreach (int pages in new[] { 2, 3 })
+                {
+                    connection.InsertFax(new InboundFax { ID = Guid.NewGuid(), ProcessedDate = day.AddHours(pages), StatusCode = StatusCodeFax.Success, Line = 7, RoutedTo = user,
+                        CallerFaxNumber = "+4930123456", PagesTransferred = pages });
+                }
+                foreach (int messages in new[] { 1, 2 })
+                {
+                    connection.InsertSMS(new OutboundSMS { ID = Guid.NewGuid(), ProcessedDate = day.AddHours(messages), StatusCode = StatusCodeSMS.Success, Sender = user,
+                        Recipient = "+4917000", MessageText = "Hi", TotalMessages = messages, TotalCharacters = 2 });
+                }
+                var dates = new DateRange { DateFrom = day, DateTo = day.AddDays(1).AddTicks(-1) };
 
                 byte[] report = new GeneratedReport(connection).Generate(Guid.NewGuid(), "Report", type, format, dates, new List<ReportFilter>(), 0);
 
-                Assert.StartsWith(start, Encoding.UTF8.GetString(report));
+                Assert.Matches(new Regex(pattern.Replace("{0}", Regex.Escape(user)), RegexOptions.Multiline), Text(report, format));
             });
         }
 

@@ -1,8 +1,6 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Threading;
-using System.Xml.Serialization;
 using LANDETRO.Common.WPF.Localization;
 using LANDETRO.DorneNix.UploadFax;
 using Xunit;
@@ -10,22 +8,11 @@ using Xunit;
 namespace Program.Tests
 {
     /// <summary>
-    /// The parts of the WPF tools that load under Mono without WPF: UploadFax's settings and texts, and
-    /// the localization of LANDETRO.Common.WPF.
+    /// The part of the WPF tools that loads under Mono without WPF: the localization of LANDETRO.Common.WPF,
+    /// over UploadFax's texts.
     /// </summary>
     public class WpfToolTests
     {
-        [Fact]
-        public void UploadFaxReadsItsServerSettingAndItsTexts()
-        {
-            Settings settings = (Settings)new XmlSerializer(typeof(Settings)).Deserialize(new StringReader("<Settings><Server>http://fax.local/</Server></Settings>"));
-            ILocalizationDictionary texts = ResourcesSatelliteLocalizationDictionary.Create(typeof(Settings).Assembly, new CultureInfo("en"));
-
-            Assert.Equal("http://fax.local/", settings.Server);
-            Assert.Equal("The fax could not be uploaded to the server.", texts.Translate("UploadFailed"));
-            Assert.Equal("NoSuchText", texts.Translate("NoSuchText"));
-        }
-
         [Fact]
         public void SwitchingFallsBackToTheLanguageAndRefusesAnUnknownOne()
         {

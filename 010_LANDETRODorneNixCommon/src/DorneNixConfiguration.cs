@@ -387,7 +387,7 @@ namespace LANDETRO.DorneNix.Common
         /// <returns></returns>
         private static IGFIDB OpenDBRules()
         {
-            IGFIDB db = (IGFIDB)Activator.CreateInstance(Type.GetType("interop.fmcfgdb.GFIDB, GFIDB", true));
+            IGFIDB db = (IGFIDB)Activator.CreateInstance(Type.GetType("ConfigStore.StandIn.ConfigurationStore, ConfigStore.StandIn", true));
             db.Open(0, "");
             return db;
         } 

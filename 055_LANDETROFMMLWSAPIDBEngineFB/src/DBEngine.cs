@@ -105,10 +105,7 @@ namespace LANDETRO.FM.ML.WSAPI.DBEngine.FB
 
             try
             {
-                // The embedded engine takes the database and its client library from the product root, with native
-                // separators; named, so the client does not look for an ASP.NET host (under Mono that replaces the
-                // plug-in AppDomain's configuration); not enlisted: under Mono a WCF call leaves a completed ambient
-                // TransactionScope behind, on which an enlisting connection fails to open.
+                // The database and client library from the product root; named and not enlisted, as 010's.
                 string root = LANDETRO.DorneNix.Common.FMDirectory.GetRootDirectory().Replace('\\', Path.DirectorySeparatorChar);
                 FbConnection connection = new FirebirdSql.Data.FirebirdClient.FbConnection(CONNECTIONSTRING.Replace("Database=WSAPI\\", "Database=" + root + "WSAPI" + Path.DirectorySeparatorChar) + "ClientLibrary=" + root + "fbembed.dll;Application Name=WSAPI;Enlist=false");
                 connection.Open();

@@ -64,11 +64,9 @@ namespace LANDETRO.DorneNix.Common.ConnectionStrings
                 toRet.Append(";Initial Catalog=");
                 toRet.Append(URI.Replace('\\', System.IO.Path.DirectorySeparatorChar));
                 // Fixed options: embedded server on localhost, SQL dialect 3, pooled connections
-                // and UTF8. Only user, password and catalog come from this object. Named, so the client does not look
-                // for an ASP.NET host (under Mono that replaces a plug-in AppDomain's configuration); not enlisted:
-                // under Mono a WCF call leaves a completed ambient TransactionScope on its thread, on which an
-                // enlisting connection fails to open (nothing here uses a TransactionScope).
+                // and UTF8. Only user, password and catalog come from this object.
                 toRet.Append(";DataSource=localhost;Server Type=Embedded;Dialect=3;Pooling=True;Connection Lifetime=15;Charset=UTF8");
+                // Named, and not enlisted in an ambient transaction.
                 toRet.Append(";Application Name=DorneNix;Enlist=false");
                 toRet.Append(@";client library=");
                 toRet.Append(fmbasepath.Replace('\\', System.IO.Path.DirectorySeparatorChar));

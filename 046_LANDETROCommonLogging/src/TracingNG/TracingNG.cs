@@ -344,8 +344,7 @@ namespace LANDETRO.Common.Logging.TracingNG
       if (_logHandle == null || (NativeMethods.GetFileSizeEx(_logHandle, out handleFileSize) && handleFileSize > _maxFileSize))
       {
         _lock.WaitOne();
-        // Released in finally: under Mono the kernel32 calls throw, and a mutex left held by one
-        // thread would block every other thread that logs.
+        // The mutex is released even when a native call throws.
         try
         {
           if (_logHandle == null)

@@ -8,7 +8,6 @@ namespace IL.PhoneNumberLib
     /// for the PhoneNumber api
     /// </summary>
     [ComImport]
-    [TypeIdentifier]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     [Guid("5F698F8B-2824-42BB-8E1F-1697DACC86E4")]
     public interface IPhoneNumber
@@ -26,11 +25,10 @@ namespace IL.PhoneNumberLib
     {
         /// <summary>
         /// Factory returning an IPhoneNumber; the int result is the call's status code (0: created).
-        /// The parsing is done by libphonenumber (<see cref="LibPhoneNumber"/>).
         /// </summary>
         public static int CreatePhoneNumber(out IPhoneNumber pPhoneNumber)
         {
-            pPhoneNumber = new LibPhoneNumber();
+            pPhoneNumber = (IPhoneNumber)Activator.CreateInstance(Type.GetType("PhoneNumberLib.StandIn.LibPhoneNumber, PhoneNumberLib.StandIn", true));
             return 0;
         }
 

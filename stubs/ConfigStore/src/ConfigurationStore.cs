@@ -1,4 +1,4 @@
-// Stand-in for the fax server's configuration store GFIDB, a native COM server that cannot run here.
+// Stand-in for the fax server's configuration store, a native COM server that cannot run here.
 // It keeps the rules (archive connections, lines, general flags and values) in the XML file
 // <root>configdb.xml, and 010 creates it by type name instead of through COM activation.
 using System;
@@ -6,16 +6,17 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using interop.fmcfgdb;
 using LANDETRO.DorneNix.Common;
 
-namespace interop.fmcfgdb
+namespace ConfigStore.StandIn
 {
     /// <summary>
     /// The configuration store: rules grouped by type, each a set of named values, in one XML file.
     /// Every enumeration reads the file again, and every write stores it, so other processes see
     /// the changes.
     /// </summary>
-    public class GFIDB : IGFIDB, IGFIRULEDB, IDorneNix
+    public class ConfigurationStore : IGFIDB, IGFIRULEDB, IDorneNix
     {
         private const string GeneralType = "general";
 

@@ -1,13 +1,14 @@
-using System;
+// Stand-in for the native PhoneNumberLib.dll (outside code): the libphonenumber package does its parsing.
+using IL.PhoneNumberLib;
 using PhoneNumbers;
 
-namespace IL.PhoneNumberLib
+namespace PhoneNumberLib.StandIn
 {
     /// <summary>
     /// IPhoneNumber on libphonenumber: Init parses the number (throws when it does not parse),
     /// then the codes of the parsed number are read from the properties.
     /// </summary>
-    internal sealed class LibPhoneNumber : IPhoneNumber
+    public sealed class LibPhoneNumber : IPhoneNumber
     {
         private static readonly PhoneNumberUtil Util = PhoneNumberUtil.GetInstance();
         private PhoneNumber _number;
