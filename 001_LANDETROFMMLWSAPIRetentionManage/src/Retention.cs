@@ -119,6 +119,8 @@ namespace LANDETRO.FM.ML.WSAPI.RetentionManager
             }            
             
             m_procthreadexitevent = new ManualResetEvent(false);
+            // Restores the initial count of 1 that a previous Stop released.
+            m_cdethreadsfinishedcounter.Reset();
             // A due time of zero makes the first run start right away. After that, the timer fires
             // every PERIODICTIMERELAPSE.
             m_retentiontimer = new Timer(new TimerCallback(timerThreadProc), null, new TimeSpan(0), PERIODICTIMERELAPSE);            
@@ -250,29 +252,41 @@ namespace LANDETRO.FM.ML.WSAPI.RetentionManager
             // Adds one count for the duration of this run, so Stop's Wait blocks until the run has
             // finished. The count starts at 1 and Stop signals it once, so Wait can only reach
             // zero after every running callback has signalled.
-            m_cdethreadsfinishedcounter.AddCount();
-
-            // Checks the exit event with a zero timeout, so this only polls and never blocks. Once
-            // Stop has set the event, each remaining step is skipped.
-            if (!m_procthreadexitevent.WaitOne(0))
+            if (!m_cdethreadsfinishedcounter.TryAddCount())
             {
-                // The move-away runs before the expiry warnings. It only picks up faxes whose
-                // notification status is Sent, so a fax warned in this run is not moved until a
-                // later run.
-                MoveAwayOldFaxes();
+                return;
             }
 
-            if (!m_procthreadexitevent.WaitOne(0))
+            try
             {
-                DeleteOldSendingMonitorStatus();
-            }            
+                // Checks the exit event with a zero timeout, so this only polls and never blocks. Once
+                // Stop has set the event, each remaining step is skipped.
+                if (!m_procthreadexitevent.WaitOne(0))
+                {
+                    // The move-away runs before the expiry warnings. It only picks up faxes whose
+                    // notification status is Sent, so a fax warned in this run is not moved until a
+                    // later run.
+                    MoveAwayOldFaxes();
+                }
 
-            if (!m_procthreadexitevent.WaitOne(0))
-            {
-                SendFaxTILExpiringWarning();
+                if (!m_procthreadexitevent.WaitOne(0))
+                {
+                    DeleteOldSendingMonitorStatus();
+                }            
+
+                if (!m_procthreadexitevent.WaitOne(0))
+                {
+                    SendFaxTILExpiringWarning();
+                }
             }
-
-            m_cdethreadsfinishedcounter.Signal();
+            catch (Exception ex)
+            {
+                _log.ErrorFormat("timerThreadProc exception {0}", ex.Message);
+            }
+            finally
+            {
+                m_cdethreadsfinishedcounter.Signal();
+            }
         }
 
         /// <summary>
@@ -354,11 +368,16 @@ namespace LANDETRO.FM.ML.WSAPI.RetentionManager
                     // The image is copied, not moved. DeleteFax on the next line is called with
                     // true, and the XML file written here records the new path in the retention
                     // folder.
+                    string originalimagefilename = fax.ImageFileName;
                     SerializeFaxMetaDataToFolder(fax, m_retentionfolder, FileImageAction.Copy);
 
-                    // Only the first recipient is passed to DeleteFax. The fax is deleted even if
-                    // the copy step above logged an error, because SerializeFaxMetaDataToFolder
-                    // catches its own exceptions.
+                    // Only the first recipient is passed to DeleteFax. The fax is kept if an
+                    // existing image was not copied to the retention folder.
+                    if (File.Exists(originalimagefilename) && fax.ImageFileName == originalimagefilename)
+                    {
+                        _log.WarnFormat("MoveAwayOldFaxes:: Failed copying fax {0} to retention folder", fax.ID);
+                        continue;
+                    }
                     if (!m_dbrecvengine.DeleteFax(fax.Recipients[0], fax.ID, true))
                     {
                         _log.WarnFormat("MoveAwayOldFaxes:: Failed deleting fax {0} from DB", fax.ID);
