@@ -135,7 +135,6 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections.DataStores
            ,[remote_id]
            ,[result]
            ,[routed_to]
-           ,[info]
            ,[host])
      VALUES
            (@attach_count 
@@ -151,7 +150,6 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections.DataStores
            ,@remote_id
            ,@result
            ,@routed_to
-           ,@info
            ,@host);";
         }
 
@@ -170,8 +168,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections.DataStores
            ,[pages_transferred]
            ,[remote_id]
            ,[result]
-           ,[routed_to]
-           ,[info])
+           ,[routed_to])
      VALUES
            (@attach_count 
            ,@call_duration
@@ -185,7 +182,6 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections.DataStores
            ,@pages_transferred
            ,@remote_id
            ,@result
-           ,@info 
            ,@routed_to);";
         }
 
@@ -264,9 +260,6 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections.DataStores
                 AddCommandParameter(command, "@date", DbType.DateTime, fl.ProcessedDate);
                 AddCommandParameter(command, "@dtmf_did", DbType.String, fl.CalledDtmfDID);
                 AddCommandParameter(command, "@full_subject", DbType.String, fl.Subject);
-                // @info is added twice, first empty and then with Information; which value the
-                // driver uses depends on how it handles the repeated name.
-                AddCommandParameter(command, "@info", DbType.String, "");
                 AddCommandParameter(command, "@line", DbType.Int64, fl.Line);
                 AddCommandParameter(command, "@pages_transferred", DbType.Int64, fl.PagesTransferred);
                 AddCommandParameter(command, "@remote_id", DbType.String, fl.CallerCSID);
