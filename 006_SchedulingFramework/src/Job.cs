@@ -94,9 +94,10 @@ namespace SchedulingFramework
                 // take part.
                 trigger.CalculateNextRun();
 
-                // A null NextRun never compares less, so a null trigger is only kept when it comes
-                // first and no later trigger replaces it.
-                if (nextRunTrigger == null || trigger.NextRun < nextRunTrigger.NextRun)
+                // A null NextRun never wins over a scheduled one, so a null trigger is only kept
+                // when no trigger has a scheduled run.
+                if (nextRunTrigger == null || (trigger.NextRun != null &&
+                    (nextRunTrigger.NextRun == null || trigger.NextRun < nextRunTrigger.NextRun)))
                 {
                     nextRunTrigger = trigger;
                 }
