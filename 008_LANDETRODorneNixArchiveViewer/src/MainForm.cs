@@ -250,10 +250,22 @@ namespace LANDETRO.DorneNix.ArchiveViewer
                 FilterTableLayoutPanel.Controls.Add(filtercontrolLiner.FilterValueControl, cellPosition.Column, cellPosition.Row);
                 FilterTableLayoutPanel.ResumeLayout();
 
-                // Picking a type tied to one direction narrows m_Direction, which in turn limits
-                // the types offered in the other rows.
-                if (selectedItem.Direction != FilterDirection.InOut)
-                    m_Direction = selectedItem.Direction;
+                // Direction is recomputed from all rows; a type tied to one direction narrows
+                // m_Direction, which in turn limits the types offered in the other rows.
+                m_Direction = FilterDirection.InOut;
+                foreach (var fControl in m_filtercontrols)
+                {
+                    var rowItem = (FilterTypeEntry)fControl.FilterTypeComboBox.SelectedItem;
+                    if (rowItem == null)
+                        continue;
+                    if (rowItem.FilterType == FilterType.Direction)
+                    {
+                        if (!string.IsNullOrEmpty(fControl.FilterValueControl.Text))
+                            m_Direction = (string.Compare(fControl.FilterValueControl.Text, ArchiveViewerFormStrings.strIn, true) == 0) ? FilterDirection.In : FilterDirection.Out;
+                    }
+                    else if (rowItem.Direction != FilterDirection.InOut)
+                        m_Direction = rowItem.Direction;
+                }
 
                 // Direction and Result are the only Combobox types, so the cast is valid; only the
                 // Direction combo updates m_Direction on change.
