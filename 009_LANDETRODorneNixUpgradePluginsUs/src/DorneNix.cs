@@ -146,15 +146,15 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
         /// </summary>
         /// <param name="oldValue">The old value to replace.</param>
         /// <param name="newValue">The new value to replace with.</param>
-        /// <returns>Always true.</returns>
+        /// <returns>True on success; false if an update failed.</returns>
         public bool UpdateUserIDs(string oldValue, string newValue)
         {
             Logger.InfoForce("FMRules::UpdadateUserIDs: Updating [tb_ruleusers] with [{0}] from [{1}].", oldValue, newValue);
-            // The LIKE pattern wraps the old value in "%", so it matches any user ID that contains
-            // it, not only an exact match. Every such row is overwritten with the whole new value.
-            const string commandText = "UPDATE tb_ruleusers SET userId=? WHERE userId like ?";
-            const string updateUserSMSUserLinesWithName = "UPDATE tb_userslinesinfo SET UsersLines_UserID=? WHERE  UsersLines_UserID like ?";
-            // Exceptions are logged and swallowed, and the method still returns true. A failure in
+            // Only user IDs exactly equal to the old value are matched, and each such row is
+            // overwritten with the whole new value.
+            const string commandText = "UPDATE tb_ruleusers SET userId=? WHERE userId = ?";
+            const string updateUserSMSUserLinesWithName = "UPDATE tb_userslinesinfo SET UsersLines_UserID=? WHERE  UsersLines_UserID = ?";
+            // Exceptions are logged and swallowed, and the method returns false. A failure in
             // either statement before Commit leaves both tables unchanged, because the transaction
             // is disposed without being committed.
             try
@@ -167,9 +167,9 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
                         myOleDbCommand.Transaction = transaction;
                         // OLE DB binds "?" placeholders by position, not by name, so the
                         // parameters must be added in the order the placeholders appear: new value
-                        // first, then the pattern.
+                        // first, then the old value.
                         myOleDbCommand.Parameters.AddWithValue("@newValue", newValue ?? string.Empty);
-                        myOleDbCommand.Parameters.AddWithValue("@oldValue", "%" + oldValue + "%");
+                        myOleDbCommand.Parameters.AddWithValue("@oldValue", oldValue);
                         Int32 rowsAffected = myOleDbCommand.ExecuteNonQuery();
                         Logger.InfoForce("FMRules::UpdadateUserIDs: tb_ruleusers = {0}", rowsAffected);
                     }
@@ -178,7 +178,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
                     {
                         myOleDbCommand.Transaction = transaction;
                         myOleDbCommand.Parameters.AddWithValue("@newValue", newValue ?? string.Empty);
-                        myOleDbCommand.Parameters.AddWithValue("@oldValue", "%" + oldValue + "%");
+                        myOleDbCommand.Parameters.AddWithValue("@oldValue", oldValue);
                         Int32 rowsAffected = myOleDbCommand.ExecuteNonQuery();
                         Logger.InfoForce("FMRules::UpdadateUserIDs: tb_userslinesinfo = {0}", rowsAffected);
                     }
@@ -190,6 +190,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
             {
                 Logger.ErrorFormat("FMRules::UpdadateUserIDs: [{0}] [{1}]", commandText, updateUserSMSUserLinesWithName);
                 Logger.Error("FMRules::UpdadateUserIDs::Exception:", ex);
+                return false;
             }
             return true;
         }
@@ -199,7 +200,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
         /// </summary>
         /// <param name="oldValue">The old value to replace. Typically will be formatted like DORNENIX-PC\GFIFAXERService.</param>
         /// <param name="newValue">The new value to replace with. Typically will be formatted like NAME@DOMAIN.COM or DOMAIN\NAME. Does not have ability to change from NAME@DOMAIN.COM to DOMAIN\NAME, must remove -'s.</param>
-        /// <returns>Always true.</returns>
+        /// <returns>True on success; false if an update failed.</returns>
         public bool UpdateUserIDsTALNOVO(string oldValue, string newValue)
         {
             Logger.InfoForce("FMRules::UpdadateUserIDs: Updating [tb_ruleusers] with [{0}] from [{1}].", oldValue, newValue);
@@ -243,6 +244,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
             {
                 Logger.ErrorFormat("FMRules::UpdadateUserIDs: [{0}] [{1}]", commandText, updateUserSMSUserLinesWithName);
                 Logger.Error("FMRules::UpdadateUserIDs::Exception:", ex);
+                return false;
             }
             return true;
         }
