@@ -360,7 +360,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
                                 }
 
                                 // validate the user, user name needs to be valid
-                                if (user.UserName.Contains("@"))
+                                if (string.IsNullOrWhiteSpace(user.UserName) || user.UserName.Contains("@"))
                                 {
                                     Logger.InfoForce("UpgradeFromSMTP: [{0}] user has an invalid user name, skipping.",
                                                      oldGuid);
@@ -528,7 +528,8 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
                     // when the found user matches neither email nor name.
                     result = EnumErrorReason.LANDETRODirectoryProblem;
                 }
-                else if (fmUser.EmailAddress.ToLowerInvariant().Trim() == user.EmailAddress.ToLowerInvariant().Trim())
+                else if (fmUser.EmailAddress != null && user.EmailAddress != null &&
+                         fmUser.EmailAddress.ToLowerInvariant().Trim() == user.EmailAddress.ToLowerInvariant().Trim())
                 {
                     // if email address is the same, we will use the existing ID
                     user = fmUser;
