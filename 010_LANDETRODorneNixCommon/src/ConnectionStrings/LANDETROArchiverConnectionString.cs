@@ -10,8 +10,8 @@ namespace LANDETRO.DorneNix.Common.ConnectionStrings
     /// </summary>
     public class LANDETROArchiverConnectionString : IConnectionString
     {
-        private const string ServiceNameSSL = "_services/FaxArchiveAssistant.svc";
-        private const string ServiceName = "_services/FaxArchiveAssistantHttps.svc";
+        private const string ServiceNameSSL = "_services/FaxArchiveAssistantHttps.svc";
+        private const string ServiceName = "_services/FaxArchiveAssistant.svc";
 
         public bool UsingSLL { get; private set; }
 
@@ -43,7 +43,7 @@ namespace LANDETRO.DorneNix.Common.ConnectionStrings
             }
             if (!Parse(conn))
             {
-                new Exception("Failed to parse connection string.");
+                throw new Exception("Failed to parse connection string.");
             }
         }
 
@@ -90,7 +90,11 @@ namespace LANDETRO.DorneNix.Common.ConnectionStrings
                         // The service suffix depends on whether the URL begins with "https". The
                         // match is case-sensitive.
                         UsingSLL = url.StartsWith("https");
-                        url += UsingSLL ? ServiceNameSSL : ServiceName;
+                        string suffix = UsingSLL ? ServiceNameSSL : ServiceName;
+                        if (!url.EndsWith(suffix))
+                        {
+                            url += suffix;
+                        }
                         exit = true;
                         break;
                     }
