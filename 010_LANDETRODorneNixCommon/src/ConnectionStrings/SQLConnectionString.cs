@@ -47,7 +47,16 @@ namespace LANDETRO.DorneNix.Common.ConnectionStrings
         {
             // Persist Security Info is always False, so the password is not exposed through the
             // opened connection's own connection string.
-            get { return String.Format("data source = {0}; initial catalog = {1}; persist security info = False; user id = {2}; password = {3};", URI, Database, UserName, Password); }
+            get
+            {
+                var builder = new SqlConnectionStringBuilder();
+                builder.DataSource = URI;
+                builder.InitialCatalog = Database;
+                builder.PersistSecurityInfo = false;
+                builder.UserID = UserName;
+                builder.Password = Password;
+                return builder.ConnectionString;
+            }
         }
 
         public string URI
