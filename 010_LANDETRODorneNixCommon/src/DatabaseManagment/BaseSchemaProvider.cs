@@ -548,10 +548,13 @@ namespace LANDETRO.DorneNix.Common.DatabaseManagment
                         if (!mapTableToFields.ContainsKey(tableName))
                         {
                             // Rows for one table need not be contiguous. Each table keeps its own
-                            // list, and "fields" is switched only when a new table name is first
-                            // seen.
+                            // list, and "fields" is switched to that table's list on every row.
                             fields = new List<Field>();
                             mapTableToFields.Add(tableName, fields);
+                        }
+                        else
+                        {
+                            fields = mapTableToFields[tableName];
                         }
 
                         tmpField.Name = reader.GetDBValue<object>("FIELD_NAME").ToString().Trim();
