@@ -79,7 +79,7 @@ namespace LANDETRO.DorneNix.Common.DatabaseManagment
             // in different schemas can produce extra rows.
             string sqlCmdStr = @"SELECT
                                  sysProc.name as PROC_NAME
-	                            ,routines.ROUTINE_DEFINITION as PROC_DEFINITION
+	                            ,OBJECT_DEFINITION(sysProc.object_id) as PROC_DEFINITION
                             FROM
 	                            sys.procedures sysProc INNER JOIN INFORMATION_SCHEMA.ROUTINES routines ON
 	                            sysProc.name = routines.ROUTINE_NAME
