@@ -53,7 +53,11 @@ namespace LANDETRO.DorneNix.Common.DatabaseManagment.SchemaDefinition
 
         public override int GetHashCode()
         {
-            return new {Name, SQL}.GetHashCode();
+            return new
+            {
+                Name = Name == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(Name),
+                Sql = SQL == null || SQL.Value == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(SQL.Value)
+            }.GetHashCode();
         }
     }
 
