@@ -142,7 +142,7 @@ namespace LANDETRO.FM.ML.WSAPI.Authentication
             {
                 FMPrincipal principal = AuthenticateUsr(UserMail, Password);
 
-                if (principal == null || principal.FMIdentity == null)
+                if (principal == null || principal.FMIdentity == null || !principal.FMIdentity.IsAuthenticated)
                 {
                     return null;
                 }
