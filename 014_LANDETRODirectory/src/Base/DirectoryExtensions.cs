@@ -199,7 +199,13 @@ namespace LANDETRO.Directory.Base
                 // clear unreceived entries
                 if (unprefixedEmails != null && unprefixedEmails.Count > 0)
                 {
-                    entry.Properties["proxyAddresses"].Clear();
+                    foreach (object item in entry.Properties["proxyAddresses"].Cast<object>().ToList())
+                    {
+                        if (item.ToString().ToLower().StartsWith(@"smtp:"))
+                        {
+                            entry.Properties["proxyAddresses"].Remove(item);
+                        }
+                    }
                 }
 
                 // add prefix to unreceived entries
@@ -299,7 +305,7 @@ namespace LANDETRO.Directory.Base
                     string flagName = "msDS-User-Account-Control-Computed";
 
                     // Refresh the cache to retrieve new data or else we wont see updated loack outs correctly.
-                    entry.RefreshCache(new[] { flagName });
+                    entry.RefreshCache(new[] { flagName, "userAccountControl" });
 
                     // We get flags cached at runtime
                     int dFlagValue = entry.GetProperty<int>(flagName);
@@ -317,7 +323,7 @@ namespace LANDETRO.Directory.Base
                     }
 
                     // password never expires
-                    if ((dFlagValue & UF_DONT_EXPIRE_PASSWD) == UF_DONT_EXPIRE_PASSWD)
+                    if ((entry.GetProperty<int>("userAccountControl") & UF_DONT_EXPIRE_PASSWD) == UF_DONT_EXPIRE_PASSWD)
                     {
                         user.PasswordNeverExpires = true;
                     }
