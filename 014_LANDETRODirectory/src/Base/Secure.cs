@@ -22,7 +22,11 @@ namespace LANDETRO.Directory.Base
         /// <returns>The SHA256 hashed password.</returns>
         public static string SecurePassword(string pw, string salt)
         {
-            byte[] hash = sha256.ComputeHash(Encoding.ASCII.GetBytes(pw + salt + Pepper));
+            byte[] hash;
+            lock (sha256)
+            {
+                hash = sha256.ComputeHash(Encoding.ASCII.GetBytes(pw + salt + Pepper));
+            }
             string hashBase64 = System.Convert.ToBase64String(hash);
             return hashBase64;
         }
