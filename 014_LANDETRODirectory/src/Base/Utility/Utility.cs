@@ -13,8 +13,13 @@ namespace LANDETRO.Directory.Base.Utility
         /// <returns>Specific LDAP error code.</returns>
         public static string RetrieveLDAPErrorCodeFromMessage(string extendedErrorMessage)
         {
-            var codeStart = extendedErrorMessage.IndexOf("data") + 4;
+            var dataIndex = extendedErrorMessage.IndexOf("data");
+            if (dataIndex < 0)
+                return string.Empty;
+            var codeStart = dataIndex + 4;
             var codeEnd = extendedErrorMessage.IndexOf(",", codeStart);
+            if (codeEnd < 0)
+                return string.Empty;
 
             var returnCode = extendedErrorMessage.Substring(codeStart, codeEnd - codeStart);
             returnCode = returnCode.Trim();
