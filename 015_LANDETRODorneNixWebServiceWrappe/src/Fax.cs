@@ -30,7 +30,7 @@ namespace LANDETRO.DorneNix.WebServiceWrapper
             {
                 return new FaxResult()
                 {
-                    Error = ErrorCode.InvalidCredentials
+                    Error = ErrorCode.NoRecipients
                 };
             }
 
