@@ -126,6 +126,7 @@ namespace LANDETRO.DorneNix.WebServiceWrapper
         }
         public void Dispose()
         {
+            ServicePointManager.ServerCertificateValidationCallback -= CertificateValidationCallBack;
             channelFactory.Close();
         }
     }
