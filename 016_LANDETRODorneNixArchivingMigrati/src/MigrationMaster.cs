@@ -330,7 +330,10 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
                             }
                             catch (Exception ex)
                             {
-                                Logger.InfoForce("Migration::Exception: failed to handle duplicate ids.", ex);
+                                Logger.Error("Migration::Exception: failed to handle duplicate ids.", ex);
+                                NotificationInterface.BaseFailures = failureCount;
+                                NotificationInterface.MigrationCache = _failedMigrationPath;
+                                throw new MigrationException(MigrationErrors.GenericError, ex);
                             }
                         }
                         else
@@ -813,6 +816,10 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
                 try
                 {
                     cachedStepMain = Destination.InsertSMS(smsList);
+                    if (!cachedStepMain)
+                    {
+                        throw new Exception("InsertSMS returned false.");
+                    }
                 }
                 catch (ItemSignatureFoundException)
                 {
