@@ -60,7 +60,7 @@ namespace LANDETRO.FM.ML.WSAPI.MSMQReceiver
             DBReceivedFax rxfax = new DBReceivedFax();
 
             // Stays -1 when the message has no commandid, and -1 falls to the default case, which
-            // does nothing but still returns true (success).
+            // handles the message as an incoming fax.
             int CommandID = -1;
 
 
@@ -150,7 +150,7 @@ namespace LANDETRO.FM.ML.WSAPI.MSMQReceiver
                         break;
 
                     default:
-                        break;
+                        goto case COMMANDACTION_INCOMINGFAX;
                 };
 
             }
