@@ -24,6 +24,11 @@ namespace MiddleMan.StandIn
             m_values[pszPropName] = pVar;
         }
 
+        public void Read(string pszPropName, ref object pVar, object pErrorLog)
+        {
+            pVar = Read(pszPropName);
+        }
+
         /// <summary>
         /// The value written under the name, or null when none was.
         /// </summary>

@@ -83,12 +83,13 @@ namespace LANDETRO.ML.MiddleMan
 
 
 		/// <summary>
-		/// The standard OLE IPropertyBag GUID, but only Write is declared; the real interface's
-		/// first slot is Read, so the vtable order must be checked before use.
+		/// The standard OLE IPropertyBag GUID; Read and Write are declared in the real interface's
+		/// vtable order.
 		/// </summary>
 		[ComImport, Guid("55272A00-42CB-11CE-8135-00AA004BB851"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 		public interface IPropertyBag
 		{
+			void Read([In, MarshalAs(UnmanagedType.LPWStr)] string pszPropName, [In, Out, MarshalAs(UnmanagedType.Struct)] ref object pVar, [In, MarshalAs(UnmanagedType.Interface)] object pErrorLog);
 			void Write([In, MarshalAs(UnmanagedType.LPWStr)] string pszPropName, [In, MarshalAs(UnmanagedType.Struct)] ref object pVar);
 		}
 
