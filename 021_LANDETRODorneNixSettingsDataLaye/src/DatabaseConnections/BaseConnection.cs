@@ -138,7 +138,11 @@ namespace LANDETRO.DorneNix.Settings.DataLayer.DatabaseConnections
                     bool b;
 
                     // First remove the report filters
-                    b = this.DeleteReportFilter(reportID, transaction);
+                    b = true;
+                    foreach (Guid filterId in this.GetReportFilterIDs(reportID, transaction))
+                    {
+                        b = b && this.DeleteReportFilter(filterId, transaction);
+                    }
                     // The report row is deleted only when the filter delete returns true. Commit
                     // happens only when both steps succeed. Otherwise nothing is committed and
                     // false is returned.
@@ -392,7 +396,11 @@ namespace LANDETRO.DorneNix.Settings.DataLayer.DatabaseConnections
                     bool b;
 
                     // First remove the report filters
-                    b = this.DeleteReportFilter(reportID, transaction);
+                    b = true;
+                    foreach (Guid filterId in this.GetReportFilterIDs(reportID, transaction))
+                    {
+                        b = b && this.DeleteReportFilter(filterId, transaction);
+                    }
                     // Filters, then email actions, then the report itself are deleted inside one
                     // transaction. If any step returns false, the method returns false and nothing
                     // is committed.
@@ -782,7 +790,7 @@ namespace LANDETRO.DorneNix.Settings.DataLayer.DatabaseConnections
                     bool b;
 
                     // Save Custom Report First.
-                    b = this.CreateCustomReport(report, transaction);
+                    bSuccess = b = this.CreateCustomReport(report, transaction);
                     if (b)
                     {
                         // Now save the report's filter
@@ -957,11 +965,11 @@ namespace LANDETRO.DorneNix.Settings.DataLayer.DatabaseConnections
                     bool b;
 
                     // Save Report First.
-                    b = this.CreateScheduledReport(report, transaction);
+                    bSuccess = b = this.CreateScheduledReport(report, transaction);
                     if (b)
                     {
                         // Now save the report's action
-                        var b2 = this.CreateEmailAction(report.Action, transaction);
+                        var b2 = bSuccess = this.CreateEmailAction(report.Action, transaction);
 
                         if (b2)
                         {
