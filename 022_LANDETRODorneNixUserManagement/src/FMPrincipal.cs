@@ -50,6 +50,13 @@ namespace LANDETRO.DorneNix.UserManagement
             this._identity = identity;
             this._permissions = identity.Permissions;
         }
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            if (this._identity != null)
+                this._permissions = this._identity.Permissions;
+        }
         #endregion Constructors
 
         /// <summary>
