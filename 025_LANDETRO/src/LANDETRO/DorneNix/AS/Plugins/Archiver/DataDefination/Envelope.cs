@@ -25,6 +25,7 @@ namespace LANDETRO.DorneNix.AS.Plugins.Archiver.DataDefination
     {
         string _basepath = "";
         XDocument _document = null;
+        bool _hasUnparsed = false;
 
         public string BasePath
         {
@@ -59,6 +60,7 @@ namespace LANDETRO.DorneNix.AS.Plugins.Archiver.DataDefination
             // Sections starts empty before loading, so a document that fails to load leaves an
             // empty list instead of null or the previous contents.
             Sections = new List<Section>();
+            _hasUnparsed = false;
             try
             {
                 _document = XDocument.Load(reader);
@@ -72,6 +74,7 @@ namespace LANDETRO.DorneNix.AS.Plugins.Archiver.DataDefination
             catch (Exception e)
             {
                 OtherLogger.Instance.Error("Envelope::Parse::Exception: failed to load XML Document:", e);
+                _hasUnparsed = true;
                 // A load failure is logged and swallowed, so callers get an envelope with no
                 // sections and _document may be null. Calling SaveDocument then will throw.
                 return;
@@ -123,6 +126,7 @@ namespace LANDETRO.DorneNix.AS.Plugins.Archiver.DataDefination
                     // Errors in one element are logged and the loop goes on, so a file can yield
                     // only some of its sections.
                     OtherLogger.Instance.ErrorFormat("Envelope::Parse::Exception: not handled while parsing element, skipping element. Exception: {0}", e.Message);
+                    _hasUnparsed = true;
                 }
             }
         }
@@ -409,8 +413,8 @@ namespace LANDETRO.DorneNix.AS.Plugins.Archiver.DataDefination
         public bool TryClose(IList<IConnection> connections, bool force = false)
         {
             // Without force, close is true only when every section reports CanDelete. With no
-            // sections the envelope is deleted at once.
-            bool close = true;
+            // sections the envelope is deleted at once, unless some of its content failed to load.
+            bool close = force || !_hasUnparsed;
             if (!force)
             {
                 foreach (var section in Sections)
@@ -435,7 +439,7 @@ namespace LANDETRO.DorneNix.AS.Plugins.Archiver.DataDefination
                             state.Value.Data = true;
                         }
                     }
-                    close = section.CanDelete();
+                    close = close && section.CanDelete();
                     if (!close)
                     {
                         // Checking stops at the first section that is not ready; later sections
