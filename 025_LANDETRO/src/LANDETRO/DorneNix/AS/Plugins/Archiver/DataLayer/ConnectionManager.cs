@@ -101,7 +101,7 @@ namespace LANDETRO.DorneNix.AS.Plugins.Archiver.DataLayer
             {
 
                 // delete the original connections
-                Connections.Clear();
+                DestoryConnections();
 
                 // display the remaining connections
                 foreach (Connection conn2 in list) {
