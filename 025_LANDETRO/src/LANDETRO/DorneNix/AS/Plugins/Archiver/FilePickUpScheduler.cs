@@ -68,12 +68,12 @@ namespace LANDETRO.DorneNix.AS.Plugins.Archiver
             // overlapping ticks from raising Alarm at the same time.
             lock (this)
             {
-                // Started is false while Alarm runs, so a Start called from a handler creates a
-                // second timer.
-                Started = false;
+                // Started stays true while Alarm runs, so Start and Stop called from a handler
+                // behave as they do elsewhere.
+                if (source != _stateTimer)
+                    return;
                 if (Alarm != null)
                     Alarm();
-                Started = true;
             }
 
             Logger.Instance.InfoFormat("FilePickUpSechduler <<< ");
