@@ -20,6 +20,8 @@ namespace Plugins.WebClientCleaner
         private Timer _DailyTimer = null;
         private string _m = "AS.Plugins.WebClientCleaner";
         private bool disposedValue;
+        private readonly object _timerLock = new object();
+        private bool _running;
 
         internal string portalPath;
 
@@ -75,7 +77,11 @@ namespace Plugins.WebClientCleaner
             try
             {
                  // Fires one run right away; each run schedules the next itself.
-                 _DailyTimer.Change(0, Timeout.Infinite);
+                 lock (_timerLock)
+                 {
+                     _running = true;
+                     _DailyTimer.Change(0, Timeout.Infinite);
+                 }
             }
             catch (Exception ex)
             {
@@ -89,7 +95,11 @@ namespace Plugins.WebClientCleaner
         {
             Logger.Instance.Info("WebClientCleanup::Stop");
             // Disarms the timer; a run already in progress is not interrupted.
-            _DailyTimer.Change(Timeout.Infinite, Timeout.Infinite);
+            lock (_timerLock)
+            {
+                _running = false;
+                _DailyTimer.Change(Timeout.Infinite, Timeout.Infinite);
+            }
         }
 
         internal void DeleteFiles()
@@ -123,7 +133,12 @@ namespace Plugins.WebClientCleaner
 
             Logger.Instance.Info("DailyTimer wakes up again in {0} milliseconds", nextWakeupIntervalInMS);
             // A period of 0 makes the timer fire once, so each run re-arms it.
-            _DailyTimer.Change(nextWakeupIntervalInMS, 0);
+            lock (_timerLock)
+            {
+                if (!_running || disposedValue)
+                    return;
+                _DailyTimer.Change(nextWakeupIntervalInMS, 0);
+            }
         }
 
         public string GetPluginName()
@@ -152,8 +167,12 @@ namespace Plugins.WebClientCleaner
             {
                 if (disposing)
                 {
-                    if (_DailyTimer != null)
-                        _DailyTimer.Dispose();
+                    lock (_timerLock)
+                    {
+                        disposedValue = true;
+                        if (_DailyTimer != null)
+                            _DailyTimer.Dispose();
+                    }
                 }
                 disposedValue = true;
             }

@@ -141,8 +141,8 @@ namespace LANDETRO.DorneNix.WCF.ReportScheduler.Service
 
         /// <summary>
         /// Returns true only when the scheduler's next jobs were replaced. The caller re-arms the
-        /// timer only in that case. Jobs are compared by ID and NextTrigger, so a moved start time
-        /// also forces a resync.
+        /// timer only in that case; a next run beyond timerIntervalMaxDays arms a later resync here.
+        /// Jobs are compared by ID and NextTrigger, so a moved start time also forces a resync.
         /// </summary>
         private bool SyncJobs()
         {
