@@ -494,7 +494,9 @@ namespace LANDETRO.DorneNix.AddressBook.Exchange
 
                 // Email addresses are replaced only when the stored contact already has an address
                 // in slot 1. Otherwise the incoming emails are ignored.
-                if (contact.Email.Count > 0 && (curContact.EmailAddresses[EmailAddressKey.EmailAddress1].Address != null))
+                EmailAddress storedEmail;
+                if (contact.Email.Count > 0 && curContact.EmailAddresses.TryGetValue(EmailAddressKey.EmailAddress1, out storedEmail)
+                    && storedEmail != null && storedEmail.Address != null)
                 {
                     curContact.EmailAddresses[EmailAddressKey.EmailAddress1] = new EmailAddress(contact.Email[0]);
                     if (contact.Email.Count > 1)
@@ -703,7 +705,7 @@ namespace LANDETRO.DorneNix.AddressBook.Exchange
                                 // In email mode only slot 1 is checked. Contacts with no address
                                 // there are skipped.
                                 if (curContact.EmailAddresses.TryGetValue(EmailAddressKey.EmailAddress1, out emailAddress) && emailAddress != null)
-                                    currentValue = emailAddress.ToString();
+                                    currentValue = emailAddress.Address;
                                 else continue;
                             }
                             else
