@@ -125,6 +125,8 @@ namespace LANDETRO.DorneNix.WCF.ReportScheduler.Service
             catch (Exception ex)
             {
                 Logger.Instance.Error(ex);
+
+                ArmResyncTimer();
             }
             finally
             {
@@ -193,6 +195,10 @@ namespace LANDETRO.DorneNix.WCF.ReportScheduler.Service
 
                         return true;
                     }
+                }
+                else
+                {
+                    ArmResyncTimer();
                 }
             }
 
@@ -364,6 +370,16 @@ namespace LANDETRO.DorneNix.WCF.ReportScheduler.Service
                     _jobScheduleTimer.Change(next, 0);
                 }
             }
+        }
+
+        /// <summary>
+        /// Clears the live jobs and arms the timer for a later sync after timerIntervalMaxDays.
+        /// </summary>
+        private void ArmResyncTimer()
+        {
+            _jobScheduler.RemoveAllJobs();
+
+            _jobScheduleTimer.Change((long)TimeSpan.FromDays(timerIntervalMaxDays).TotalMilliseconds, 0);
         }
 
         /// <summary>
