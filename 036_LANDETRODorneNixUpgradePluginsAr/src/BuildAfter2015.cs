@@ -200,9 +200,13 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.Archiving
                 startInfo.Arguments = arguments;
 
                 Logger.InfoForce("Waiting for Migration tool to finish ...");
-                // The exit code is not inspected, so a tool that exits after failing still lets
-                // the upgrade report success.
-                Process.Start(startInfo).WaitForExit();
+                // A non-zero exit code from the tool is treated as a failed upgrade.
+                Process process = Process.Start(startInfo);
+                process.WaitForExit();
+                if (process.ExitCode != 0)
+                {
+                    throw new InvalidOperationException(string.Format("Migration tool exited with code {0}.", process.ExitCode));
+                }
                 Logger.InfoForce("Migration tool ready.");
             }
             catch (Exception)
