@@ -83,9 +83,9 @@ namespace LANDETRO.Common.Logging
 
       public void Error(string str, Exception ex)
       {
-        // The message and the exception text are joined with one space and passed as a format
-        // string, so braces in the exception text reach string.Format.
-        _logger.Error(string.Format("{0} {1}", str, ex.ToString()));
+        // The message and the exception text are joined with one space as format arguments, so
+        // braces in them are written as given.
+        _logger.Error("{0} {1}", str, ex.ToString());
       }
 
       public void Warn(string fmt, params object[] args)
@@ -120,7 +120,7 @@ namespace LANDETRO.Common.Logging
 
       public void Error(Exception ex)
       {
-        _logger.Error(ex.ToString());
+        _logger.Error("{0}", ex.ToString());
       }
 
       public void InfoForce(string fmt, params object[] args)
@@ -238,15 +238,15 @@ namespace LANDETRO.Common.Logging
       public void Error(Exception ex)
       {
         ILogger logger = GetLoggerFactory()(_category);
-        logger.Error(ex.ToString());
+        logger.Error("{0}", ex.ToString());
       }
 
       public void Error(string str, Exception ex)
       {
         ILogger logger = GetLoggerFactory()(_category);
-        // Joined here instead of calling Error(string, Exception), so the factory's logger gets a
-        // single string.
-        logger.Error(str + " " + ex.ToString());
+        // Joined here instead of calling Error(string, Exception), so the factory's logger gets one
+        // line.
+        logger.Error("{0} {1}", str, ex.ToString());
       }
     }
   }
