@@ -84,7 +84,7 @@ namespace LANDETRO.Common.Logging
 
     public void Error(string str, Exception ex)
     {
-      Error(string.Format("{0} {1}", str, ex.ToString()));
+      Error("{0} {1}", str, ex.ToString());
     }
 
     public void WarnFormat(string fmt, params object[] args)
@@ -94,7 +94,7 @@ namespace LANDETRO.Common.Logging
 
     public void Error(Exception ex)
     {
-      Error(ex.ToString());
+      Error("{0}", ex.ToString());
     }
 
     public void Fatal(string fmt)
