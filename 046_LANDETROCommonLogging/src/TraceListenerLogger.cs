@@ -104,7 +104,7 @@ namespace LANDETRO.Common.Logging
 
     public void Error(Exception ex)
     {
-      Error(ex.ToString());
+      Error("{0}", ex.ToString());
     }
 
     public void Fatal(string fmt)
@@ -126,7 +126,7 @@ namespace LANDETRO.Common.Logging
 
     public void Error(string str, Exception ex)
     {
-      Error(string.Format("{0} {1}", str, ex.ToString()));
+      Error("{0} {1}", str, ex.ToString());
     }
   }
 }
