@@ -69,7 +69,7 @@ namespace LANDETRO.DorneNix.AddressBook.Custom
         {
             using (DataLayer.IPersonalAddressBookDB con = new DataLayer.FirebirdConnection(_connectionString))
             {
-                return con.DeleteAllPersonalContactCreatedByUser(this.ObjectId);
+                return con.DeleteAllPersonalContactCreatedByUser(objectId);
             }
         }
     }
