@@ -12,8 +12,8 @@ namespace LANDETRO.DorneNix.AddressBook.Custom
         protected string ObjectId;
         
         /// <summary>
-        /// ObjectId is the acting user; it goes to listing, adding and removing by creator, but not
-        /// to searching, deleting or updating.
+        /// ObjectId is the acting user; it goes to listing and adding, but not to searching,
+        /// deleting, updating or removing by creator.
         /// </summary>
         public AddressBookShared(string ConnectionString, string ObjectId)
         {
@@ -78,7 +78,7 @@ namespace LANDETRO.DorneNix.AddressBook.Custom
             bool temp = false;
             using (DataLayer.FirebirdConnection con = new DataLayer.FirebirdConnection(this.connectionString))
             {
-                temp = con.DeleteAllSharedContactCreatedByUser(this.ObjectId);
+                temp = con.DeleteAllSharedContactCreatedByUser(objectId);
             }
             return temp;
         }
