@@ -81,7 +81,8 @@ namespace ForeignConnector
                 if (e == null)
                 {
                     
-                    Runspace rs= RunspaceFactory.CreateRunspace(runspace);
+                    using (Runspace rs= RunspaceFactory.CreateRunspace(runspace))
+                    {
                     rs.Open();
                     Pipeline createPipeline = rs.CreatePipeline();
                     // Two pipelines are used because a pipeline is invoked once. The connector
@@ -127,6 +128,7 @@ namespace ForeignConnector
                         Trace.WriteLine("Error: CmdletInvocationException: " + cmdlete.ToString(), filename);
                         return -1;
                     }                    
+                    }
                 }
                 else
                 {
@@ -163,7 +165,8 @@ namespace ForeignConnector
                 runspace.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out e);
                 if (e == null)
                 {
-                    Runspace rs = RunspaceFactory.CreateRunspace(runspace);
+                    using (Runspace rs = RunspaceFactory.CreateRunspace(runspace))
+                    {
                     rs.Open();
                     Pipeline setEnabled = rs.CreatePipeline();
                     Command enableCmd = new Command("set-foreignConnector");
@@ -178,12 +181,18 @@ namespace ForeignConnector
                     {
                         Trace.WriteLine("Invoking Command: " + enableCmd.CommandText, filename);
                         setEnabled.Invoke();
+                        if (setEnabled.Error.Count > 0)
+                        {
+                            Trace.WriteLine("Error: " + setEnabled.Error.Read(), filename);
+                            return -1;
+                        }
 
                     }
                     catch (CmdletInvocationException cmdlete)
                     {
                         Trace.WriteLine("Error: CmdletInvocationException: " + cmdlete.ToString(), filename);
                         return -1;
+                    }
                     }
                 }
                 else
@@ -221,7 +230,8 @@ namespace ForeignConnector
                 runspace.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out e);
                 if (e == null)
                 {
-                    Runspace rs = RunspaceFactory.CreateRunspace(runspace);
+                    using (Runspace rs = RunspaceFactory.CreateRunspace(runspace))
+                    {
                     rs.Open();
                     Pipeline setEnabled = rs.CreatePipeline();
                     Command updateCmd = new Command("set-foreignConnector");
@@ -233,8 +243,8 @@ namespace ForeignConnector
                     {
                         Trace.WriteLine(String.Format("Invoking Command: {0}", updateCmd.CommandText), filename);
                         setEnabled.Invoke();
-                        // Only a not-found error is turned into an exception. Other error records
-                        // are traced and the method still returns 0.
+                        // A not-found error becomes a tagged exception. Other error records also
+                        // become an exception, so the method returns -1.
                         if (setEnabled.Error.Count > 0)
                         {
                             Trace.WriteLine("Count " + setEnabled.Error.Count, filename);
@@ -260,12 +270,14 @@ namespace ForeignConnector
                                 }
                             }
 
+                            throw new Exception(item.ToString());
                         }
                     }
                     catch (CmdletInvocationException cmdlete)
                     {
                         Trace.WriteLine("Error: CmdletInvocationException: " + cmdlete.ToString(), filename);
                         return -1;
+                    }
                     }
                 }
                 else
@@ -313,7 +325,8 @@ namespace ForeignConnector
                 runspace.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out e);
                 if (e == null)
                 {
-                    Runspace rs = RunspaceFactory.CreateRunspace(runspace);
+                    using (Runspace rs = RunspaceFactory.CreateRunspace(runspace))
+                    {
                     rs.Open();
                     Pipeline deletePipeline = rs.CreatePipeline();
                     Command delete = new Command("remove-foreignConnector");
@@ -325,11 +338,17 @@ namespace ForeignConnector
                     {
                         Trace.WriteLine("Invoking Command: " + delete.CommandText, filename);
                         deletePipeline.Invoke();
+                        if (deletePipeline.Error.Count > 0)
+                        {
+                            Trace.WriteLine("Error: " + deletePipeline.Error.Read(), filename);
+                            return -1;
+                        }
                     }
                     catch (CmdletInvocationException cmdlete)
                     {
                         Trace.WriteLine("Error: CmdletInvocationException: " + cmdlete.ToString(), filename);
                         return -1;
+                    }
                     }
                 }
                 else
@@ -593,6 +612,11 @@ namespace ForeignConnector
 
                     Trace.WriteLine("Invoking set-foreignconnector...", filename);
                     powerShellEnable.Invoke();
+                    if (powerShellEnable.Streams.Error.Count > 0)
+                    {
+                        Trace.WriteLine("Count " + powerShellEnable.Streams.Error.Count, filename);
+                        return -1;
+                    }
                 }
                 finally
                 {
@@ -732,6 +756,11 @@ namespace ForeignConnector
 
                     Trace.WriteLine("Invoking remove-foreignconnector...", filename);
                     powerShellDelete.Invoke();
+                    if (powerShellDelete.Streams.Error.Count > 0)
+                    {
+                        Trace.WriteLine("Count " + powerShellDelete.Streams.Error.Count, filename);
+                        return -1;
+                    }
                 }
                 finally
                 {
