@@ -152,7 +152,7 @@ namespace Installation.UI
         {
             string currentInstalledBuild = GetInstallProperty("BUILD");
             // An empty BUILD variable makes Convert.ToInt32 return 0; a non-numeric value throws.
-            int currentInstalledBuildValue = Convert.ToInt32(currentInstalledBuild);
+            int currentInstalledBuildValue = string.IsNullOrEmpty(currentInstalledBuild) ? 0 : Convert.ToInt32(currentInstalledBuild);
 
             // -1 means no client build was found in the registry, which counts as older than any
             // installed build.
