@@ -464,7 +464,14 @@ namespace LANDETRO.FM.ML.WSAPI.DBEngine.FB
 
                         if (trans != null)
                         {
-                            trans.Rollback();
+                            try
+                            {
+                                trans.Rollback();
+                            }
+                            catch (Exception rollbackex)
+                            {
+                                _log.ErrorFormat("DeleteUserData rollback failed, exception: {0}", rollbackex.Message);
+                            }
                         }
                         
                         return false;
