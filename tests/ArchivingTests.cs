@@ -55,7 +55,7 @@ namespace Program.Tests
             string cache = Path.Combine(Root, "archive", "DBCache");
             string archive = Path.Combine(Root, "archive", "FM_ARCHIVING.FDB"), reporting = Path.Combine(Root, "archive", "FM_REPORTING.FDB");
             Guid inFax = Guid.NewGuid(), outFax = Guid.NewGuid(), inSms = Guid.NewGuid(), outSms = Guid.NewGuid();
-            string tiff = inFax.ToString("N") + ".tif4", bad = Path.Combine(cache, Guid.NewGuid() + ".xml");
+            string tiff = inFax.ToString("N") + ".tif4", bad = Path.Combine(cache, Guid.NewGuid() + ".xml"), unreadable = Path.Combine(cache, Guid.NewGuid() + ".xml");
             File.WriteAllBytes(Path.Combine(cache, tiff), new byte[] { 0x49, 0x49, 0x2A, 0, 8, 0, 0, 0 });
             var envelopes = new Dictionary<string, string>
             {
@@ -74,6 +74,9 @@ namespace Program.Tests
                 File.WriteAllText(Path.Combine(cache, envelope.Key + inFax + ".xml"), Envelope(envelope.Value));
             }
             File.WriteAllText(bad, "<cached_data><fax type=\"fax\"");
+            string sms = "<sms type=\"sms\" direction=\"in\" version=\"1\"><id>{0}</id><process_date>14/12/2026 09:35:00</process_date>"
+                + "<status_code>1</status_code><sender>+33612345678</sender><message_text>Kept</message_text><archive_state>{1}</archive_state></sms>";
+            File.WriteAllText(unreadable, Envelope(string.Format(sms, Guid.NewGuid(), "") + string.Format(sms, Guid.NewGuid(), "<Nowhere metadata=\"true\" data=\"true\"/>")));
 
             for (int i = 0; i < 300 && Directory.GetFiles(cache).Any(f => f.Contains(inFax.ToString()) || f.Contains(inFax.ToString("N"))); i++)
             {
@@ -82,6 +85,7 @@ namespace Program.Tests
 
             Assert.DoesNotContain(Directory.GetFiles(cache), f => f.Contains(inFax.ToString()) || f.Contains(inFax.ToString("N")));
             Assert.True(File.Exists(bad + ".failed"), "the malformed envelope is kept as failed");
+            Assert.True(AttendantTests.WaitFor(() => File.Exists(unreadable + ".failed"), 300), "an envelope with a section it cannot read is kept as failed");
             foreach (string database in new[] { archive, reporting })
             {
                 Assert.Equal(49, Scalar(database, "SELECT CALLER_COUNTRY_CODE FROM FM_FAXIN WHERE ID = ?", inFax.ToString()));
@@ -94,6 +98,7 @@ namespace Program.Tests
             Assert.Equal(8, Scalar(archive, "SELECT ATTACHMENT_SIZE FROM FM_FAXIN_ATT WHERE FAX_ID = ?", inFax.ToString()));
             Assert.Equal(0L, Scalar(reporting, "SELECT COUNT(*) FROM FM_FAXIN_ATT WHERE FAX_ID = ?", inFax.ToString()));
             File.Delete(bad + ".failed");
+            File.Delete(unreadable + ".failed");
         }
 
         /// <summary>

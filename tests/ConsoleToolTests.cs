@@ -60,6 +60,13 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void FCAdminEnableOrDeleteOfAnUnknownConnectorFails()
+        {
+            Assert.Equal(255, Run("FCAdmin.exe", "-e", "-name", "Missing", "-enable", "true"));
+            Assert.Equal(255, Run("FCAdmin.exe", "-d", "-name", "Missing"));
+        }
+
+        [Fact]
         public void FCAdminWithoutArgumentsOrNameRunsNothing()
         {
             Assert.Equal(0, Run("FCAdmin.exe"));

@@ -73,11 +73,15 @@ namespace Program.Tests
             logger.Error("send failed", new InvalidOperationException("queue"));
             logger.Fatal("host", new InvalidOperationException("down"));
             logger.DebugForce("paging {0}", 50);
+            logger.Error(new FormatException("bad {0"));
+            logger.Error("value {x}", new FormatException("bad }"));
 
             var lines = _loggers["WSAPI"].Lines;
             Assert.StartsWith("Error send failed System.InvalidOperationException: queue", lines[0]);
             Assert.StartsWith("Fatal host System.InvalidOperationException: down", lines[1]);
             Assert.Equal("InfoForce paging 50", lines[2]);
+            Assert.StartsWith("Error System.FormatException: bad {0", lines[3]);
+            Assert.StartsWith("Error value {x} System.FormatException: bad }", lines[4]);
         }
 
         [Fact]

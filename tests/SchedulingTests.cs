@@ -58,16 +58,20 @@ namespace Program.Tests
             later.AddTrigger(new Trigger(ScheduleFrequency.Once, soon.AddHours(1)));
             var done = new Job("done");
             done.AddTrigger(new Trigger(ScheduleFrequency.Once, DateTime.UtcNow.AddDays(-1)));
+            var doneThenFirst = new Job("done, then first");
+            doneThenFirst.AddTrigger(new Trigger(ScheduleFrequency.Once, DateTime.UtcNow.AddDays(-1)));
+            doneThenFirst.AddTrigger(new Trigger(ScheduleFrequency.Once, soon));
             var scheduler = new JobScheduler("reports");
             scheduler.AddJob(later);
             scheduler.AddJob(first);
             scheduler.AddJob(done);
             scheduler.AddJob(alsoFirst);
+            scheduler.AddJob(doneThenFirst);
 
             scheduler.CalculateNextJobRun();
 
             Assert.Equal(soon, scheduler.NextJobRun);
-            Assert.Equal(new[] { "first", "also first" }, scheduler.GetNextScheduledJobs().Select(j => j.Name));
+            Assert.Equal(new[] { "first", "also first", "done, then first" }, scheduler.GetNextScheduledJobs().Select(j => j.Name));
             Assert.InRange(scheduler.NextJobRunDueTime, 1, 5 * 60 * 1000);
         }
 

@@ -190,6 +190,50 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void FaxMessageWithoutACommandIsStoredAsAFax()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "fax-" + Guid.NewGuid() + ".tif");
+            File.WriteAllBytes(file, new byte[] { 1, 2 });
+            Enqueue("fmwsapimm4", "faxfilename", file, "receivedtime", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), "recipients", mail, "pages", 1);
+
+            ReceivedFaxDetails[] faxes = null;
+            WaitFor(() => service.CheckForUnreadFaxes(user, out faxes) == FMResult.Success && faxes.Length == 1);
+            Assert.Equal(FMResult.Success, service.DeleteFax(user, faxes[0].FaxUID));
+        }
+
+        [Fact]
+        public void RetentionKeepsAFaxThatItCannotCopyAway()
+        {
+            byte[] image;
+            string file = EnqueueFax(DateTime.Now.AddDays(-40), out image);
+            ReceivedFaxDetails[] faxes = null;
+            WaitFor(() => service.CheckForUnreadFaxes(user, out faxes) == FMResult.Success && faxes.Length == 1);
+            string notices = Path.Combine(Root, "out/administration");
+            string[] before = Directory.GetFiles(notices);
+            string folder = Path.Combine(Path.GetTempPath(), "retention-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, Path.GetFileName(file)), "another fax");
+
+            Retention retention = StartRetention(folder);
+            Func<string[]> mine = () => Directory.GetFiles(notices).Except(before).Where(f => File.ReadAllText(f).Contains(mail.ToLowerInvariant())).ToArray();
+            try
+            {
+                // The warning, then the run that tries to move the fax away.
+                WaitFor(() => mine().Length >= 2);
+            }
+            finally
+            {
+                retention.Stop();
+            }
+
+            Array.ForEach(mine(), File.Delete);
+            Assert.Equal("another fax", File.ReadAllText(Path.Combine(folder, Path.GetFileName(file))));
+            Assert.Equal(FMResult.Success, service.CheckForUnreadFaxes(user, out faxes));
+            Assert.Single(faxes);
+            service.DeleteFax(user, faxes[0].FaxUID);
+        }
+
+        [Fact]
         public void RetentionWarnsOfAnExpiringFaxAndThenMovesItAway()
         {
             byte[] image;
@@ -200,13 +244,7 @@ namespace Program.Tests
             string[] before = Directory.GetFiles(notices);
             string folder = Path.Combine(Path.GetTempPath(), "retention-" + Guid.NewGuid());
 
-            // The plug-in's retention (30 days, warned 5 days before) with its daily timer at a second.
-            NotificationEngine notifications = new NotificationEngine();
-            Assert.True(notifications.Init());
-            RetentionEverySecond retention = new RetentionEverySecond(notifications, folder);
-            LANDETRO.FM.ML.WSAPI.DBEngine.FB.DBEngine engine = new LANDETRO.FM.ML.WSAPI.DBEngine.FB.DBEngine();
-            Assert.True(retention.Init(engine, engine, new TimeSpan(30, 0, 0, 0), new TimeSpan(5, 0, 0, 0)));
-            Assert.True(retention.Start());
+            Retention retention = StartRetention(folder);
             try
             {
                 WaitFor(() => File.Exists(Path.Combine(folder, Path.GetFileName(file))));
@@ -225,6 +263,20 @@ namespace Program.Tests
             Assert.True(File.Exists(Path.Combine(folder, Path.GetFileNameWithoutExtension(file) + ".xml")));
             Assert.Equal(FMResult.Success, service.CheckForUnreadFaxes(user, out faxes));
             Assert.Empty(faxes);
+        }
+
+        /// <summary>
+        /// Starts the plug-in's retention (30 days, warned 5 days before) with its daily timer at a second.
+        /// </summary>
+        private static Retention StartRetention(string folder)
+        {
+            NotificationEngine notifications = new NotificationEngine();
+            Assert.True(notifications.Init());
+            RetentionEverySecond retention = new RetentionEverySecond(notifications, folder);
+            LANDETRO.FM.ML.WSAPI.DBEngine.FB.DBEngine engine = new LANDETRO.FM.ML.WSAPI.DBEngine.FB.DBEngine();
+            Assert.True(retention.Init(engine, engine, new TimeSpan(30, 0, 0, 0), new TimeSpan(5, 0, 0, 0)));
+            Assert.True(retention.Start());
+            return retention;
         }
 
         /// <summary>
