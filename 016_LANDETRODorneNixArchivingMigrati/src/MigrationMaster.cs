@@ -660,7 +660,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
             _recordsMigrated += count;
             NotificationInterface.RemainingBaseRecords = NotificationInterface.RemainingBaseRecords - count;
             
-            // Issue 7930, fixes a situation where a race condition may occour causing the remaining records to be negative.
+            // Fixes a situation where a race condition may occour causing the remaining records to be negative.
             if (NotificationInterface.RemainingBaseRecords < 0)
             {
                 NotificationInterface.RemainingBaseRecords = 0;
@@ -961,7 +961,7 @@ namespace LANDETRO.DorneNix.Archiving.Migration.Core
 #if DEBUG
                 Logger.DebugForce("found {0} attachment to migrate.", attachments.Count);
 #endif
-				//Issue 9267 Migrates the correct Attachments for duplicated faxes.
+				//Migrates the correct Attachments for duplicated faxes.
                 if (idDuplicates == null || idDuplicates[sourceFax.OldID] <= 1)
 				{
 					if (!Destination.SupportBulkInserts)
