@@ -83,51 +83,51 @@ namespace ForeignConnector
                     
                     using (Runspace rs= RunspaceFactory.CreateRunspace(runspace))
                     {
-                    rs.Open();
-                    Pipeline createPipeline = rs.CreatePipeline();
-                    // Two pipelines are used because a pipeline is invoked once. The connector
-                    // must be created before its drop directory is set.
-                    Pipeline dropPipeline = rs.CreatePipeline();
-                    Command Ecreate = new Command("new-foreignConnector");
-                    // Spaces are removed and the list is split on commas. For example,
-                    // "smtp:a.com, smtp:b.com" becomes two address spaces. An empty string gives
-                    // one empty entry.
-                    Ecreate.Parameters.Add("AddressSpaces", addressSpaces.Replace(" ", "").Split(new char[] { ',' }));
-                    Ecreate.Parameters.Add("Name", name);
+                        rs.Open();
+                        Pipeline createPipeline = rs.CreatePipeline();
+                        // Two pipelines are used because a pipeline is invoked once. The connector
+                        // must be created before its drop directory is set.
+                        Pipeline dropPipeline = rs.CreatePipeline();
+                        Command Ecreate = new Command("new-foreignConnector");
+                        // Spaces are removed and the list is split on commas. For example,
+                        // "smtp:a.com, smtp:b.com" becomes two address spaces. An empty string gives
+                        // one empty entry.
+                        Ecreate.Parameters.Add("AddressSpaces", addressSpaces.Replace(" ", "").Split(new char[] { ',' }));
+                        Ecreate.Parameters.Add("Name", name);
 
-                    Command edrop = new Command("set-foreignConnector");
-                    edrop.Parameters.Add("Identity", name);
-                    edrop.Parameters.Add("DropDirectory", dropFolder);
+                        Command edrop = new Command("set-foreignConnector");
+                        edrop.Parameters.Add("Identity", name);
+                        edrop.Parameters.Add("DropDirectory", dropFolder);
                     
-                    createPipeline.Commands.Add(Ecreate);
-                    dropPipeline.Commands.Add(edrop);
-                    try
-                    {
-                        String error = "";
-                        Trace.WriteLine("Invoking Command: " + Ecreate.CommandText, filename);
-                        createPipeline.Invoke();
+                        createPipeline.Commands.Add(Ecreate);
+                        dropPipeline.Commands.Add(edrop);
+                        try
+                        {
+                            String error = "";
+                            Trace.WriteLine("Invoking Command: " + Ecreate.CommandText, filename);
+                            createPipeline.Invoke();
                         
-                        // new-foreignConnector can report failures on the error stream without
-                        // throwing. Only the first record is read, and it becomes an exception,
-                        // which the outer catch turns into -1.
-                        if(createPipeline.Error.Count > 0 && (error = createPipeline.Error.Read().ToString()).Length >0 )
-                        {
-                            throw new Exception(error);
-                        }
-                        Trace.WriteLine("Invoking Command: " + edrop.CommandText, filename);
-                        // Runs only after creation reported no error, so the identity exists.
-                        dropPipeline.Invoke();
-                        if (dropPipeline.Error.Count > 0 && (error = dropPipeline.Error.Read().ToString()).Length > 0)
-                        {
-                            throw new Exception(error);
-                        }
+                            // new-foreignConnector can report failures on the error stream without
+                            // throwing. Only the first record is read, and it becomes an exception,
+                            // which the outer catch turns into -1.
+                            if(createPipeline.Error.Count > 0 && (error = createPipeline.Error.Read().ToString()).Length >0 )
+                            {
+                                throw new Exception(error);
+                            }
+                            Trace.WriteLine("Invoking Command: " + edrop.CommandText, filename);
+                            // Runs only after creation reported no error, so the identity exists.
+                            dropPipeline.Invoke();
+                            if (dropPipeline.Error.Count > 0 && (error = dropPipeline.Error.Read().ToString()).Length > 0)
+                            {
+                                throw new Exception(error);
+                            }
 
-                    }
-                    catch (CmdletInvocationException cmdlete)
-                    {
-                        Trace.WriteLine("Error: CmdletInvocationException: " + cmdlete.ToString(), filename);
-                        return -1;
-                    }                    
+                        }
+                        catch (CmdletInvocationException cmdlete)
+                        {
+                            Trace.WriteLine("Error: CmdletInvocationException: " + cmdlete.ToString(), filename);
+                            return -1;
+                        }                    
                     }
                 }
                 else
@@ -167,32 +167,32 @@ namespace ForeignConnector
                 {
                     using (Runspace rs = RunspaceFactory.CreateRunspace(runspace))
                     {
-                    rs.Open();
-                    Pipeline setEnabled = rs.CreatePipeline();
-                    Command enableCmd = new Command("set-foreignConnector");
-                    enableCmd.Parameters.Add("Enabled", enable);
-                    enableCmd.Parameters.Add("Identity", name);
-                    // Confirm false and force true stop the cmdlet from prompting in this
-                    // non-interactive runspace.
-                    enableCmd.Parameters.Add("Confirm", false);
-                    enableCmd.Parameters.Add("force", true);
-                    setEnabled.Commands.Add(enableCmd);
-                    try
-                    {
-                        Trace.WriteLine("Invoking Command: " + enableCmd.CommandText, filename);
-                        setEnabled.Invoke();
-                        if (setEnabled.Error.Count > 0)
+                        rs.Open();
+                        Pipeline setEnabled = rs.CreatePipeline();
+                        Command enableCmd = new Command("set-foreignConnector");
+                        enableCmd.Parameters.Add("Enabled", enable);
+                        enableCmd.Parameters.Add("Identity", name);
+                        // Confirm false and force true stop the cmdlet from prompting in this
+                        // non-interactive runspace.
+                        enableCmd.Parameters.Add("Confirm", false);
+                        enableCmd.Parameters.Add("force", true);
+                        setEnabled.Commands.Add(enableCmd);
+                        try
                         {
-                            Trace.WriteLine("Error: " + setEnabled.Error.Read(), filename);
+                            Trace.WriteLine("Invoking Command: " + enableCmd.CommandText, filename);
+                            setEnabled.Invoke();
+                            if (setEnabled.Error.Count > 0)
+                            {
+                                Trace.WriteLine("Error: " + setEnabled.Error.Read(), filename);
+                                return -1;
+                            }
+
+                        }
+                        catch (CmdletInvocationException cmdlete)
+                        {
+                            Trace.WriteLine("Error: CmdletInvocationException: " + cmdlete.ToString(), filename);
                             return -1;
                         }
-
-                    }
-                    catch (CmdletInvocationException cmdlete)
-                    {
-                        Trace.WriteLine("Error: CmdletInvocationException: " + cmdlete.ToString(), filename);
-                        return -1;
-                    }
                     }
                 }
                 else
@@ -232,52 +232,52 @@ namespace ForeignConnector
                 {
                     using (Runspace rs = RunspaceFactory.CreateRunspace(runspace))
                     {
-                    rs.Open();
-                    Pipeline setEnabled = rs.CreatePipeline();
-                    Command updateCmd = new Command("set-foreignConnector");
-                    updateCmd.Parameters.Add("Identity", name);
-                    updateCmd.Parameters.Add("DropDirectory", dropFolder);
-                    updateCmd.Parameters.Add("AddressSpaces", addressSpaces.Replace(" ", "").Split(new char[] { ',' }));
-                    setEnabled.Commands.Add(updateCmd);
-                    try
-                    {
-                        Trace.WriteLine(String.Format("Invoking Command: {0}", updateCmd.CommandText), filename);
-                        setEnabled.Invoke();
-                        // A not-found error becomes a tagged exception. Other error records also
-                        // become an exception, so the method returns -1.
-                        if (setEnabled.Error.Count > 0)
+                        rs.Open();
+                        Pipeline setEnabled = rs.CreatePipeline();
+                        Command updateCmd = new Command("set-foreignConnector");
+                        updateCmd.Parameters.Add("Identity", name);
+                        updateCmd.Parameters.Add("DropDirectory", dropFolder);
+                        updateCmd.Parameters.Add("AddressSpaces", addressSpaces.Replace(" ", "").Split(new char[] { ',' }));
+                        setEnabled.Commands.Add(updateCmd);
+                        try
                         {
-                            Trace.WriteLine("Count " + setEnabled.Error.Count, filename);
-                            // Only the first error record is looked at.
-                            PSObject item = setEnabled.Error.Read() as PSObject;
-
-                            foreach (PSPropertyInfo prop in item.Properties)
+                            Trace.WriteLine(String.Format("Invoking Command: {0}", updateCmd.CommandText), filename);
+                            setEnabled.Invoke();
+                            // A not-found error becomes a tagged exception. Other error records also
+                            // become an exception, so the method returns -1.
+                            if (setEnabled.Error.Count > 0)
                             {
-                                if (prop is PSProperty)
+                                Trace.WriteLine("Count " + setEnabled.Error.Count, filename);
+                                // Only the first error record is looked at.
+                                PSObject item = setEnabled.Error.Read() as PSObject;
+
+                                foreach (PSPropertyInfo prop in item.Properties)
                                 {
-                                    Trace.WriteLine(prop.GetType().ToString());
-                                    // The record's exception property is matched by text on the
-                                    // cmdlet's not-found exception type name.
-                                    if (prop.TypeNameOfValue.Contains("Exception") && prop.Value.ToString().Contains("ManagementObjectNotFoundException"))
+                                    if (prop is PSProperty)
                                     {
-                                        Trace.WriteLine("Error:" + prop.Value, filename);
-                                        Exception missing = new Exception(prop.Value.ToString());
-                                        // The tag in Data is how the outer catch tells a missing
-                                        // connector (-2) apart from other errors (-1).
-                                        missing.Data.Add("MissingFC", -2);
-                                        throw missing;
+                                        Trace.WriteLine(prop.GetType().ToString());
+                                        // The record's exception property is matched by text on the
+                                        // cmdlet's not-found exception type name.
+                                        if (prop.TypeNameOfValue.Contains("Exception") && prop.Value.ToString().Contains("ManagementObjectNotFoundException"))
+                                        {
+                                            Trace.WriteLine("Error:" + prop.Value, filename);
+                                            Exception missing = new Exception(prop.Value.ToString());
+                                            // The tag in Data is how the outer catch tells a missing
+                                            // connector (-2) apart from other errors (-1).
+                                            missing.Data.Add("MissingFC", -2);
+                                            throw missing;
+                                        }
                                     }
                                 }
-                            }
 
-                            throw new Exception(item.ToString());
+                                throw new Exception(item.ToString());
+                            }
                         }
-                    }
-                    catch (CmdletInvocationException cmdlete)
-                    {
-                        Trace.WriteLine("Error: CmdletInvocationException: " + cmdlete.ToString(), filename);
-                        return -1;
-                    }
+                        catch (CmdletInvocationException cmdlete)
+                        {
+                            Trace.WriteLine("Error: CmdletInvocationException: " + cmdlete.ToString(), filename);
+                            return -1;
+                        }
                     }
                 }
                 else
@@ -327,28 +327,28 @@ namespace ForeignConnector
                 {
                     using (Runspace rs = RunspaceFactory.CreateRunspace(runspace))
                     {
-                    rs.Open();
-                    Pipeline deletePipeline = rs.CreatePipeline();
-                    Command delete = new Command("remove-foreignConnector");
-                    delete.Parameters.Add("Identity", name);
-                    // Confirm false stops the removal from prompting for confirmation.
-                    delete.Parameters.Add("Confirm", false);
-                    deletePipeline.Commands.Add(delete);
-                    try
-                    {
-                        Trace.WriteLine("Invoking Command: " + delete.CommandText, filename);
-                        deletePipeline.Invoke();
-                        if (deletePipeline.Error.Count > 0)
+                        rs.Open();
+                        Pipeline deletePipeline = rs.CreatePipeline();
+                        Command delete = new Command("remove-foreignConnector");
+                        delete.Parameters.Add("Identity", name);
+                        // Confirm false stops the removal from prompting for confirmation.
+                        delete.Parameters.Add("Confirm", false);
+                        deletePipeline.Commands.Add(delete);
+                        try
                         {
-                            Trace.WriteLine("Error: " + deletePipeline.Error.Read(), filename);
+                            Trace.WriteLine("Invoking Command: " + delete.CommandText, filename);
+                            deletePipeline.Invoke();
+                            if (deletePipeline.Error.Count > 0)
+                            {
+                                Trace.WriteLine("Error: " + deletePipeline.Error.Read(), filename);
+                                return -1;
+                            }
+                        }
+                        catch (CmdletInvocationException cmdlete)
+                        {
+                            Trace.WriteLine("Error: CmdletInvocationException: " + cmdlete.ToString(), filename);
                             return -1;
                         }
-                    }
-                    catch (CmdletInvocationException cmdlete)
-                    {
-                        Trace.WriteLine("Error: CmdletInvocationException: " + cmdlete.ToString(), filename);
-                        return -1;
-                    }
                     }
                 }
                 else
