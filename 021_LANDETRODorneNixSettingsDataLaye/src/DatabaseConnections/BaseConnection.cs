@@ -138,11 +138,7 @@ namespace LANDETRO.DorneNix.Settings.DataLayer.DatabaseConnections
                     bool b;
 
                     // First remove the report filters
-                    b = true;
-                    foreach (Guid filterId in this.GetReportFilterIDs(reportID, transaction))
-                    {
-                        b = b && this.DeleteReportFilter(filterId, transaction);
-                    }
+                    b = this.DeleteReportFilters(reportID, transaction);
                     // The report row is deleted only when the filter delete returns true. Commit
                     // happens only when both steps succeed. Otherwise nothing is committed and
                     // false is returned.
@@ -396,11 +392,7 @@ namespace LANDETRO.DorneNix.Settings.DataLayer.DatabaseConnections
                     bool b;
 
                     // First remove the report filters
-                    b = true;
-                    foreach (Guid filterId in this.GetReportFilterIDs(reportID, transaction))
-                    {
-                        b = b && this.DeleteReportFilter(filterId, transaction);
-                    }
+                    b = this.DeleteReportFilters(reportID, transaction);
                     // Filters, then email actions, then the report itself are deleted inside one
                     // transaction. If any step returns false, the method returns false and nothing
                     // is committed.
@@ -1511,6 +1503,22 @@ namespace LANDETRO.DorneNix.Settings.DataLayer.DatabaseConnections
             }
 
             return bSuccess;
+        }
+
+        /// <summary>
+        /// Deletes the report's filters one by one; after a failed delete the rest are skipped.
+        /// </summary>
+        /// <param name="reportID">The ID of the report whose filters are deleted</param>
+        /// <param name="transaction">The transaction that will be wrapping the call</param>
+        /// <returns>true if every filter was deleted false otherwise</returns>
+        private bool DeleteReportFilters(Guid reportID, IDbTransaction transaction)
+        {
+            bool b = true;
+            foreach (Guid filterId in this.GetReportFilterIDs(reportID, transaction))
+            {
+                b = b && this.DeleteReportFilter(filterId, transaction);
+            }
+            return b;
         }
 
         /// <summary>
