@@ -115,7 +115,10 @@ namespace Program.Tests
             string connection = DorneNixConfiguration.GetUserManagementConnection().ConnectionString;
             Assert.Equal("Joachim Berg", FactoryAddressBook.GetPersonalAddressBook(connection, user).Search("oach").Single().FullName);
 
-            // Another user's delete removes nothing.
+            // Another user's update and delete change nothing.
+            added.Company = "OtherCo";
+            Call((IServiceAddressBook b) => b.UpdatePersonalAddressBookContact(other, added));
+            Assert.Equal("NewCo", Call((IServiceAddressBook b) => b.GetPersonalAddressBookContacts(user)).Single().Company);
             Call((IServiceAddressBook b) => b.DeletePersonalAddressBookContact(other, added.Id));
             Assert.Single(Call((IServiceAddressBook b) => b.GetPersonalAddressBookContacts(user)));
             Assert.True(Call((IServiceAddressBook b) => b.DeletePersonalAddressBookContact(user, added.Id)));

@@ -59,9 +59,7 @@ namespace LANDETRO.DorneNix.AddressBook.Custom
         {
             using (DataLayer.IPersonalAddressBookDB con = new DataLayer.FirebirdConnection(_connectionString))
             {
-                // Only the contact is passed here, so which row changes depends on the contact
-                // itself, not on ObjectId.
-                return con.UpdateToPersonal(contact);
+                return con.UpdateToPersonal(ObjectId, contact);
             }
         }
 

@@ -318,9 +318,10 @@ namespace LANDETRO.DorneNix.AddressBook.DataLayer
         /// <summary>
         /// Updates a specific contact
         /// </summary>
+        /// <param name="ObjectId">Id of the address book owner</param>
         /// <param name="contact">contact to be updated</param>
         /// <returns>true if the contact could be successfuly updated</returns>
-        public bool UpdateToPersonal(IContact contact)
+        public bool UpdateToPersonal(string ObjectId, IContact contact)
         {
             if (contact == null)
             {
@@ -338,9 +339,10 @@ namespace LANDETRO.DorneNix.AddressBook.DataLayer
             {
                 using (IDbCommand cmd = Connection.CreateCommand())
                 {
-                    // The WHERE clause matches on Id only, not on owner, and an Id that matches no
-                    // row still returns true.
-                    cmd.CommandText = @"UPDATE tbAddressBookPersonal SET FirstName = @FIRSTNAME, LastName = @LASTNAME, Company = @COMPANY, Department = @DEPARTMENT, Phone = @PHONE, Fax = @FAX, Email = @EMAIL, Mobile = @MOBILE WHERE Id = @ID";
+                    // Filtering on OBJECTID as well as Id keeps one user from changing another
+                    // user's personal contact by Id; an Id that matches no row still returns true.
+                    cmd.CommandText = @"UPDATE tbAddressBookPersonal SET FirstName = @FIRSTNAME, LastName = @LASTNAME, Company = @COMPANY, Department = @DEPARTMENT, Phone = @PHONE, Fax = @FAX, Email = @EMAIL, Mobile = @MOBILE WHERE OBJECTID = @OBJECTID AND Id = @ID";
+                    AddCommandParameter(cmd, "@OBJECTID", ObjectId);
                     AddCommandParameter(cmd, "@ID", contact.Id);
                     AddCommandParameter(cmd, "@FIRSTNAME", contact.FirstName);
                     AddCommandParameter(cmd, "@LASTNAME", contact.LastName);

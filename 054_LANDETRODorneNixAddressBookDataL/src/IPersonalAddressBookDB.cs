@@ -37,9 +37,10 @@ namespace LANDETRO.DorneNix.AddressBook.DataLayer
         /// <summary>
         /// Updates a specific contact
         /// </summary>
+        /// <param name="ObjectId">Id of the address book owner</param>
         /// <param name="contact">contact to be updated</param>
         /// <returns>true if the contact could be successfuly updated</returns>
-        bool UpdateToPersonal(IContact contact);
+        bool UpdateToPersonal(string ObjectId, IContact contact);
 
         /// <summary>
         /// Delete all the contacts owned by the specified address book owner user is deleted.
