@@ -171,5 +171,10 @@ S=004_LANDETRO/src/LANDETRO/DorneNix/Archiving/DataLayer/Scripts
 create_db "$ROOT/archive/FM_REPORTING.FDB" $S/FB_archiving_create.sql $S/FB_reporting_create.sql
 create_db "$ROOT/archive/FM_ARCHIVING.FDB" $S/FB_archiving_create.sql
 create_db "$ROOT/WSAPI/WSAPI.fdb" 055_LANDETROFMMLWSAPIDBEngineFB/WSAPI.sql
+# A web-service database made before the sending faxes recorded their owner gets that column.
+if echo "SELECT COUNT(*) FROM RDB\$RELATION_FIELDS WHERE RDB\$RELATION_NAME = 'SENDING_FAXES' AND RDB\$FIELD_NAME = 'USERNAME';" \
+    | isql-fb -q -user SYSDBA "$ROOT/WSAPI/WSAPI.fdb" | grep -qE '^ +0 *$'; then
+  echo "ALTER TABLE SENDING_FAXES ADD USERNAME VARCHAR(255); COMMIT;" | isql-fb -q -user SYSDBA "$ROOT/WSAPI/WSAPI.fdb"
+fi
 
 echo "installed into $ROOT"

@@ -39,10 +39,15 @@ namespace Program.Tests
         /// </summary>
         public WebServiceTests()
         {
+            user = NewUser(out mail);
+        }
+
+        private static WsUser NewUser(out string mail)
+        {
             string name = "w" + Guid.NewGuid().ToString("N").Substring(0, 12);
             mail = name + "@example.test";
             new FMUserManagement().CreateFMUser(new FMUserEx { UserName = name, EmailAddress = mail, DisplayName = "User " + name, Password = Password }, FMPermissionSet.WSAPI);
-            user = new WsUser { Email = mail, Password = Password, ApplicationID = "{a4b545b9-1ca3-4929-add0-072a9912bb10}" };
+            return new WsUser { Email = mail, Password = Password, ApplicationID = "{a4b545b9-1ca3-4929-add0-072a9912bb10}" };
         }
 
         [Fact]
@@ -127,6 +132,11 @@ namespace Program.Tests
             WaitFor(() => service.GetSendingFaxStatusUpdates(user, ids[0].FaxUID, out status) == FMResult.Success && status.Status == SendingStatus.Sending);
             Assert.Equal(new[] { 2, 3 }, new[] { status.CurrentTransmissionPage, status.TotalPages });
             Assert.Equal("+15550199", status.RemoteID);
+            // Another user does not see the job.
+            string otherMail;
+            FaxSendingStatus seen;
+            Assert.Equal(FMResult.DBError, service.GetSendingFaxStatusUpdates(NewUser(out otherMail), ids[0].FaxUID, out seen));
+            Assert.Null(seen);
         }
 
         [Fact]
@@ -139,7 +149,7 @@ namespace Program.Tests
             WaitFor(() => service.CheckForUnreadFaxes(user, out faxes) == FMResult.Success && faxes.Length == 1);
             ReceivedFaxDetails byOtherDtmf, byDtmf, next;
             FileData otherData, byDtmfData, nextData;
-            Assert.Equal(FMResult.Success, service.GetNextFaxByCriteria(user, SearchCriteria.DTMF, "999", out byOtherDtmf, out otherData));
+            Assert.Equal(FMResult.NoFaxFound, service.GetNextFaxByCriteria(user, SearchCriteria.DTMF, "999", out byOtherDtmf, out otherData));
             Assert.Equal(FMResult.Success, service.GetNextFaxByCriteria(user, SearchCriteria.DTMF, "201", out byDtmf, out byDtmfData));
             Assert.Equal(FMResult.Success, service.GetNextFax(user, out next, out nextData));
             Assert.Equal(FMResult.Success, service.DeleteFax(user, next.FaxUID));

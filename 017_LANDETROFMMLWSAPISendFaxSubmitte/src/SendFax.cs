@@ -49,11 +49,12 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
         /// Send a fax 
         /// </summary>
         /// <param name="source">The caller that called on us</param>
+        /// <param name="username">The web-service user that owns the jobs</param>
         /// <param name="senderdetails">The sender details</param>
         /// <param name="recipients">a list of recipients to send to</param>
         /// <param name="messagedetails">the faxed message</param>
         /// <param name="faxjobids">return value: The list of fax job ids (one for each recipient)</param>
-        public FMResult SendFaxJob(CallerSource source, UserDetails senderdetails, List<UserDetails> recipients, MessageDetails messagedetails, out FaxJobID[] faxjobids)
+        public FMResult SendFaxJob(CallerSource source, string username, UserDetails senderdetails, List<UserDetails> recipients, MessageDetails messagedetails, out FaxJobID[] faxjobids)
         {
             // Callers still get an array on every path that reaches the end. It is left null only
             // on the early returns before the loop.
@@ -82,7 +83,7 @@ namespace LANDETRO.FM.ML.WSAPI.SendFaxSubmitter
                 // Each recipient uses its own database ID. That ID names the job file and is
                 // written into the uid field, so one ID is consumed per recipient even if that
                 // recipient later fails.
-                if (!m_dbengine.GetSendFaxID(out uid))
+                if (!m_dbengine.GetSendFaxID(username, out uid))
                 {
                     _log.Error("SendFaxJob:: could not get send fax id");
                     // Returning here skips the assignment of faxjobids at the end, so jobs already

@@ -79,7 +79,7 @@ namespace LANDETRO.FM.ML.WSAPI
             }
 
             // OK, good enough, try sending
-            FMResult res = m_sendfaxengine.SendFaxJob(source, senderdetails, recipients, messagedetails, out faxjobids);
+            FMResult res = m_sendfaxengine.SendFaxJob(source, user.Email, senderdetails, recipients, messagedetails, out faxjobids);
             _log.InfoFormat("<<SendFax Result:{0}", res.ToString());
 
             return res;
@@ -221,6 +221,11 @@ namespace LANDETRO.FM.ML.WSAPI
                     return FMResult.FaxImageNotFound;
                 }
             }
+            else
+            {
+                // no faxes available for this user
+                return FMResult.NoFaxFound;
+            }
             return FMResult.Success;
         }
 
@@ -255,7 +260,7 @@ namespace LANDETRO.FM.ML.WSAPI
             }
 
             DBFaxSendStatus rfstatus;
-            if (!m_dbsendengine.getSendingFaxStatus(FaxJobID, out rfstatus))
+            if (!m_dbsendengine.getSendingFaxStatus(user.Email, FaxJobID, out rfstatus))
             {
                 _log.Error("GetSendingFaxStatusUpdates:: failed reading data from DB");
                 return FMResult.DBError;

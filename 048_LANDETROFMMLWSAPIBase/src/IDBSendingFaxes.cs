@@ -88,13 +88,16 @@ namespace LANDETRO.FM.ML.WSAPI.Base
     {
         /// <summary>
         /// The new ID comes back through FaxID; the return value reports only whether it could be
-        /// obtained.
+        /// obtained. username is the web-service user that owns the job.
         /// </summary>
-        bool GetSendFaxID(out Int64 FaxID);
+        bool GetSendFaxID(string username, out Int64 FaxID);
 
         bool updateSendingFaxStatus(Int64 FaxID, DBFaxSendStatus status);
 
-        bool getSendingFaxStatus(Int64 FaxID, out DBFaxSendStatus faxstatus);
+        /// <summary>
+        /// Only a job that username owns is found.
+        /// </summary>
+        bool getSendingFaxStatus(string username, Int64 FaxID, out DBFaxSendStatus faxstatus);
 
         bool deleteSendingStatusOlderThan(DateTime when);
     }

@@ -17,9 +17,9 @@ namespace LANDETRO.FM.ML.WSAPI.Base
 
         /// <summary>
         /// One FaxJobID is returned per created job through faxjobids; the FMResult carries the
-        /// overall outcome.
+        /// overall outcome. username is the web-service user that owns the jobs.
         /// </summary>
-        FMResult SendFaxJob(CallerSource source,UserDetails senderdetails, List<UserDetails> recipients, MessageDetails messagedetails, out FaxJobID[] faxjobids);
+        FMResult SendFaxJob(CallerSource source, string username, UserDetails senderdetails, List<UserDetails> recipients, MessageDetails messagedetails, out FaxJobID[] faxjobids);
 
         FMResult SendSMSJob(CallerSource source,UserDetails senderdetails, List<UserDetails> recipients, SMSMessageDetails messagedetails, out JobID[] jobids);
 

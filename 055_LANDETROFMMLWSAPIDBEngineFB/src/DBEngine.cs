@@ -981,9 +981,9 @@ namespace LANDETRO.FM.ML.WSAPI.DBEngine.FB
 
         /// <summary>
         /// Creates the progress row for a new outgoing fax and returns its database ID. That ID is
-        /// the one the update and get calls take.
+        /// the one the update and get calls take. The row records username as the job's owner.
         /// </summary>
-        public bool GetSendFaxID(out long FaxID)
+        public bool GetSendFaxID(string username, out long FaxID)
         {
             FaxID = 0;
             using (FbConnection connection = getConnection())
@@ -998,12 +998,13 @@ namespace LANDETRO.FM.ML.WSAPI.DBEngine.FB
                     long id = 0;
                     // A sending fax starts as Queued with -1 for the page counts. -1 is the same
                     // "not set" marker that updateSendingFaxStatus skips.
-                    using (FbCommand cmd = new FbCommand("INSERT INTO " + SENDINGFAXESTABLE + " (STATUS, CURRENTPAGE, TOTALPAGES, LASTUPDATED) VALUES (@status, @currentpage, @totalpages, @lastupdated) returning ID", connection))
+                    using (FbCommand cmd = new FbCommand("INSERT INTO " + SENDINGFAXESTABLE + " (STATUS, CURRENTPAGE, TOTALPAGES, LASTUPDATED, USERNAME) VALUES (@status, @currentpage, @totalpages, @lastupdated, @username) returning ID", connection))
                     {
                         cmd.Parameters.AddWithValue("@status", (int)LANDETRO.FM.ML.WSAPI.Base.SendStatus.Queued);
                         cmd.Parameters.AddWithValue("@currentpage", (int) -1);
                         cmd.Parameters.AddWithValue("@totalpages", (int)-1);
                         cmd.Parameters.AddWithValue("@lastupdated", DateTime.Now);
+                        cmd.Parameters.AddWithValue("@username", username);
 
 
 
@@ -1119,7 +1120,7 @@ namespace LANDETRO.FM.ML.WSAPI.DBEngine.FB
             return true;
         }
 
-        public bool getSendingFaxStatus(long FaxID, out DBFaxSendStatus faxstatus)
+        public bool getSendingFaxStatus(string username, long FaxID, out DBFaxSendStatus faxstatus)
         {
             faxstatus = null;
 
@@ -1134,9 +1135,10 @@ namespace LANDETRO.FM.ML.WSAPI.DBEngine.FB
 
                 try
                 {
-                    using (FbCommand cmd = new FbCommand("SELECT STATUS, CURRENTPAGE, TOTALPAGES, REMOTEID FROM " + SENDINGFAXESTABLE + " WHERE ID = @faxid ", connection))
+                    using (FbCommand cmd = new FbCommand("SELECT STATUS, CURRENTPAGE, TOTALPAGES, REMOTEID FROM " + SENDINGFAXESTABLE + " WHERE ID = @faxid AND USERNAME = @username ", connection))
                     {
                         cmd.Parameters.AddWithValue("@faxid", FaxID);
+                        cmd.Parameters.AddWithValue("@username", username);
 
                         using (FbDataReader reader = cmd.ExecuteReader())
                         {
@@ -1152,8 +1154,8 @@ namespace LANDETRO.FM.ML.WSAPI.DBEngine.FB
                             }
                             else
                             {
-                                // An unknown ID returns false with faxstatus left null. A failed
-                                // query also returns false.
+                                // An unknown ID, or one that another user owns, returns false with
+                                // faxstatus left null. A failed query also returns false.
                                 returnvalue = false;
                             }
 
