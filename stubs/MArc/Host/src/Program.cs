@@ -15,8 +15,8 @@ namespace MArc.StandIn
         /// <summary>
         /// MArc.StandIn.Host.exe &lt;url&gt; &lt;store folder&gt; &lt;user&gt; &lt;password&gt; [chunk bytes] [plain]
         /// The url is the one of the archive connection (url;user;password): the service listens where the
-        /// client calls, at the url without its trailing '/' followed by _services/FaxArchiveAssistant.svc
-        /// (_services/FaxArchiveAssistantHttps.svc for https). "plain" asks clients not to encode the messages.
+        /// client calls, at the url without its trailing '/' followed by /_services/FaxArchiveAssistant.svc
+        /// (/_services/FaxArchiveAssistantHttps.svc for https). "plain" asks clients not to encode the messages.
         /// </summary>
         public static int Main(string[] args)
         {
@@ -27,7 +27,7 @@ namespace MArc.StandIn
             }
 
             bool ssl = args[0].StartsWith("https");
-            string address = args[0].TrimEnd('/') + (ssl ? "_services/FaxArchiveAssistantHttps.svc" : "_services/FaxArchiveAssistant.svc");
+            string address = args[0].TrimEnd('/') + (ssl ? "/_services/FaxArchiveAssistantHttps.svc" : "/_services/FaxArchiveAssistant.svc");
             int chunkSize = args.Length > 4 ? int.Parse(args[4]) : 256 * 1024;
             bool encode = !(args.Length > 5 && args[5] == "plain");
             FaxArchiveAssistant service = new FaxArchiveAssistant(Path.GetFullPath(args[1]), args[2], args[3], chunkSize, encode);

@@ -1,5 +1,5 @@
 // Stand-in for the maker's archiver web service (MArc), not the real thing: the contract of its fax archive
-// assistant, which the archiver connection of the fax server calls at <url>_services/FaxArchiveAssistant.svc.
+// assistant, which the archiver connection of the fax server calls at <url>/_services/FaxArchiveAssistant.svc.
 using System.ServiceModel;
 
 namespace MArc.Web.Services.Base

@@ -590,11 +590,11 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.DatabaseConnections
                         UseSSL = Url.StartsWith("https");
                         if (Url.EndsWith("/"))
                         {
-                            // Trailing slashes are removed before the service path is appended, so
-                            // this path needs a separator before the service name.
+                            // Trailing slashes are removed before the service path is appended
+                            // behind one separator.
                             Url = Url.TrimEnd('/');
                         }
-                        Url += UseSSL ? ServiceNameSsl : ServiceName;
+                        Url += "/" + (UseSSL ? ServiceNameSsl : ServiceName);
                         eos = true;
                         break;
                     }
