@@ -27,7 +27,7 @@ namespace LANDETRO.DorneNix.Archiving.DataLayer.Common
                 if (StatusCode == StatusCodeSMS.Failure_Generic)
                     return string.Format("Failed to receive SMS.");
                 else
-                    return string.Format("SMS received from {0} ", Recipient);
+                    return string.Format("SMS received from {0} ", Sender);
             }
         }
 
