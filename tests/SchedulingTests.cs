@@ -39,11 +39,16 @@ namespace Program.Tests
         public void MonthlyTriggerCountsFromTheLastExecution()
         {
             DateTime last = DateTime.UtcNow.AddDays(-10);
-            var trigger = new Trigger(ScheduleFrequency.Monthly, DateTime.UtcNow.AddYears(-2), last);
+            var trigger = new Trigger(ScheduleFrequency.Monthly, last.AddYears(-2), last);
+            // Started on the 31st: each run is on the month's last day, not on the day a short month left.
+            var endOfMonth = new Trigger(ScheduleFrequency.Monthly, new DateTime(2020, 1, 31, 9, 0, 0));
 
             trigger.CalculateNextRun();
+            endOfMonth.CalculateNextRun();
 
             Assert.Equal(last.AddMonths(1), trigger.NextRun);
+            DateTime next = endOfMonth.NextRun.Value;
+            Assert.Equal(DateTime.DaysInMonth(next.Year, next.Month), next.Day);
         }
 
         [Fact]

@@ -107,9 +107,10 @@ namespace SchedulingFramework.Triggers
                 }
                 else if (frequency == ScheduleFrequency.Monthly)
                 {
-                    // AddMonths clamps to the month's end. For example, Jan 31 becomes Feb 28, and
-                    // every later step starts from day 28.
+                    // AddMonths clamps to the month's end, so the start date's day is set again
+                    // where the month has it. For example, Jan 31 becomes Feb 28, then Mar 31.
                     tempDate = tempDate.AddMonths(1);
+                    tempDate = tempDate.AddDays(Math.Min(startsOn.Day, DateTime.DaysInMonth(tempDate.Year, tempDate.Month)) - tempDate.Day);
                 }
 
                 // One recursion per missed period. For example, a daily trigger 1000 days behind
