@@ -208,10 +208,11 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
             // example, "{AB-12}" becomes "AB12". It lets the line-info update also match user IDs
             // stored in that unbraced, unhyphenated form.
             string newVal = Regex.Replace(oldValue, "[{}-]", "");
-            const string commandText = "UPDATE tb_ruleusers SET userId=? WHERE userId like ?";
+            // Only user IDs exactly equal to the old value are matched.
+            const string commandText = "UPDATE tb_ruleusers SET userId=? WHERE userId = ?";
             // Only tb_userslinesinfo is also matched on the stripped form; tb_ruleusers uses the
             // old value as given.
-            const string updateUserSMSUserLinesWithName = "UPDATE tb_userslinesinfo SET UsersLines_UserID=? WHERE  UsersLines_UserID like ? OR UsersLines_UserID like ?";
+            const string updateUserSMSUserLinesWithName = "UPDATE tb_userslinesinfo SET UsersLines_UserID=? WHERE  UsersLines_UserID = ? OR UsersLines_UserID = ?";
             try
             {
                 using (OleDbTransaction transaction = _connection.BeginTransaction())
@@ -221,7 +222,7 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
                     {
                         myOleDbCommand.Transaction = transaction;
                         myOleDbCommand.Parameters.AddWithValue("@newValue", newValue ?? string.Empty);
-                        myOleDbCommand.Parameters.AddWithValue("@oldValue", "%" + oldValue + "%");
+                        myOleDbCommand.Parameters.AddWithValue("@oldValue", oldValue);
                         Int32 rowsAffected = myOleDbCommand.ExecuteNonQuery();
                         Logger.InfoForce("FMRules::UpdadateUserIDs: tb_ruleusers = {0}", rowsAffected);
                     }
@@ -229,11 +230,11 @@ namespace LANDETRO.DorneNix.Upgrade.Plugins.UserManagement
                     using (OleDbCommand myOleDbCommand = new OleDbCommand(updateUserSMSUserLinesWithName, _connection))
                     {
                         myOleDbCommand.Transaction = transaction;
-                        // The order must match the placeholders: new value, then the old-value
-                        // pattern, then the stripped-value pattern.
+                        // The order must match the placeholders: new value, then the old value,
+                        // then the stripped value.
                         myOleDbCommand.Parameters.AddWithValue("@newValue", newValue ?? string.Empty);
-                        myOleDbCommand.Parameters.AddWithValue("@oldValue", "%" + oldValue + "%");
-                        myOleDbCommand.Parameters.AddWithValue("@newVal", "%" + newVal + "%");
+                        myOleDbCommand.Parameters.AddWithValue("@oldValue", oldValue);
+                        myOleDbCommand.Parameters.AddWithValue("@newVal", newVal);
                         Int32 rowsAffected = myOleDbCommand.ExecuteNonQuery();
                         Logger.InfoForce("FMRules::UpdadateUserIDs: tb_userslinesinfo = {0}", rowsAffected);
                     }
