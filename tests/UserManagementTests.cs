@@ -235,8 +235,21 @@ namespace Program.Tests
 
             Assert.True(store.AssignRoleToObject(smsRole, user));
             Assert.True(store.AssignRoleToHierarchy(monitorRole, level));
+            // A second role on the same level, and two groups of the user on levels of their own, each with a role.
+            Assert.True(store.AssignRoleToHierarchy(store.CreateRole(new Role { Name = "reports", Permissions = new List<RolePermissions> { new RolePermissions { ProductId = FMUserManagementService.ProductId, AllowedPermissions = (long)FMPermissions.ReportingAccess } } }), level));
+            TalnoVoManagement directory = new TalnoVoManagement();
+            foreach (FMPermissions granted in new[] { FMPermissions.LineAccess, FMPermissions.Administrator })
+            {
+                string group = directory.CreateGroup(new AdGroup { CommonName = NewName() });
+                Assert.True(directory.AddMemberToGroup(group, user));
+                um.AddFMObject(group, FMPermissionSet.WSAPI);
+                string groupLevel = store.CreateHierarchy(new Hierarchy { CompanyId = FMUserManagementService.CompanyId, ParentId = FMUserManagementService.RootHierarchyId, Name = "Group " + granted, Type = HierarchyType.Department });
+                Assert.True(store.UpdateObject(new ObjectEntry { Id = group, HierarchyId = groupLevel, ObjectType = ObjectType.Group }));
+                Assert.True(store.AssignRoleToHierarchy(store.CreateRole(new Role { Name = "group " + granted, Permissions = new List<RolePermissions> { new RolePermissions { ProductId = FMUserManagementService.ProductId, AllowedPermissions = (long)granted } } }), groupLevel));
+            }
 
-            Assert.Equal(FMPermissions.WebServiceAPI | FMPermissions.SmsByEmail | FMPermissions.MonitorAccess, um.GetFMObjectEffectivePermissions(user));
+            Assert.Equal(FMPermissions.WebServiceAPI | FMPermissions.SmsByEmail | FMPermissions.MonitorAccess | FMPermissions.ReportingAccess | FMPermissions.LineAccess | FMPermissions.Administrator,
+                um.GetFMObjectEffectivePermissions(user));
             Assert.Contains(store.GetObjectsByCompany(FMUserManagementService.CompanyId), o => o.Id == user);
             Assert.Contains(store.GetRoleObjects(monitorRole), o => o.Id == user);
         }

@@ -450,9 +450,9 @@ namespace LANDETRO.Common.UserManagement
                         command.CommandText = "UPDATE TBHIERARCHY SET COMPANYID = @COMPANYID , PARENTID = @PARENTID, NAME = @NAME, HIERARCHYTYPE = @HIERARCHYTYPE WHERE ID = @ID";
                         command.Transaction = tran;
                         AddDbCommandParameter(command, "@COMPANYID", hierarchy.CompanyId);
-                        // Unlike create, an empty ParentId is written as an empty string, not
-                        // NULL, so the level no longer counts as a root in the NULL check.
-                        AddDbCommandParameter(command, "@PARENTID", hierarchy.ParentId);
+                        // As in create, an empty ParentId is stored as NULL, so a root level stays
+                        // a root.
+                        AddDbCommandParameter(command, "@PARENTID", string.IsNullOrEmpty(hierarchy.ParentId) ? null : hierarchy.ParentId);
                         AddDbCommandParameter(command, "@NAME", hierarchy.Name);
                         AddDbCommandParameter(command, "@HIERARCHYTYPE", (int)hierarchy.Type);
                         AddDbCommandParameter(command, "@ID", hierarchy.Id);
@@ -539,9 +539,8 @@ namespace LANDETRO.Common.UserManagement
                                 hierarchy = new Hierarchy();
                                 hierarchy.Id = hierarchyId;
                                 hierarchy.CompanyId = reader.GetString(0);
-                                // GetString on a NULL PARENTID, as stored for a root, makes the
-                                // read fail, and the method returns null.
-                                hierarchy.ParentId = reader.GetString(1);
+                                // A NULL PARENTID, as stored for a root, gives a null ParentId.
+                                hierarchy.ParentId = reader.IsDBNull(1) ? null : reader.GetString(1);
                                 hierarchy.Name = reader.GetString(2);
                                 // Column 3 (BLOCKED) is selected but not read.
                                 hierarchy.Type = (HierarchyType)reader.GetInt32(4);
@@ -1193,10 +1192,10 @@ namespace LANDETRO.Common.UserManagement
                         {
                             if (!reader.Read())
                             {
+                                // The SELECT reader is closed before the same command runs the
+                                // insert.
+                                reader.Close();
                                 command.CommandText = "INSERT INTO TBROLESLIST (ID, ROLEID, HIERARCHYID) VALUES (@ID, @ROLEID, @HIERARCHYID )";
-                                // This insert runs while the SELECT reader is still open on the
-                                // same connection; whether the provider allows that is up to the
-                                // provider.
                                 AddDbCommandParameter(command, "@ID", System.Guid.NewGuid().ToString());
                                 command.ExecuteNonQuery();
                                 _log.InfoFormat("AssignRoleToHierarchy::Successfully assigned role '{0}' to hierarchy '{1}'", roleId, hierarchyId);
@@ -1250,6 +1249,7 @@ namespace LANDETRO.Common.UserManagement
                         {
                             if (!reader.Read())
                             {
+                                reader.Close();
                                 command.CommandText = "INSERT INTO TBROLESLIST (ID, ROLEID, OBJECTID) VALUES (@ID, @ROLEID, @OBJECTID )";
                                 AddDbCommandParameter(command, "@ID", System.Guid.NewGuid().ToString());
                                 command.ExecuteNonQuery();
@@ -1671,7 +1671,7 @@ namespace LANDETRO.Common.UserManagement
                                         }
 
                                         // get the groups hierarchy
-                                        string groupHierarchyId = string.Empty;
+                                        List<string> groupHierarchyIds = new List<string>();
 
                                         // get the group's hierarchy, make sure the object exits
                                         command.CommandText = command.CommandText = "SELECT HIERARCHYID FROM TBOBJECTS WHERE ID in (" + memberOfIdsParameter + ") ";
@@ -1680,18 +1680,19 @@ namespace LANDETRO.Common.UserManagement
 
                                         using (DbDataReader reader = command.ExecuteReader())
                                         {
-                                            // Only the first group's level is walked for inherited
-                                            // bits, so other groups in the same batch contribute
-                                            // no level permissions.
-                                            if (reader.Read())
-                                                groupHierarchyId = reader.GetString(0);
+                                            // Every group's level is walked for inherited bits.
+                                            while (reader.Read())
+                                                groupHierarchyIds.Add(reader.GetString(0));
                                         }
-                                        if (!string.IsNullOrEmpty(groupHierarchyId))
+                                        foreach (string groupHierarchyId in groupHierarchyIds)
                                         {
-                                            // get the groups permissions from the hierarchy and up
-                                            long groupHierarchyPermissions = 0;
-                                            TraverseHierarchyPermissions(command, productId, groupHierarchyId, ref groupHierarchyPermissions);
-                                            groupPermissions |= groupHierarchyPermissions;
+                                            if (!string.IsNullOrEmpty(groupHierarchyId))
+                                            {
+                                                // get the groups permissions from the hierarchy and up
+                                                long groupHierarchyPermissions = 0;
+                                                TraverseHierarchyPermissions(command, productId, groupHierarchyId, ref groupHierarchyPermissions);
+                                                groupPermissions |= groupHierarchyPermissions;
+                                            }
                                         }
 
                                         // fetch the permissions  of the group from the roles
@@ -1760,7 +1761,8 @@ namespace LANDETRO.Common.UserManagement
             string parentHierarchyId = string.Empty;
             using (DbDataReader objectReader = command.ExecuteReader())
             {
-                if (objectReader.Read())
+                // A root level's NULL parent ends the walk.
+                if (objectReader.Read() && !objectReader.IsDBNull(0))
                 {
                     parentHierarchyId = objectReader.GetString(0);
                 }
@@ -1776,9 +1778,8 @@ namespace LANDETRO.Common.UserManagement
             AddDbCommandParameter(command, "@PRODUCTID", productId);
             using (DbDataReader objectReader = command.ExecuteReader())
             {
-                // Only the first joined row is read, so when several roles on one level grant the
-                // product, only one role's bits are added for that level.
-                if (objectReader.Read())
+                // Every role on the level that grants the product adds its bits.
+                while (objectReader.Read())
                 {
                     long hierarchyPermissions = objectReader.GetInt64(1);
                     HierarchyPermissions |= hierarchyPermissions;   // add this hierarchy object to the parent hierarchy(ies) permissions
