@@ -209,7 +209,7 @@ namespace Exchange.COM
                     personal.voicenumber = contact.PhoneNumbers[PhoneTypes.PrimaryPhone];
                 }
                 // Later checks overwrite earlier ones, so the priority is Home, then Business,
-                // then Primary.
+                // then Other.
                 if (contact.FaxNumbers.ContainsKey(FaxTypes.OtherFax))
                 {
                     personal.faxnumber = contact.FaxNumbers[FaxTypes.OtherFax];

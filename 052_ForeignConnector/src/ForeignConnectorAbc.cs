@@ -535,14 +535,24 @@ namespace ForeignConnector
 
                     Trace.WriteLine("Invoking new-foreignconnector...", filename);
                     // The connector must exist before set-foreignconnector can name it by
-                    // identity, so this order matters. An exception here skips the drop folder
-                    // step, and the caller gets the exception instead of a return code.
+                    // identity, so this order matters. An exception or an error record here skips
+                    // the drop folder step; an exception reaches the caller instead of a return code.
                     powerShellCreate.Invoke(); // CREATE Foreign Connector
+                    if (powerShellCreate.Streams.Error.Count > 0)
+                    {
+                        Trace.WriteLine("Count " + powerShellCreate.Streams.Error.Count, filename);
+                        return -1;
+                    }
 
                     Trace.WriteLine("Invoking new-set-foreignconector...", filename);
                     // The drop directory is set in a second command, after the connector exists,
                     // not passed to new-foreignconnector.
                     powerShellDropFolder.Invoke(); // SET Foreign Connector
+                    if (powerShellDropFolder.Streams.Error.Count > 0)
+                    {
+                        Trace.WriteLine("Count " + powerShellDropFolder.Streams.Error.Count, filename);
+                        return -1;
+                    }
                 }
                 finally
                 {
@@ -559,8 +569,8 @@ namespace ForeignConnector
                 }
             }
 
-            // Reaching here means no exception was thrown. Errors written to the error stream
-            // without throwing still give 0.
+            // Reaching here means no exception was thrown and no error was written to either
+            // command's error stream.
             return 0;
         }
 
