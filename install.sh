@@ -172,8 +172,8 @@ create_db "$ROOT/archive/FM_REPORTING.FDB" $S/FB_archiving_create.sql $S/FB_repo
 create_db "$ROOT/archive/FM_ARCHIVING.FDB" $S/FB_archiving_create.sql
 create_db "$ROOT/WSAPI/WSAPI.fdb" 055_LANDETROFMMLWSAPIDBEngineFB/WSAPI.sql
 # A web-service database made before the sending faxes recorded their owner gets that column.
-if echo "SELECT COUNT(*) FROM RDB\$RELATION_FIELDS WHERE RDB\$RELATION_NAME = 'SENDING_FAXES' AND RDB\$FIELD_NAME = 'USERNAME';" \
-    | isql-fb -q -user SYSDBA "$ROOT/WSAPI/WSAPI.fdb" | grep -qE '^ +0 *$'; then
+if no_table "$ROOT/WSAPI/WSAPI.fdb" "RDB\$RELATION_NAME = 'SENDING_FAXES' AND EXISTS (SELECT 1 FROM RDB\$RELATION_FIELDS F
+    WHERE F.RDB\$RELATION_NAME = 'SENDING_FAXES' AND F.RDB\$FIELD_NAME = 'USERNAME')"; then
   echo "ALTER TABLE SENDING_FAXES ADD USERNAME VARCHAR(255); COMMIT;" | isql-fb -q -user SYSDBA "$ROOT/WSAPI/WSAPI.fdb"
 fi
 

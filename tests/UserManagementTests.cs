@@ -228,24 +228,26 @@ namespace Program.Tests
         {
             string user = CreateUser(NewName(), "Secret123", FMPermissionSet.WSAPI);
             PermissionStore store = Store();
-            string level = store.CreateHierarchy(new Hierarchy { CompanyId = FMUserManagementService.CompanyId, ParentId = FMUserManagementService.RootHierarchyId, Name = "Sales", Type = HierarchyType.Department });
+            Func<string, string> newLevel = name => store.CreateHierarchy(new Hierarchy { CompanyId = FMUserManagementService.CompanyId, ParentId = FMUserManagementService.RootHierarchyId, Name = name, Type = HierarchyType.Department });
+            Func<string, FMPermissions, string> newRole = (name, granted) => store.CreateRole(new Role { Name = name, Permissions = new List<RolePermissions> { new RolePermissions { ProductId = FMUserManagementService.ProductId, AllowedPermissions = (long)granted } } });
+            string level = newLevel("Sales");
             Assert.True(store.UpdateObject(new ObjectEntry { Id = user, HierarchyId = level, ObjectType = ObjectType.User }));
-            string smsRole = store.CreateRole(new Role { Name = "sms", Permissions = new List<RolePermissions> { new RolePermissions { ProductId = FMUserManagementService.ProductId, AllowedPermissions = (long)FMPermissions.SmsByEmail } } });
-            string monitorRole = store.CreateRole(new Role { Name = "monitor", Permissions = new List<RolePermissions> { new RolePermissions { ProductId = FMUserManagementService.ProductId, AllowedPermissions = (long)FMPermissions.MonitorAccess } } });
+            string smsRole = newRole("sms", FMPermissions.SmsByEmail);
+            string monitorRole = newRole("monitor", FMPermissions.MonitorAccess);
 
             Assert.True(store.AssignRoleToObject(smsRole, user));
             Assert.True(store.AssignRoleToHierarchy(monitorRole, level));
             // A second role on the same level, and two groups of the user on levels of their own, each with a role.
-            Assert.True(store.AssignRoleToHierarchy(store.CreateRole(new Role { Name = "reports", Permissions = new List<RolePermissions> { new RolePermissions { ProductId = FMUserManagementService.ProductId, AllowedPermissions = (long)FMPermissions.ReportingAccess } } }), level));
+            Assert.True(store.AssignRoleToHierarchy(newRole("reports", FMPermissions.ReportingAccess), level));
             TalnoVoManagement directory = new TalnoVoManagement();
             foreach (FMPermissions granted in new[] { FMPermissions.LineAccess, FMPermissions.Administrator })
             {
                 string group = directory.CreateGroup(new AdGroup { CommonName = NewName() });
                 Assert.True(directory.AddMemberToGroup(group, user));
                 um.AddFMObject(group, FMPermissionSet.WSAPI);
-                string groupLevel = store.CreateHierarchy(new Hierarchy { CompanyId = FMUserManagementService.CompanyId, ParentId = FMUserManagementService.RootHierarchyId, Name = "Group " + granted, Type = HierarchyType.Department });
+                string groupLevel = newLevel("Group " + granted);
                 Assert.True(store.UpdateObject(new ObjectEntry { Id = group, HierarchyId = groupLevel, ObjectType = ObjectType.Group }));
-                Assert.True(store.AssignRoleToHierarchy(store.CreateRole(new Role { Name = "group " + granted, Permissions = new List<RolePermissions> { new RolePermissions { ProductId = FMUserManagementService.ProductId, AllowedPermissions = (long)granted } } }), groupLevel));
+                Assert.True(store.AssignRoleToHierarchy(newRole("group " + granted, granted), groupLevel));
             }
 
             Assert.Equal(FMPermissions.WebServiceAPI | FMPermissions.SmsByEmail | FMPermissions.MonitorAccess | FMPermissions.ReportingAccess | FMPermissions.LineAccess | FMPermissions.Administrator,

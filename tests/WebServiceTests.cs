@@ -133,9 +133,8 @@ namespace Program.Tests
             Assert.Equal(new[] { 2, 3 }, new[] { status.CurrentTransmissionPage, status.TotalPages });
             Assert.Equal("+15550199", status.RemoteID);
             // Another user does not see the job.
-            string otherMail;
             FaxSendingStatus seen;
-            Assert.Equal(FMResult.DBError, service.GetSendingFaxStatusUpdates(NewUser(out otherMail), ids[0].FaxUID, out seen));
+            Assert.Equal(FMResult.DBError, service.GetSendingFaxStatusUpdates(NewUser(out _), ids[0].FaxUID, out seen));
             Assert.Null(seen);
         }
 

@@ -1684,15 +1684,12 @@ namespace LANDETRO.Common.UserManagement
                                             while (reader.Read())
                                                 groupHierarchyIds.Add(reader.GetString(0));
                                         }
-                                        foreach (string groupHierarchyId in groupHierarchyIds)
+                                        foreach (string groupHierarchyId in groupHierarchyIds.Where(id => !string.IsNullOrEmpty(id)))
                                         {
-                                            if (!string.IsNullOrEmpty(groupHierarchyId))
-                                            {
-                                                // get the groups permissions from the hierarchy and up
-                                                long groupHierarchyPermissions = 0;
-                                                TraverseHierarchyPermissions(command, productId, groupHierarchyId, ref groupHierarchyPermissions);
-                                                groupPermissions |= groupHierarchyPermissions;
-                                            }
+                                            // get the groups permissions from the hierarchy and up
+                                            long groupHierarchyPermissions = 0;
+                                            TraverseHierarchyPermissions(command, productId, groupHierarchyId, ref groupHierarchyPermissions);
+                                            groupPermissions |= groupHierarchyPermissions;
                                         }
 
                                         // fetch the permissions  of the group from the roles
